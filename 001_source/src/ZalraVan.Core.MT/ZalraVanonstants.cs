@@ -1,0 +1,14 @@
+namespace ZalraVan.Core.MT
+{
+	public class ZalraVanonstants
+	{
+		public ZalraVanonstants ()
+		{
+		}
+
+		public static readonly string PDA_USER_NAME = "PDA";
+
+		public static readonly string DRIVER_PASSWORD_ATTRIBUTE_NAME = "Password";
+        
+	}
+}

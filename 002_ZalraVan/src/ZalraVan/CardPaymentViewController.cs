@@ -1,0 +1,13 @@
+using UIKit;
+using Foundation;
+
+namespace ZalraVan.Mono
+{
+    [Register("CardPaymentViewController")]
+    class CardPaymentViewController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using UIKit;
+using Foundation;
+
+namespace ZalraVan.Mono
+{
+    [Register("DeliveryWindowListViewController")]
+    class DeliveryWindowListViewController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mivoza.Runtime.Network
+{
+	public enum ReachabilityStatus
+	{
+		NotReachable = 0,
+		ViaWiFi = 1,
+		ViaWWAN = 2,
+	}
+}
