@@ -3,7 +3,6 @@ using Mivoza.Runtime;
 using Mivoza.Runtime.Logging;
 using Mivoza.Runtime.QueueManagement;
 using Mivoza.Runtime.Network;
-using Mivoza.Mobile.Domain;
 using ZalraVan.Services;
 using au.com.pelreza.mobile.securitymanagement;
 using au.com.pelreza.mobile.runsheetmanagement;

@@ -2,8 +2,6 @@ using System;
 using System.Linq.Expressions;
 using System.ComponentModel;
 
-using au.com.pelreza.mobile.gps.trailingconv;
-using au.com.pelreza.mobile.gps.trailingconv.Entities;
 using au.com.pelreza.mobile.vehiclemanagement;
 using ZalraVan.Core.MT;
 using ZalraVan.Core.MT.BusinessLayer;

@@ -1,7 +1,5 @@
 using System.Linq.Expressions;
 
-using au.com.pelreza.mobile.gps.trailingconv;
-using au.com.pelreza.mobile.gps.trailingconv.Entities;
 using au.com.pelreza.mobile.vehiclemanagement;
 using ZalraVan.Core.MT;
 using ZalraVan.Core.MT.BusinessLayer;

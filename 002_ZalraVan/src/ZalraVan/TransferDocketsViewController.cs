@@ -7,7 +7,6 @@ using UIKit;
 
 using au.com.pelreza.mobile.runsheetmanagement;
 using au.com.pelreza.mobile.codetablemanagement;
-using au.com.pelreza.mobile.commondata;
 
 using ZalraVan.Core.MT;
 using ZalraVan.Mono.Views;

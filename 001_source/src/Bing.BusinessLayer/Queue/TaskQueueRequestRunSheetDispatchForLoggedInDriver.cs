@@ -4,7 +4,6 @@ using Mivoza.Runtime;
 using Mivoza.Runtime.Logging;
 using Mivoza.Runtime.QueueManagement;
 using Mivoza.Runtime.Network;
-using Mivoza.Mobile.Domain;
 using au.com.pelreza.mobile.runsheetmanagement;
 using ZalraVan.Services;
 

@@ -1,5 +1,4 @@
 using Catnap;
-using au.com.pelreza.mobile.points;
 using au.com.pelreza.mobile.drivermanagement;
 using au.com.pelreza.mobile.messagemanagement;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using ZalraVan.Core.MT;
-using ZalraVan.Core.Services;
 using ZalraVan.Services;
 using Mivoza.Runtime.Logging;
 using Mivoza.Runtime.Network;

@@ -1,5 +1,4 @@
 using au.com.pelreza.mobile.codetablemanagement;
-using ZalraVan.Core.Services;
 using ZalraVan.Core.MT;
 using ZalraVan.Services;
 using Mivoza.Runtime.Logging;

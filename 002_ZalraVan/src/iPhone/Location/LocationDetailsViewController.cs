@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Json;
 using System.Net;
 using ZalraVan.BusinessLayer.Managers;
 using ZalraVan.Core.MT;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using Mivoza.Runtime.Mobile.BusinessLayer;
 using Mivoza.Runtime.Logging;
 
 using au.com.pelreza.mobile.runsheetmanagement;

@@ -2,7 +2,7 @@ namespace ZalraVan.Core.MT.Scanner
 {
     public static class ExtensionMethods
     {
-        public static string SafeSubstring(string Me,int Start)
+        public static string SafeSubstring(this string Me,int Start)
         {
             if(string.IsNullOrEmpty(Me) || Start >= Me.Length)
                 return string.Empty;
@@ -14,7 +14,7 @@ namespace ZalraVan.Core.MT.Scanner
                 return Me.Substring(Start);
             }
         }
-        public static string SafeSubstring(string Me,int Start, int Length)
+        public static string SafeSubstring(this string Me,int Start, int Length)
         {
             if(Start < 0)
             {

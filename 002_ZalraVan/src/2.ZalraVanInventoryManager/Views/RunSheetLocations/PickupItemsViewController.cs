@@ -6,7 +6,6 @@ using MonoTouch.Dialog;
 using Foundation;
 using UIKit;
 using MessageBar;
-using au.com.pelreza.mobile.common.objects;
 using au.com.pelreza.mobile.runsheetmanagement;
 using ZalraVan.Core.MT;
 using ZalraVan.Core.MT.Scanner;

@@ -29,7 +29,6 @@ using Mivoza.Runtime;
 using Mivoza.Runtime.DataLayer;
 using Mivoza.Runtime.Logging;
 using Mivoza.Runtime.Network;
-using Mivoza.Runtime.Network.Interfaces;
 using Mivoza.Runtime.QueueManagement;
 
 using ObveTra.Sdk.iOS;

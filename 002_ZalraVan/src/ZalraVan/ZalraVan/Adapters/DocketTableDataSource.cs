@@ -6,7 +6,6 @@ using au.com.pelreza.mobile.runsheetmanagement;
 using Foundation;
 using System.Linq;
 using ZalraVan.Views;
-using Mivoza.Runtime.GoogleMaps;
 
 namespace ZalraVan
 {

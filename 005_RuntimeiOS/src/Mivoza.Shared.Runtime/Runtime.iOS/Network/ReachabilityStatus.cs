@@ -5,5 +5,7 @@ namespace Mivoza.Runtime.Network
 		NotReachable = 0,
 		ViaWiFi = 1,
 		ViaWWAN = 2,
+		ReachableViaWiFi = ViaWiFi,
+		ReachableViaWWAN = ViaWWAN,
 	}
 }

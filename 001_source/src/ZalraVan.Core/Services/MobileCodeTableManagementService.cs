@@ -1,0 +1,10 @@
+namespace au.com.pelreza.mobile.codetablemanagement.svc
+{
+    using au.com.pelreza.mobile.codetablemanagement;
+
+    public interface MobileCodeTableManagementService
+    {
+        CodeTables[] GetCodeTables();
+        CodeTables GetCodeTableByName(string codeTableName);
+    }
+}
