@@ -603,6 +603,8 @@ namespace Mivoza.Runtime.QueueManagement
 
             public TaskQueueProcessor(ConcurrentQueue<TaskDelegate> queue):base(queue)
             {
+                reachability = Reachability.ReachabilityForInternet(true);
+                reachability.ReachabilityUpdated += HandleReachabilityUpdated;
             }
 
             public ServerUpdateQueue.TaskDelegate Dequeue(){
