@@ -62,6 +62,7 @@ namespace ObveTra.Sdk.iOS {
 
 	// typedef NS_ENUM (int, ButtonStates)
 	public enum ButtonStates : int {
+		Disabled = ButtonDisabled, Enabled = ButtonEnabled,
 		ButtonDisabled = 0,
 		ButtonEnabled = 1
 	}
@@ -87,6 +88,7 @@ namespace ObveTra.Sdk.iOS {
 
 	// typedef NS_ENUM (int, ConnStates)
 	public enum ConnStates : int {
+		Disconnected = ConnDisconnected, Connecting = ConnConnecting, Connected = ConnConnected,
 		ConnDisconnected = 0,
 		ConnConnecting = 1,
 		ConnConnected = 2
@@ -282,6 +284,7 @@ namespace ObveTra.Sdk.iOS {
 
 	// typedef NS_ENUM (int, ScanModes)
 	public enum ScanModes : int {
+		MultiScan = ModeMultiScan,
 		ModeSingleScan = 0,
 		ModeMultiScan = 1,
 		ModeMotionDetect = 2,
