@@ -140,7 +140,11 @@ namespace UIKit
 				case UILabel l: l.Text = text; break;
 				case UITextField f: f.Text = text ?? ""; f.Placeholder = placeholder; break;
 				case UITextView v: v.Text = text ?? ""; break;
-				case UIButton b: if (title != null) b.SetTitle(title, UIControlState.Normal); break;
+				case UIButton b:
+					if (title != null) b.SetTitle(title, UIControlState.Normal);
+					var image = (string)e.Elements("state").FirstOrDefault(s => (string)s.Attribute("key") == "normal")?.Attribute("image");
+					if (image != null) b.SetImage(UIImage.FromBundle(image), UIControlState.Normal);
+					break;
 				case UIBarButtonItem i: i.Title = title; break;
 				case UISegmentedControl s:
 					foreach (var seg in e.Element("segments")?.Elements("segment") ?? Enumerable.Empty<XElement>())
