@@ -1,0 +1,11 @@
+using au.com.pelreza.mobile.codetablemanagement;
+
+namespace ZalraVan.Views.DataPickers
+{
+	public class ManualLoadData : CodeData
+	{
+		public ManualLoadData (Code[] codes) : base (codes)
+		{
+		}
+	}
+}

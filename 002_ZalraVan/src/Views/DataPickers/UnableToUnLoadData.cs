@@ -1,0 +1,11 @@
+using au.com.pelreza.mobile.codetablemanagement;
+
+namespace ZalraVan.Views.DataPickers
+{
+	public class UnableToUnLoadData : CodeData
+	{
+		public UnableToUnLoadData (Code[] codes) : base (codes)
+		{
+		}
+	}
+}

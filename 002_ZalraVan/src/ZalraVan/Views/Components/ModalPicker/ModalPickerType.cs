@@ -1,0 +1,7 @@
+namespace ZalraVan.Mono.Views.Components.ModalPicker
+{
+	public enum ModalPickerType
+	{
+		Custom
+	}
+}

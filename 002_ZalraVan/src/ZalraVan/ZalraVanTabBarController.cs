@@ -1,0 +1,11 @@
+using UIKit;
+
+namespace ZalraVan
+{
+	public class ZalraVanTabBarController : UITabBarController
+	{
+		public ZalraVanTabBarController ()
+		{
+		}
+	}
+}
