@@ -13,6 +13,7 @@ namespace ZalraVan.Core.MT
 			CUSTOMER_PICKUP, 		//Customer-Pickup
 			CUSTOMER_DELIVERY, 		//Customer-Delivery
 			STORE_PICKUP_AT_WAREHOUSE, //Store-Pickup-WH
+			CONDEV,					//Consignment delivery (no type string of its own)
 			UNKNOWN					//Unknown
 		}
 		

@@ -74,6 +74,40 @@ namespace ZalraVan.Core.MT
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.END_OF_DAY, Command.LOG_OFF), ApplicationStateManager.APPLICATION_STATUS.APP_STARTED },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETED, Command.END_OF_DAY), ApplicationStateManager.APPLICATION_STATUS.END_OF_DAY },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETED, Command.LOG_OFF), ApplicationStateManager.APPLICATION_STATUS.APP_STARTED },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.NO_RUN, Command.RUN_SHEET_DOWNLOADED), ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.APP_STATUS_STARTAPP, Command.RUN_SHEET_DOWNLOADED), ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.NO_RUN, Command.RunSheetPrompt), ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.APP_STATUS_STARTAPP, Command.RunSheetPrompt), ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN, Command.START_RUN), ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.APP_STATUS_RUNSDOWNLOADED, Command.START_RUN), ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.LoggedIn, Command.START_RUN), ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD, Command.DepartWarehouse), ApplicationStateManager.APPLICATION_STATUS.DEPARTED },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_LOADING, Command.DepartWarehouse), ApplicationStateManager.APPLICATION_STATUS.DEPARTED },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED, Command.ALL_LOCATIONS_VISITED), ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED, Command.RETURNED_TO_WAREHOUSE), ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_LOADING },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED, Command.DriverStartExecution), ApplicationStateManager.APPLICATION_STATUS.TRANSPORTING_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION, Command.DriverStartExecution), ApplicationStateManager.APPLICATION_STATUS.TRANSPORTING_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.UNABLE_TO_COMPLETE_LOCATION, Command.DriverStartExecution), ApplicationStateManager.APPLICATION_STATUS.TRANSPORTING_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION, Command.ARRIVE), ApplicationStateManager.APPLICATION_STATUS.ARRIVED_AT_LOCATION },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.UNABLE_TO_COMPLETE_LOCATION, Command.ARRIVE), ApplicationStateManager.APPLICATION_STATUS.ARRIVED_AT_LOCATION },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.TRANSPORTING_LOAD, Command.LOCATION), ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_AT_LOCATION, Command.LOCATION), ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.LOCATION), ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.HAVE_UNLOADED), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.QUIT), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.Back), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_CUSTOMER_WAITING_TO_UNLOAD, Command.Back), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.DEPART), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD, Command.DEPART), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD, Command.DEPART), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.RE_START), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD, Command.RE_START), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION, Command.ArrivingAtLocation), ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION, Command.RETURNED_TO_WAREHOUSE), ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.UNABLE_TO_COMPLETE_LOCATION, Command.RETURNED_TO_WAREHOUSE), ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE, Command.UNLOADING_FINISHED), ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.END_OF_DAY, Command.RUN_COMPLETE), ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE },
+	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.LOGGING_OFF, Command.LOGGING_OFF), ApplicationStateManager.APPLICATION_STATUS.NOTLOGGEDIN },
 	        };
 	
 			commandResults = new Dictionary<Command, ApplicationStateManager.APPLICATION_STATUS>
@@ -91,6 +125,24 @@ namespace ZalraVan.Core.MT
 				{ Command.LOG_ON, ApplicationStateManager.APPLICATION_STATUS.LOGGED_IN},                   //Command.LOG_ON 
 				{ Command.PICKUP_ITEMS_LOCATION,ApplicationStateManager.APPLICATION_STATUS.ITEMS_PICKED_UP_LOCATION}, //Command.PICKUP_ITEMS_LOCATION
 				{ Command.RETURN_TO_WAREHOUSE, ApplicationStateManager.APPLICATION_STATUS.RETURNED_TO_WAREHOUSE}, // Command.RETURN_TO_WAREHOUSE
+				{ Command.RUN_SHEET_DOWNLOADED, ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN},
+				{ Command.RunSheetPrompt, ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN},
+				{ Command.START_RUN, ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD},
+				{ Command.DepartWarehouse, ApplicationStateManager.APPLICATION_STATUS.DEPARTED},
+				{ Command.ALL_LOCATIONS_VISITED, ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE},
+				{ Command.DriverStartExecution, ApplicationStateManager.APPLICATION_STATUS.TRANSPORTING_LOAD},
+				{ Command.ARRIVE, ApplicationStateManager.APPLICATION_STATUS.ARRIVED_AT_LOCATION},
+				{ Command.LOCATION, ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD},
+				{ Command.HAVE_UNLOADED, ApplicationStateManager.APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD},
+				{ Command.QUIT, ApplicationStateManager.APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD},
+				{ Command.Back, ApplicationStateManager.APPLICATION_STATUS.UNABLE_TO_COMPLETE_LOCATION},
+				{ Command.DEPART, ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION},
+				{ Command.RE_START, ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION},
+				{ Command.ArrivingAtLocation, ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE},
+				{ Command.RETURNED_TO_WAREHOUSE, ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE},
+				{ Command.UNLOADING_FINISHED, ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE},
+				{ Command.RUN_COMPLETE, ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE},
+				{ Command.LOGGING_OFF, ApplicationStateManager.APPLICATION_STATUS.NOTLOGGEDIN},
 				{ Command.UNABLE_TO_COMPLETE_LOCATION, ApplicationStateManager.APPLICATION_STATUS.UNABLE_TO_COMPLETE_LOCATION} // Command.UNABLE_TO_COMPLETE_LOCATION
 			};
 	    }
@@ -177,6 +229,60 @@ namespace ZalraVan.Core.MT
 	                break;
 	            case Command.LOG_OFF:
 	                str = "LOG_OFF";
+	                break;
+	            case Command.RUN_SHEET_DOWNLOADED:
+	                str = "RUN_SHEET_DOWNLOADED";
+	                break;
+	            case Command.RunSheetPrompt:
+	                str = "RunSheetPrompt";
+	                break;
+	            case Command.START_RUN:
+	                str = "START_RUN";
+	                break;
+	            case Command.DepartWarehouse:
+	                str = "DepartWarehouse";
+	                break;
+	            case Command.ALL_LOCATIONS_VISITED:
+	                str = "ALL_LOCATIONS_VISITED";
+	                break;
+	            case Command.DriverStartExecution:
+	                str = "DriverStartExecution";
+	                break;
+	            case Command.ARRIVE:
+	                str = "ARRIVE";
+	                break;
+	            case Command.LOCATION:
+	                str = "LOCATION";
+	                break;
+	            case Command.HAVE_UNLOADED:
+	                str = "HAVE_UNLOADED";
+	                break;
+	            case Command.QUIT:
+	                str = "QUIT";
+	                break;
+	            case Command.Back:
+	                str = "Back";
+	                break;
+	            case Command.DEPART:
+	                str = "DEPART";
+	                break;
+	            case Command.RE_START:
+	                str = "RE_START";
+	                break;
+	            case Command.ArrivingAtLocation:
+	                str = "ArrivingAtLocation";
+	                break;
+	            case Command.RETURNED_TO_WAREHOUSE:
+	                str = "RETURNED_TO_WAREHOUSE";
+	                break;
+	            case Command.UNLOADING_FINISHED:
+	                str = "UNLOADING_FINISHED";
+	                break;
+	            case Command.RUN_COMPLETE:
+	                str = "RUN_COMPLETE";
+	                break;
+	            case Command.LOGGING_OFF:
+	                str = "LOGGING_OFF";
 	                break;
 	        }
 	        return str;

@@ -125,7 +125,7 @@ namespace ZalraVan
 
 		void ShowView()
 		{
-			Authentication authentication = AuthenticationManager.Current;
+			Authentication authentication = BusinessLayer.Managers.AuthenticationManager.Current;
 
 			UIImage image = UIImage.FromBundle("Zalravan-logo.png");
 			UIImageView imgView = new UIImageView(image);

@@ -30,7 +30,7 @@ namespace ZalraVan.BusinessLayer
                     Log.LogInfo("Executing TaskQueueAcknowledgeMessage using queue" + QueueName);
 
                     var service = new HessianMessageWrapper { CurrentAction = ServiceCommand.Send };
-                    return_value = service.AcknowledgeDriverMessage(Args[0] as string, Args[1] as string);
+                    return_value = service.AcknowledgeDriverMessage(Args[1] as string, Args[0] as string);
                     if (return_value)
                     {
                         Log.LogInfo("TaskQueueAcknowledgeMessage:: Successfully acknowledged message");

@@ -40,7 +40,7 @@ namespace ZalraVan.BusinessLayer
                 {
                     NetworkUtility.Instance.AddNetworkConnection();
                     var message = new HessianMessageWrapper()
-                        .GetMessage(Args[0] as string, AuthenticationManager.Current.DriverGUID);
+                        .GetMessage(Args[0] as string, Managers.AuthenticationManager.Current.DriverGUID);
                     Log.LogInfo("Executing TaskQueueGetMessage using Queue Name " + QueueName);
 
                     if (message != null)

@@ -15,6 +15,8 @@ namespace ZalraVan.BusinessLayer.Managers
 			ACKNOWLEDGED = 5,
 			NEW = 6,
 			UNKNOWN = 7,
+			DELIVERED = 8,
+			ON_VAN = 9,
 		}
 
 		public static string GetDocketStatus(DOCKET_STATUS status)
@@ -35,9 +37,11 @@ namespace ZalraVan.BusinessLayer.Managers
 					str = "Accepted";
 					break;
 
+				case DOCKET_STATUS.ON_VAN:
 				case DOCKET_STATUS.STARTED:
 					str = "Started";
 					break;
+				case DOCKET_STATUS.DELIVERED:
 				case DOCKET_STATUS.COMPLETED:
 					str = "Completed";
 					break;

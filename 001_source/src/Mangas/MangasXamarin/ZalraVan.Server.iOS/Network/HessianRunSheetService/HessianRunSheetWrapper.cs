@@ -168,7 +168,7 @@ namespace ZalraVan.Services
 
 		public Docket[] GetDockets (string[] docketUIDs)
 		{
-			return DoHessianMethodCall<Docket[]> (docketUIDs);
+			return DoHessianMethodCall<Docket[]> ((object)docketUIDs);
 		}
 	}
 }

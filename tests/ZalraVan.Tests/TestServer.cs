@@ -1,0 +1,36 @@
+using System;
+using Mivoza.Runtime.Network;
+using ZalraVan.Core.MT;
+using ZalraVan.Server;
+using ZalraVan.Services;
+using AppSettings = ZalraVan.Settings.IOS.Settings;
+
+namespace ZalraVan.Tests
+{
+	// A fresh back-end stand-in on a free loopback port, with the app pointed at it as AppDelegate.RefreshHessianServices does.
+	static class TestServer
+	{
+		public static BackEnd Start()
+		{
+			var backEnd = BackEnd.Start();
+			AppSettings.Server = backEnd.Url;
+			AppSettings.DeviceID = "ZV-DEVICE-01";
+			AppSettings.DeviceIP = "127.0.0.1";
+			AppSettings.UserName = "device";
+			AppSettings.Password = "device-secret";
+			string server = AppSettings.Server, user = AppSettings.UserName, password = AppSettings.Password;
+			HessianCodeTableWrapper.SetSettings(server, HessianServicesConfig.CODE_TABLE_HESSIAN_SERVICE, user, password);
+			HessianGeoLocationWrapper.SetSettings(server, HessianServicesConfig.GEOLOCATIONS_HESSIAN_SERVICE, user, password);
+			HessianMessageWrapper.SetSettings(server, HessianServicesConfig.MESSAGING_HESSIAN_SERVICE, user, password);
+			HessianSecurityWrapper.SetSettings(server, HessianServicesConfig.SECURITY_HESSIAN_SERVICE, user, password);
+			HessianRunSheetWrapper.SetSettings(server, HessianServicesConfig.RUNSHEET_HESSIAN_SERVICE, user, password, AppSettings.MessageDefaultTimeoutSeconds);
+			HessianDriverWrapper.SetSettings(server, HessianServicesConfig.DRIVER_HESSIAN_SERVICE, user, password);
+			HessianXcsWrapper.SetSettings(server, HessianServicesConfig.XCS_HESSIAN_SERVICE, user, password);
+			HessianXcsQueuesWrapper.SetSettings(server, HessianServicesConfig.XCS_QUEUES_HESSIAN_SERVICE, user, password);
+			NetworkUtility.Instance.Initialise(new Uri(server));
+			new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", false);
+			new ZalraVan.DataLayer.DatabaseHelper("ZalraVanMobile", false);
+			return backEnd;
+		}
+	}
+}
