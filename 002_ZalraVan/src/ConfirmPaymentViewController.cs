@@ -6,7 +6,6 @@ using ZalraVan.BusinessLayer.Managers;
 using ZalraVan.Core.MT;
 using ZalraVan.Settings.IOS;
 using ZalraVan.Views.DataPickers;
-using ZalraVan.Views.UICalendar;
 using MonoTouch.Dialog;
 using UIKit;
 using Mivoza.Runtime.Logging;

@@ -12,8 +12,13 @@ namespace ZalraVan.Tests
 	{
 		public static BackEnd Start()
 		{
-			var backEnd = BackEnd.Start();
-			AppSettings.Server = backEnd.Url;
+			return PointAt(BackEnd.Start());
+		}
+
+		public static BackEnd PointAt(BackEnd backEnd)
+		{
+			// Written without Settings.PropertyChanged: a running app (App) is not to re-point and ping for every test's server.
+			Refractored.Xam.Settings.CrossSettings.Current.AddOrUpdateValue("server", backEnd.Url);
 			AppSettings.DeviceID = "ZV-DEVICE-01";
 			AppSettings.DeviceIP = "127.0.0.1";
 			AppSettings.UserName = "device";

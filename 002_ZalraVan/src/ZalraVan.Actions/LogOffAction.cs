@@ -56,7 +56,7 @@ namespace ZalraVan.Actions
 							return;
 						}
 
-						AuthenticationManager.LogoffAsync (Settings.LogoffDelaySeconds, ApplicationStateManager.Current.RunSheetGuid);
+						AuthenticationManager.LogoffAsync (Settings.IOS.Settings.LogoffDelaySeconds, ApplicationStateManager.Current.RunSheetGuid);
 						GPSLocationManager.getInstance ().StopUpdatingLocations ();
 						Log.LogInfo (string.Format ("Stopped Updating Locations"));
 					} 
@@ -104,12 +104,12 @@ namespace ZalraVan.Actions
 
 								if (initialCount > 0) 
 								{
-									AuthenticationManager.LogoffAsync (Settings.LogoffDelaySeconds, runSheetGuid);
+									AuthenticationManager.LogoffAsync (Settings.IOS.Settings.LogoffDelaySeconds, runSheetGuid);
 									ServerUpdateQueue.ContinueQueuesAsNormal (true, runSheetGuid);
 								} 
 								else 
 								{
-									AuthenticationManager.LogoffAsync (Settings.LogoffDelaySeconds, runSheetGuid);
+									AuthenticationManager.LogoffAsync (Settings.IOS.Settings.LogoffDelaySeconds, runSheetGuid);
 								}
 
 								GPSLocationManager.getInstance ().StopUpdatingLocations ();

@@ -26,7 +26,7 @@ namespace ZalraVan.Actions
 				myAlert.Title = "Connection Test";
 
 				if (success)
-					myAlert.Message =  "Server is Available using " + networkType + "\nDevice IP is " + Settings.DeviceIP;
+					myAlert.Message =  "Server is Available using " + networkType + "\nDevice IP is " + Settings.IOS.Settings.DeviceIP;
 				else
 					myAlert.Message =  "Server is NOT Available";
 

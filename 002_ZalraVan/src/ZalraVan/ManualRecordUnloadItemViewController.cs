@@ -7,7 +7,6 @@ using UIKit;
 using Foundation;
 using CoreGraphics;
 using ZalraVan.Views.DataPickers;
-using ZalraVan.Objects;
 using ZalraVan.BusinessLayer.Managers;
 using ObjCRuntime;
 using System.CodeDom.Compiler;

@@ -15,7 +15,6 @@ using ZalraVan.Settings.IOS;
 using ZalraVan.BusinessLayer.Managers;
 
 using System.Threading.Tasks;
-using ZalraVan.Bo.Enums;
 
 namespace ZalraVan.Views
 {

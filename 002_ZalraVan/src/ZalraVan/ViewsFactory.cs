@@ -5,8 +5,8 @@ using au.com.pelreza.mobile.messagemanagement;
 using ZalraVan.Core.MT;
 using au.com.pelreza.mobile.runsheetmanagement;
 using ZalraVan.Views;
-using ZalraVan.BusinessLayer.Managers.LocationStateManagement;
-using ZalraVan.BusinessLayer.Managers.TrackingManagement;
+using static ZalraVan.BusinessLayer.Managers.LocationStateManagement;
+using Menus = ZalraVan.Views.Menus;
 
 namespace ZalraVan
 {

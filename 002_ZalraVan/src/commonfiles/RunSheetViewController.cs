@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using CoreGraphics;
 using Foundation;
 using UIKit;
-using MessageBarLib;
 using Mivoza.Runtime.Logging;
 
 using au.com.pelreza.mobile.runsheetmanagement;

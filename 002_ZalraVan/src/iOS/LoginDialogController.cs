@@ -15,7 +15,6 @@ using ZalraVan.Actions;
 using ZalraVan.Dialogs;
 using MonoTouch.Dialog;
 using Mivoza.Runtime.Logging;
-using ZalraVan.BusinessLayer.Monitors;
 
 namespace ZalraVan
 {

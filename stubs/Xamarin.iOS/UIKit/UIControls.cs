@@ -91,7 +91,8 @@ namespace UIKit
 		public UITextField(CGRect frame) : base(frame) { }
 		public UITextField(IntPtr handle) : base(handle) { }
 
-		public virtual string Text { get; set; } = "";
+		string text = "";
+		public virtual string Text { get => text; set => text = value ?? ""; } // as UIKit: never nil
 		public virtual string Placeholder { get; set; }
 		public virtual UIFont Font { get; set; }
 		public virtual UIColor TextColor { get; set; }
@@ -141,7 +142,8 @@ namespace UIKit
 		public UITextView(CGRect frame) : base(frame) { }
 		public UITextView(IntPtr handle) : base(handle) { }
 
-		public virtual string Text { get; set; } = "";
+		string text = "";
+		public virtual string Text { get => text; set => text = value ?? ""; } // as UIKit: never nil
 		public virtual UIFont Font { get; set; }
 		public virtual UIColor TextColor { get; set; }
 		public virtual UITextAlignment TextAlignment { get; set; }

@@ -327,6 +327,7 @@ namespace UIKit
 			vc.Appeared = true;
 			list.Add(vc);
 			var view = vc.View;
+			if (!vc.Appeared) return; // replaced while its view loaded (e.g. a new window root set in ViewDidLoad)
 			vc.ViewWillAppear(false);
 			foreach (var t in new[] { view }.Concat(view.Descendants()).OfType<UITableView>())
 				t.LoadIfNeeded();
@@ -337,6 +338,7 @@ namespace UIKit
 		{
 			var list = new List<UIViewController>();
 			Collect(vc, list);
+			if (!vc.Appeared) return;
 			var chain = new List<UIViewController> { vc };
 			for (var leaf = vc.VisibleChildren.LastOrDefault(); leaf != null; leaf = leaf.VisibleChildren.LastOrDefault())
 				chain.Add(leaf);

@@ -9,7 +9,7 @@ using UIKit;
 
 using Mivoza.Runtime.iOS;
 
-using ZalraVan.Utils;
+using static ZalraVan.Utils;
 using au.com.pelreza.mobile.runsheetmanagement;
 using Mivoza.Runtime.Logging;
 using ZalraVan.Views.Components;

@@ -5,7 +5,7 @@ using Foundation;
 using UIKit;
 using CoreGraphics;
 
-using ZalraVan.Utils;
+using static ZalraVan.Utils;
 
 using Mivoza.Runtime.iOS;
 
@@ -13,7 +13,6 @@ using au.com.pelreza.mobile.runsheetmanagement;
 using Mivoza.Runtime.Logging;
 
 using ZalraVan.Core.MT;
-using ZalraVan.Views.UITableDataSources;
 using ZalraVan.BusinessLayer.Managers;
 using System.Net;
 
@@ -109,7 +108,7 @@ namespace ZalraVan.Views
 					// Set action date and set location status
 					if (LocationWithDockets.Dockets.Count - dockets.Count <= 0) {
 
-						RunStatusManager.UnableToComplete (LocationWithDockets, LocationStateManagement.LOCATION_STATUS.UNABLE_TO_COMPLETE);
+						RunStatusManager.UnableToComplete (LocationWithDockets, LocationStateManagement.LOCATION_STATUS.UNABLE_TO_COMPLETE, null, null, null, null);
 
 						var alert = new UIAlertView {
 							Title = "Removing Location",

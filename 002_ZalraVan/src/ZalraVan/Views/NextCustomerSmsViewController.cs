@@ -3,7 +3,7 @@ using UIKit;
 using System.CodeDom.Compiler;
 using Foundation;
 using System.Collections.Generic;
-using ZalraVan.Settings.IOS.Settings;
+using static ZalraVan.Settings.IOS.Settings;
 using MessageUI;
 using XamDialogs;
 using System.Text;

@@ -6,7 +6,6 @@ using Foundation;
 using UIKit;
 
 using ZalraVan.BusinessLayer;
-using ZalraVan.BusinessLayer.DAO;
 using ZalraVan.BusinessLayer.Managers;
 using ZalraVan.Core.MT;
 using ZalraVan.Core.MT.Scanner;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using ZalraVan.BusinessLayer.Managers;
 using ZalraVan.Core.MT;
-using ZalraVan.DataObjectMT;
 using ZalraVan.Settings.IOS;
 using CoreGraphics;
 using CoreLocation;

@@ -428,7 +428,7 @@ namespace ZalraVan.Views
         {
             if (AdministrationMode == false)
             {
-                var viewAction = new AdministrationModeAction(button, this);
+                var viewAction = new Actions.AdministrationModeAction(button, this);
                 viewAction.action();
             }
             else

@@ -8,7 +8,6 @@ using Mivoza.Runtime.Logging;
 using System.Collections.Generic;
 using CoreGraphics;
 using Foundation;
-using ZalraVan.Core.MT.ThirdParty;
 using ZalraVan.Core.MT;
 using System.Threading.Tasks;
 using MessageBar;

@@ -72,7 +72,7 @@ namespace ZalraVan.Views
 				switch((sender as UISegmentedControl).SelectedSegment)
 				{
 
-					case (long)RejectRunViewController.SEGMENT_INDEX.REJECT:
+					case (int)RejectRunViewController.SEGMENT_INDEX.REJECT:
 
 						CodeTables pins = CodeTableManager.GetCodeTable(CodeTableManager.REASON_PINS_TABLE_NAME);
 
@@ -117,7 +117,7 @@ namespace ZalraVan.Views
 
 						break;
 
-					case (long)RejectRunViewController.SEGMENT_INDEX.CANCEL:
+					case (int)RejectRunViewController.SEGMENT_INDEX.CANCEL:
 
 						AppDelegate.RunSheetNavigationController.PopViewController(true);
 						break;

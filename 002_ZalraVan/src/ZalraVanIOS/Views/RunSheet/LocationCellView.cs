@@ -3,7 +3,6 @@ using System.Resources;
 using Foundation;
 using UIKit;
 using CoreGraphics;
-using Xamarin.UITableViewSearch;
 using au.com.pelreza.mobile.runsheetmanagement;
 using ZalraVan.Core.MT;
 using ZalraVan.BusinessLayer.Managers;

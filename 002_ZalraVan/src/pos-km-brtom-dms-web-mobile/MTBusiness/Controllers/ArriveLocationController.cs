@@ -569,7 +569,7 @@ namespace ZalraVan.Views
 		void DisplayDepartLocationViewController()
 		{
             AppDelegate.WorkFlow.MoveNext(Command.QUIT);
-            DepartLocationController departLocationController = ViewsFactory.GetDepartLocationController(LocationWithDockets, RunSheetLocations, true);
+            var departLocationController = ViewsFactory.GetDepartLocationController(LocationWithDockets, RunSheetLocations, true);
 
 			AppDelegate.RunSheetNavigationController.PushViewController(departLocationController, true);
 		}

@@ -11,7 +11,7 @@ using ZalraVan.Views;
 namespace ZalraVan{
     public class ItemTableDataSource : UITableViewSource
 	{
-        public enum TABLE_TYPE {LOAD,UNLOAD,UNLOAD_NO_SCANNING,READ_ONLY};
+        public enum TABLE_TYPE {LOAD,UNLOAD,UNLOAD_NO_SCANNING,READ_ONLY,DELIVER,HOME_LOAD_TRUCK,DOCKET,DOCKET_HOME,SHOW_LOAD,SHOW_LOAD_AND_UNLOAD};
         private int totalNoOfItems;
 		private List<Item> items;
 		private ItemTableDataSource.TABLE_TYPE type;

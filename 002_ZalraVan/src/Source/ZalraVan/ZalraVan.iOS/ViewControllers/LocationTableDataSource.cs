@@ -1,5 +1,4 @@
 using au.com.pelreza.mobile.runsheetmanagement;
-using ZalraVan.BusinessLayer.Exceptions;
 using ZalraVan.BusinessLayer.Managers;
 using ZalraVan.Core.MT;
 using ZalraVan.Views;

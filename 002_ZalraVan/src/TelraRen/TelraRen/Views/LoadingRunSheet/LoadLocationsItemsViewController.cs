@@ -17,7 +17,6 @@ using System.Resources;
 using ZalraVan.Core.MT;
 using ZalraVan.Core.MT.Scanner;
 using Mivoza.Runtime.Logging;
-using ZalraVan.Exceptions;
 using ZalraVan.BusinessLayer;
 using ZalraVan.Core.MT.BusinessLayer;
 using ZalraVan.Settings.IOS;
@@ -35,7 +34,7 @@ namespace ZalraVan.Views
 			{
 				if (value != null)
 				{
-					locationWithDockets = new List<LocationWithDockets>(value.Reverse());
+					locationWithDockets = new List<LocationWithDockets>(value.AsEnumerable().Reverse());
 					Log.LogInfo("Reversing location list in LoadLocationsItemsViewController");
 					SetLocationIndex();
 				}
@@ -80,7 +79,7 @@ namespace ZalraVan.Views
 		{
 			this.loadingLocation = loadingLocation;
 			this.runSheet = runSheet;
-			this.locationWithDockets = new List<LocationWithDockets>(locationWithDockets.Reverse());
+			this.locationWithDockets = new List<LocationWithDockets>(locationWithDockets.AsEnumerable().Reverse());
 			SetLocationIndex();
 			Log.LogInfo("Reversing location list in LoadLocationsItemsViewController constructor");
 
@@ -231,7 +230,7 @@ namespace ZalraVan.Views
 					this.RunSheet.Status = RunSheetStateManagement.GetRunSheetStatus(RunSheetStateManagement.RUN_SHEET_STATUS.Departed);
 					AppDelegate.WorkFlow.MoveNext(Command.DepartWarehouse);
 									
-					var revLocationWithDockets = new List<LocationWithDockets>(locationWithDockets.Reverse());
+					var revLocationWithDockets = new List<LocationWithDockets>(locationWithDockets.AsEnumerable().Reverse());
 					AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDepartWarehouseController(this.loadingLocation, revLocationWithDockets), true);
 				}
 			};

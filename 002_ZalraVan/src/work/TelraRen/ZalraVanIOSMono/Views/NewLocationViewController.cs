@@ -4,7 +4,6 @@ using ZalraVan.Views.DataPickers;
 using Foundation;
 using System;
 using UIKit;
-using XamarinTech.Core.TableCellFactoryPattern;
 
 using System.Collections.Generic;
 using ZalraVan.Core.MT;

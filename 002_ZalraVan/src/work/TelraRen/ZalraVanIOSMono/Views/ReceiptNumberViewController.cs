@@ -3,7 +3,6 @@ using ZalraVan.BusinessLayer.Managers;
 using au.com.pelreza.mobile.runsheetmanagement;
 using Foundation;
 using UIKit;
-using XamarinTech.Core.TableCellFactoryPattern;
 
 namespace ZalraVan.Views {
 	[Register ("ReceiptNumberViewController")]

@@ -5,7 +5,6 @@ using Foundation;
 using UIKit;
 using au.com.pelreza.mobile.runsheetmanagement;
 using au.com.pelreza.mobile.codetablemanagement;
-using XamarinTech.Core.TableCellFactoryPattern;
 using System.Collections.Generic;
 using Mivoza.Runtime.Logging;
 using Catnap;

@@ -5,7 +5,7 @@ using System.Linq;
 using ZalraVan.Core;
 using ZalraVan.Core.MT;
 using ZalraVan.BusinessLayer.Managers;
-using ZalraVan.BusinessLayer.Managers.LocationStateManagement;
+using static ZalraVan.BusinessLayer.Managers.LocationStateManagement;
 using ZalraVan.Views.DataPickers;
 using au.com.pelreza.mobile.codetablemanagement;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using ZalraVan.Core;
 using ZalraVan.Core.MT;
 using ZalraVan.BusinessLayer.Managers;
-using ZalraVan.BusinessLayer.Managers.LocationStateManagement;
+using static ZalraVan.BusinessLayer.Managers.LocationStateManagement;
 using ZalraVan.Views.DataPickers;
 using System.Linq;
 using ZalraVan.Settings.IOS;

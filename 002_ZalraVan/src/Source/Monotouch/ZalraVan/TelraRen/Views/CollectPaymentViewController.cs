@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using CoreGraphics;
 using Foundation;
 using UIKit;
-using ZalraVan.Views.Sessions;
 using au.com.pelreza.mobile.runsheetmanagement;
 using au.com.pelreza.mobile.codetablemanagement;
 using Catnap;

@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using ObveTra.Sdk.iOS;
+using UIKit;
+using Xunit;
+using ZalraVan.BusinessLayer.Managers;
+
+namespace ZalraVan.Tests
+{
+	// Issue 7: the program starts as the host starts it.
+	public class AppTests
+	{
+		[Fact]
+		public void StartedAgainstTheServerItShowsTheLogOnScreen()
+		{
+			var server = App.Start();
+
+			var login = Assert.IsType<ZalraVanNavigationController>(App.StartRoot);
+			Assert.IsType<LoginDialogController>(App.OnMain(() => login.TopViewController));
+			Assert.NotNull(AppDelegate.WorkFlow);
+			Assert.Equal(ConnStates.Connected, (ConnStates)DTDevices.SharedDevice.Connstate);
+			var app = (AppDelegate)UIApplication.SharedApplication.Delegate;
+			Assert.True(File.Exists(app.ZalraVanDatabasePath) && File.Exists(app.MivozaDatabasePath));
+			// The device pings the server once the network is found.
+			ServiceTests.WaitFor(server, () => server.Pings.ContainsKey("ZV-DEVICE-01"));
+		}
+
+		[Fact]
+		public void WithoutSettingsOrDefaultsItShowsNoSuchSettingsController()
+		{
+			var output = Path.Combine(Path.GetTempPath(), "zalravan-app-" + Guid.NewGuid().ToString("N"));
+			var home = Path.Combine(output, "home");
+			var bin = Path.Combine(output, "bin");
+			foreach (var file in Directory.EnumerateFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories).Where(f => !f.Contains("Settings.bundle")))
+			{
+				var to = Path.Combine(bin, Path.GetRelativePath(AppContext.BaseDirectory, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(file, to);
+			}
+			Directory.CreateDirectory(home);
+
+			var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + Path.Combine(bin, "ZalraVan.dll") + "\"")
+			{
+				RedirectStandardOutput = true,
+				UseShellExecute = false,
+				WorkingDirectory = home
+			};
+			start.Environment["HOME"] = home;
+			using (var program = Process.Start(start))
+			{
+				try
+				{
+					var line = program.StandardOutput.ReadLine();
+					while (line != null && !line.StartsWith("screen: "))
+						line = program.StandardOutput.ReadLine();
+					Assert.Equal("screen: root NoSuchSettingsController \"Settings Required\"", line);
+				}
+				finally
+				{
+					program.Kill(true);
+					program.WaitForExit();
+					Directory.Delete(output, true);
+				}
+			}
+		}
+	}
+}
