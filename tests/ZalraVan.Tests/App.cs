@@ -3,7 +3,11 @@ using System.Linq;
 using System.Threading;
 using Foundation;
 using UIKit;
+using Mivoza.Runtime.QueueManagement;
 using Xunit;
+using ZalraVan.BusinessLayer.Managers;
+using ZalraVan.BusinessLayer.Managers.IOS;
+using ZalraVan.Core.MT;
 using ZalraVan.Server;
 using AppSettings = ZalraVan.Settings.IOS.Settings;
 
@@ -15,6 +19,7 @@ namespace ZalraVan.Tests
 	{
 		static readonly object gate = new object();
 		static BackEnd server;
+		static object[] shownBefore = new object[0];
 
 		// The window's root as the start left it (later tests may move the app on).
 		public static UIViewController StartRoot { get; private set; }
@@ -97,11 +102,57 @@ namespace ZalraVan.Tests
 			return (T)Visible;
 		}
 
-		// Waits for an alert with this title on screen.
+		// Waits for an alert with this title on screen (shown since the last Fresh).
 		public static UIAlertView Alert(string title, int seconds = 20)
 		{
-			WaitFor(() => UIAlertView.Visible.Any(a => a.Title == title), seconds);
-			return UIAlertView.Visible.Last(a => a.Title == title);
+			WaitFor(() => UIAlertView.Visible.Any(a => a.Title == title && !shownBefore.Contains(a)), seconds);
+			return UIAlertView.Visible.Last(a => a.Title == title && !shownBefore.Contains(a));
+		}
+
+		// The state of a fresh install for the next job: a new server stand-in, empty databases and queues, nobody logged on,
+		// the log-on screen shown. What earlier tests left on screen is ignored.
+		public static BackEnd Fresh()
+		{
+			Start();
+			BackEnd backEnd = null;
+			OnMain(() =>
+			{
+				shownBefore = UIAlertView.Visible.Cast<object>().Concat(UIActionSheet.Visible).ToArray();
+				GPSLocationManager.getInstance().StopUpdatingLocations();
+				RunStatusManager.ClearDepartTimers();
+				backEnd = TestServer.Start();
+				new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", true);
+				ServerUpdateQueue.RecoverTasks();
+				new ZalraVan.DataLayer.DatabaseHelper("ZalraVanMobile", true);
+				AuthenticationManager.CreateAdminUser();
+				AuthenticationManager.Current = null;
+				AppDelegate.WorkFlow = new WorkFlow();
+				AppDelegate.LoginNavigationController = new UINavigationController(ViewsFactory.GetLoginViewController());
+				AppDelegate.window.RootViewController = AppDelegate.LoginNavigationController;
+			});
+			Showing<LoginDialogController>();
+			return backEnd;
+		}
+
+		// The driver logs on through the log-on screen; waits for the tab bar.
+		public static void LogOn(string driver = "driver1", string password = "pass1", string vehicle = "VAN-1")
+		{
+			var login = Showing<LoginDialogController>();
+			OnMain(() =>
+			{
+				Outlet<UITextField>(login, "UsernameTF").TypeText(driver);
+				Outlet<UITextField>(login, "PasswordTF").TypeText(password);
+				Outlet<UITextField>(login, "VehicleTF").TypeText(vehicle);
+				login.NavigationItem.RightBarButtonItem.Tap();
+			});
+			WaitFor(() => AppDelegate.window.RootViewController is ZalraVanTabBarController, 30);
+		}
+
+		// A view the user sees on a screen (an outlet of the controller).
+		public static T Outlet<T>(object owner, string name)
+		{
+			var property = owner.GetType().GetProperty(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+			return (T)property.GetValue(owner);
 		}
 
 		// The user's tap on the alert's button with this title.
