@@ -168,5 +168,121 @@ namespace ZalraVan.Tests
 		{
 			OnMain(item.Tap);
 		}
+
+		// The host hands the app a push as APNs delivers it: aps (alert body and action button) with the subject and the app's keys
+		// (key, value, key, value ...).
+		public static void Push(string subject, string body, string action, params string[] keysAndValues)
+		{
+			var alert = new NSMutableDictionary();
+			alert.SetValueForKey(new NSString(body), new NSString("body"));
+			alert.SetValueForKey(new NSString(action), new NSString("action-loc-key"));
+			var aps = new NSMutableDictionary();
+			aps.SetValueForKey(alert, new NSString("alert"));
+			var payload = new NSMutableDictionary();
+			payload.SetValueForKey(aps, new NSString("aps"));
+			payload.SetValueForKey(new NSString(subject), new NSString("Subject"));
+			for (int i = 0; i < keysAndValues.Length; i += 2)
+				payload.SetValueForKey(new NSString(keysAndValues[i + 1]), new NSString(keysAndValues[i]));
+			((AppDelegate)UIApplication.SharedApplication.Delegate).ReceivedRemoteNotification(UIApplication.SharedApplication, payload);
+		}
+
+		// The user opens the slide menu of the screen shown and taps the row with this title.
+		public static void Menu(string row)
+		{
+			OnMain(() =>
+			{
+				var slide = Visible.ParentViewController as SlideMenuController;
+				Assert.True(slide != null, "no slide menu on " + Visible);
+				slide.ToggleMenuAnimated();
+				var table = ((UITableViewController)slide.GetMenuViewController()).TableView;
+				var index = Enumerable.Range(0, (int)table.Source.RowsInSection(table, 0)).Select(i => NSIndexPath.FromRowSection(i, 0))
+					.FirstOrDefault(i => table.Source.GetCell(table, i).TextLabel.Text == row);
+				Assert.True(index != null, "no menu row " + row);
+				table.Source.RowSelected(table, index);
+			});
+		}
+
+		// The user's tap on this button of the action sheet on screen.
+		public static void TapSheet(string button)
+		{
+			WaitFor(() => UIActionSheet.Visible.Any(s => !shownBefore.Contains(s)));
+			OnMain(() =>
+			{
+				var sheet = UIActionSheet.Visible.Last(s => !shownBefore.Contains(s));
+				var index = Enumerable.Range(0, 20).FirstOrDefault(i => sheet.ButtonTitle(i) == button, -1);
+				Assert.True(index >= 0, "no button " + button + " on sheet " + sheet.Title);
+				sheet.DismissWithClickedButtonIndex(index, true);
+			});
+		}
+
+		// The user's tap on a row of a table.
+		public static void TapRow(UITableView table, int row, int section = 0)
+		{
+			OnMain(() => table.Source.RowSelected(table, NSIndexPath.FromRowSection(row, section)));
+		}
+
+		// The first view of type T in the view's tree (the view itself included).
+		public static T Find<T>(UIView view) where T : UIView
+		{
+			return view as T ?? view.Subviews.Select(Find<T>).FirstOrDefault(v => v != null);
+		}
+
+		// On the signature screen shown: the name typed, a stroke signed on the pad, Done tapped.
+		public static void Sign(string name)
+		{
+			var signature = Showing<ZalraVan.Views.SignatureViewController>();
+			OnMain(() =>
+			{
+				Outlet<UITextField>(signature, "NameTF").TypeText(name);
+				Find<Xamarin.Controls.SignaturePadView>(signature.View).Sign(new CoreGraphics.CGPoint(10, 10), new CoreGraphics.CGPoint(60, 40));
+				signature.Done.Tap();
+			});
+		}
+
+		// Logged on, Run tab shown: "Download Run" from the Run menu, the dispatch asked for and the run acknowledged. Leaves the Run
+		// tab listing the run's locations (seed: run 1001 with S1, S2, C1), workflow AWAITING_RUN, the dispatch acknowledged.
+		public static RunSheetViewController DownloadRun()
+		{
+			var runs = Showing<RunSheetViewController>();
+			Menu("Download Run");
+			TapAlert("Download Run", "Yes");
+			TapAlert("Run Downloaded", "Acknowledge Run");
+			WaitFor(() => runs.Locations.Count > 0);
+			return runs;
+		}
+
+		// Run downloaded, Run tab shown: Load tapped and every docket loaded (LOAD, Loaded) on the docket loading screen, then
+		// "Loading Completed" answered Continue. Leaves the depart-warehouse screen shown, workflow DEPARTED, the run Started
+		// (sent to the server with its dockets), every delivery item picked up.
+		public static ZalraVan.Views.DepartWarehouseViewController LoadAtWarehouse()
+		{
+			var runs = Showing<RunSheetViewController>();
+			Tap(OnMain(() => runs.NavigationItem.RightBarButtonItem));
+			var load = Showing<ZalraVan.Views.LoadDocketsViewController>();
+			var table = OnMain(() => Find<UITableView>(load.View));
+			while (OnMain(() => ((DocketLoadingTableDataSource)table.Source).Dockets.Count) > 0)
+			{
+				var number = OnMain(() => ((DocketLoadingTableDataSource)table.Source).Dockets[0].DocketNumber);
+				TapRow(table, 0);
+				TapSheet("LOAD");
+				TapAlert("Load Docket " + number, "Loaded");
+			}
+			TapAlert("Loading Completed", "Continue");
+			return Showing<ZalraVan.Views.DepartWarehouseViewController>();
+		}
+
+		// On the depart-warehouse screen: signed for the load, then Next and Depart on the delivery window list (or Depart when the
+		// run has no home deliveries). Leaves the Run tab shown, workflow DEPARTED, the run DepartedWarehouse (queued for the server).
+		public static RunSheetViewController DepartWarehouse(string name = "Wendy Warehouse")
+		{
+			var depart = Showing<ZalraVan.Views.DepartWarehouseViewController>();
+			OnMain(() => Outlet<UIButton>(depart, "SignatureBTN").SendActionForControlEvents(UIControlEvent.TouchUpInside));
+			Sign(name);
+			Showing<ZalraVan.Views.DepartWarehouseViewController>();
+			Tap(OnMain(() => depart.NavigationItem.RightBarButtonItem));
+			if (OnMain(() => Visible is ZalraVan.Views.DeliveryWindowListViewController))
+				Tap(OnMain(() => Visible.NavigationItem.RightBarButtonItem));
+			return Showing<RunSheetViewController>();
+		}
 	}
 }

@@ -91,6 +91,7 @@ namespace ZalraVan
 				runSheet = value;
 				InvokeOnMainThread(() => {
 					UpdateLocations ();
+					RunSheetManager.CreateSchedule (locations, DateTime.Now);
 					SetActionButton();
 				});
 			}
@@ -598,6 +599,8 @@ namespace ZalraVan
 			
 			NavigationItem.RightBarButtonItem = load;
 			NavigationItem.HidesBackButton = true;
+			longpress = new UILongPressGestureRecognizer (HandleLongPress);
+			LocationTableView.AddGestureRecognizer (longpress);
 		}
 
 		//Called when the action button is clicked to reload the screen

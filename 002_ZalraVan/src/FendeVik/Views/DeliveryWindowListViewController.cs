@@ -39,8 +39,8 @@ namespace ZalraVan.Views
 					DocketManager.UpdateDocketsDeliveryTimes (location.Dockets, location.WindowStart, location.WindowEnd);
 
 				RunStatusManager.DepartLocation (Warehouse);
-				RunSheetManager.UpdateRunSheetStatus (AppDelegate.runSheetViewController.RunSheet, RunSheetStateManagement.RUN_SHEET_STATUS.COMPLETED);
-				AppDelegate.WorkFlow.MoveNext (Command.ALL_LOCATIONS_VISITED);
+				RunSheetManager.UpdateRunSheetStatus (AppDelegate.runSheetViewController.RunSheet, RunSheetStateManagement.RUN_SHEET_STATUS.DEPARTED_WAREHOUSE);
+				AppDelegate.WorkFlow.MoveNext (Command.DepartWarehouse);
 				AppDelegate.RunSheetNavigationController.PopToRootViewController (true);
 			});
 			NavigationItem.RightBarButtonItem = depart;

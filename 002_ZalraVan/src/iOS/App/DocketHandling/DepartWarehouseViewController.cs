@@ -248,8 +248,8 @@ namespace ZalraVan.Views
                         AppDelegate.RunSheetNavigationController.PushViewController (deliveryWindowListViewController, true);
                     } else {
                         RunStatusManager.DepartLocation(Warehouse);
-                        RunSheetManager.UpdateRunSheetStatus(AppDelegate.runSheetViewController.RunSheet, RunSheetStateManagement.RUN_SHEET_STATUS.COMPLETED);
-                        AppDelegate.WorkFlow.MoveNext(ZalraVan.Core.MT.Command.ALL_LOCATIONS_VISITED);
+                        RunSheetManager.UpdateRunSheetStatus(AppDelegate.runSheetViewController.RunSheet, RunSheetStateManagement.RUN_SHEET_STATUS.DEPARTED_WAREHOUSE);
+                        AppDelegate.WorkFlow.MoveNext(ZalraVan.Core.MT.Command.DepartWarehouse);
                         AppDelegate.RunSheetNavigationController.PopToRootViewController (true);
                     }
                 }              

@@ -285,7 +285,7 @@ namespace ZalraVan.BusinessLayer.Managers
         /// Work out the delivery windows for each location and add as ScheduledEvent objects into calendar
         /// </summary>
         /// <param name="locationList"></param>
-        private void CreateSchedule(List<LocationWithDockets> locationList, DateTime StartOfDay)
+        public static void CreateSchedule(List<LocationWithDockets> locationList, DateTime StartOfDay)
         {
             ScheduleManager.CLearSchedule();
             for (int i = 0; i < locationList.Count; i++)

@@ -41,7 +41,7 @@ namespace ZalraVan.Views.Menus
 			case 0:
 				if (controller.RunSheet != null) {
 					if (AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.OFFERED ||
-						AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.DOWNLOADED ||
+						AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN ||
 						AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.ARRIVED) {
 						cell.TextLabel.Text = "Reject Run";
 						cell.ImageView.Image = UIImage.FromBundle ("Attention-icon.png");
@@ -99,7 +99,7 @@ namespace ZalraVan.Views.Menus
 				case 0:
 					if (controller.RunSheet != null) {
 						if (AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.OFFERED ||
-							AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.DOWNLOADED ||
+							AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN ||
 							AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.ARRIVED) {
 							if (HasStartedLoading ()) {
 								var outOfAreaWarning = new UIAlertView () {

@@ -129,6 +129,7 @@ namespace ZalraVan.Views
 				}
 				
 			};
+			ReasonSelector.Model = DataModel;
 		}
 
 		public override void ViewWillAppear (bool animated)
@@ -151,9 +152,12 @@ namespace ZalraVan.Views
 
 		private void UnableToComplete(string reasonUID, string reasonPin)
 		{
-			AppDelegate.RunSheetNavigationController.PopToRootViewController (true);
+			this.Docket.ReasonUID = reasonUID;
+			this.Docket.ReasonPIN = reasonPin;
+			DocketManager.SaveDocket (this.Docket);
 			if (this.CompleteAction != null)
 				this.CompleteAction ();
+			AppDelegate.RunSheetNavigationController.PopToRootViewController (true);
 		}
 	}
 }

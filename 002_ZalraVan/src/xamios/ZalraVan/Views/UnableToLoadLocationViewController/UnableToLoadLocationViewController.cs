@@ -166,6 +166,7 @@ namespace ZalraVan.Views
 							break;
 					}
 				};
+			this.ReasonSelector.Model = this.DataModel;
 		}
 	
 		public override void ViewWillAppear(bool animated)
