@@ -1,8 +1,11 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Foundation;
 using UIKit;
+using Microsoft.Data.Sqlite;
 using Mivoza.Runtime.QueueManagement;
 using Xunit;
 using ZalraVan.BusinessLayer.Managers;
@@ -40,6 +43,8 @@ namespace ZalraVan.Tests
 				WaitUntil(() => !NSThread.Current.IsMainThread, 30);
 				WaitFor(() => UIApplication.SharedApplication.KeyWindow?.RootViewController != null, 30);
 				StartRoot = OnMain(() => UIApplication.SharedApplication.KeyWindow.RootViewController);
+				// The start's background work (queue recovery, then the first ping) is done before a test goes on.
+				WaitUntil(() => { lock (server.Gate) return server.Pings.Count > 0; }, 30);
 				return server;
 			}
 		}
@@ -137,6 +142,13 @@ namespace ZalraVan.Tests
 		// The driver logs on through the log-on screen; waits for the tab bar.
 		public static void LogOn(string driver = "driver1", string password = "pass1", string vehicle = "VAN-1")
 		{
+			EnterLogOn(driver, password, vehicle);
+			WaitFor(() => AppDelegate.window.RootViewController is ZalraVanTabBarController, 30);
+		}
+
+		// The driver types name, password and vehicle into the log-on screen and taps Log On.
+		public static void EnterLogOn(string driver, string password, string vehicle)
+		{
 			var login = Showing<LoginDialogController>();
 			OnMain(() =>
 			{
@@ -145,7 +157,6 @@ namespace ZalraVan.Tests
 				Outlet<UITextField>(login, "VehicleTF").TypeText(vehicle);
 				login.NavigationItem.RightBarButtonItem.Tap();
 			});
-			WaitFor(() => AppDelegate.window.RootViewController is ZalraVanTabBarController, 30);
 		}
 
 		// A view the user sees on a screen (an outlet of the controller).
@@ -167,6 +178,104 @@ namespace ZalraVan.Tests
 		public static void Tap(UIBarButtonItem item)
 		{
 			OnMain(item.Tap);
+		}
+
+		// The user's tap on a button of the screen (an outlet of the controller).
+		public static void Press(object controller, string button)
+		{
+			OnMain(() => Outlet<UIButton>(controller, button).SendActionForControlEvents(UIControlEvent.TouchUpInside));
+		}
+
+		// The user's tap on a row of a table.
+		public static void SelectRow(UITableView table, int row, int section = 0)
+		{
+			OnMain(() => table.Source.RowSelected(table, NSIndexPath.FromRowSection(row, section)));
+		}
+
+		// The host hands the app a push as APNs delivers it: aps (alert body and action button) with the subject and the app's keys
+		// (key, value, key, value ...).
+		public static void Push(string subject, string body, string action, params string[] keysAndValues)
+		{
+			var alert = new NSMutableDictionary();
+			alert.SetValueForKey(new NSString(body), new NSString("body"));
+			alert.SetValueForKey(new NSString(action), new NSString("action-loc-key"));
+			var aps = new NSMutableDictionary();
+			aps.SetValueForKey(alert, new NSString("alert"));
+			var payload = new NSMutableDictionary();
+			payload.SetValueForKey(aps, new NSString("aps"));
+			payload.SetValueForKey(new NSString(subject), new NSString("Subject"));
+			for (int i = 0; i < keysAndValues.Length; i += 2)
+				payload.SetValueForKey(new NSString(keysAndValues[i + 1]), new NSString(keysAndValues[i]));
+			((AppDelegate)UIApplication.SharedApplication.Delegate).ReceivedRemoteNotification(UIApplication.SharedApplication, payload);
+		}
+
+		// The program started again, as a new process on the state this one has left (its home folder): the first screen it shows.
+		public static string StartAgain()
+		{
+			var home = TestHome.Path + "-again-" + Guid.NewGuid().ToString("N");
+			var app = (AppDelegate)UIApplication.SharedApplication.Delegate;
+			var databases = new[] { app.ZalraVanDatabasePath, app.MivozaDatabasePath };
+			foreach (var file in Directory.EnumerateFiles(TestHome.Path, "*", SearchOption.AllDirectories).Where(f => !databases.Any(f.StartsWith)).Concat(databases))
+			{
+				var to = Path.Combine(home, Path.GetRelativePath(TestHome.Path, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				if (databases.Contains(file))
+					using (var from = new SqliteConnection("Data Source=" + file + ";Pooling=False"))
+					using (var copy = new SqliteConnection("Data Source=" + to + ";Pooling=False"))
+					{
+						from.Open();
+						from.BackupDatabase(copy);
+					}
+				else
+					File.Copy(file, to);
+			}
+			var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "ZalraVan.dll") + "\"")
+			{
+				RedirectStandardOutput = true,
+				UseShellExecute = false,
+				WorkingDirectory = home
+			};
+			start.Environment["HOME"] = home;
+			using (var program = Process.Start(start))
+			{
+				try
+				{
+					var line = program.StandardOutput.ReadLine();
+					while (line != null && !line.StartsWith("screen: root "))
+						line = program.StandardOutput.ReadLine();
+					return line;
+				}
+				finally
+				{
+					program.Kill(true);
+					program.WaitForExit();
+					Directory.Delete(home, true);
+				}
+			}
+		}
+
+		// The driver downloads the run dispatched to the device from the Run menu and acknowledges it.
+		public static void DownloadRun()
+		{
+			Menu("Download Run");
+			TapAlert("Download Run", "Yes");
+			TapAlert("Run Downloaded", "Acknowledge Run");
+		}
+
+		// The user opens the slide menu of the screen shown and taps the row with this title.
+		public static void Menu(string row)
+		{
+			OnMain(() =>
+			{
+				var slide = Visible.ParentViewController as SlideMenuController;
+				Assert.True(slide != null, "no slide menu on " + Visible);
+				slide.ToggleMenuAnimated();
+				var table = ((UITableViewController)slide.GetMenuViewController()).TableView;
+				var index = Enumerable.Range(0, (int)table.Source.RowsInSection(table, 0)).Select(i => NSIndexPath.FromRowSection(i, 0))
+					.FirstOrDefault(i => table.Source.GetCell(table, i).TextLabel.Text == row);
+				Assert.True(index != null, "no menu row " + row);
+				table.Source.RowSelected(table, index);
+			});
 		}
 	}
 }

@@ -82,9 +82,14 @@ namespace UIKit
 
 		public bool CanOpenUrl(NSUrl url) => true;
 
-		public void RegisterForRemoteNotifications() { }
-		public void RegisterForRemoteNotificationTypes(UIRemoteNotificationType types) { }
-		public void RegisterUserNotificationSettings(UIUserNotificationSettings notificationSettings) { }
+		// Set once the app has asked APNs for a token; the token comes from a test's or run's RegisteredForRemoteNotifications.
+		public bool IsRegisteredForRemoteNotifications { get; private set; }
+		public void RegisterForRemoteNotifications() => IsRegisteredForRemoteNotifications = true;
+		public void RegisterForRemoteNotificationTypes(UIRemoteNotificationType types) => IsRegisteredForRemoteNotifications = true;
+
+		// iOS answers on the main loop with the settings asked for.
+		public void RegisterUserNotificationSettings(UIUserNotificationSettings notificationSettings) =>
+			MainLoop.Post(() => (Delegate as UIApplicationDelegate)?.DidRegisterUserNotificationSettings(this, notificationSettings));
 
 		public void ScheduleLocalNotification(UILocalNotification notification)
 		{

@@ -6,7 +6,7 @@ using au.com.pelreza.mobile.geolocationmanagement;
 
 namespace ZalraVan.BusinessLayer.Managers.IOS
 {
-    // Reports the device position of the logged on driver: one position per UpdatePeriod seconds,
+    // Reports the device position of the logged on driver: one position per UpdatePeriod seconds of the positions' own time,
     // batched by WebPositionsManager.
     public class GPSLocationManager
     {
@@ -55,6 +55,7 @@ namespace ZalraVan.BusinessLayer.Managers.IOS
                 DesiredAccuracy = ZalraVan.Settings.IOS.Settings.GPSAccuracy,
                 DistanceFilter = onCharge ? ZalraVan.Settings.IOS.Settings.GPSDistanceFilter : ZalraVan.Settings.IOS.Settings.GPSDistanceOffChargeFilter
             };
+            lastReported = DateTime.MinValue;
             locationManager.LocationsUpdated += HandleLocationsUpdated;
             locationManager.StartUpdatingLocation();
             Log.LogInfo("GPSLocationManager:: Started updating locations every " + UpdatePeriod + " seconds.");
@@ -74,10 +75,10 @@ namespace ZalraVan.BusinessLayer.Managers.IOS
             var auth = AuthenticationManager.Current;
             if (auth == null || !auth.IsAuthenticated || e.Locations.Length == 0)
                 return;
-            if (DateTime.Now.Subtract(lastReported).TotalSeconds < UpdatePeriod)
-                return;
-            lastReported = DateTime.Now;
             var location = e.Locations[e.Locations.Length - 1];
+            if (((DateTime)location.Timestamp).Subtract(lastReported).TotalSeconds < UpdatePeriod)
+                return;
+            lastReported = (DateTime)location.Timestamp;
             var position = new MobileWebPosition
             {
                 latitude = location.Coordinate.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture),

@@ -25,7 +25,7 @@ namespace ZalraVan.Settings.IOS
         private const string GPSBatchSizeKey = "batch";
         private static readonly int GPSBatchSizeDefault = 5;
 
-        private const string DepartUpdateDelayKey = "update";
+        private const string DepartUpdateDelayKey = "DepartUpdateDelay";
         private static readonly int DepartUpdateDelayDefault = 5;
 
         private const string UseNewServicesKey              = "UseNewServices";
