@@ -174,7 +174,8 @@ namespace ZalraVan.Server
 			return (docketUIDs ?? new string[0]).Select(Find).Where(d => d != null).Select(Send).ToArray();
 		}
 
-		// Replaces the docket with the same DocketUID in its run, or adds it to the run named by its RunNumber.
+		// Replaces the docket with the same DocketUID in its run, or adds it to the run named by its RunNumber; drop zones given
+		// here stay on the items the app has not had them for yet.
 		public bool UpdateDocket(Docket docket, DateTime date)
 		{
 			RunSheet run = RunOf(docket.DocketUID) ?? RunByNumber(docket.RunNumber);
@@ -184,7 +185,10 @@ namespace ZalraVan.Server
 			if (index < 0)
 				run.Dockets.Add(docket);
 			else
+			{
+				docket.Items?.ForEach(i => i.Zone ??= run.Dockets[index].Items?.Find(o => o.Barcode == i.Barcode)?.Zone);
 				run.Dockets[index] = docket;
+			}
 			run.LastModified = date;
 			return true;
 		}

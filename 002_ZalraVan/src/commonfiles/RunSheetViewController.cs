@@ -837,7 +837,7 @@ namespace ZalraVan
 				Docket docket = DocketManager.FindByGUID(docketGUID);
 				await Utils.ShowAlert("Acknowledge Unallocate of Docket", "Please acknowledge the request to unallocate the  Docket " + docket.DocketNumber + " from the Run", "Unallocate Docket");
 				
-				RunSheet.Dockets.Remove(docket);			
+				RunSheet.Dockets.RemoveAll(d => d.DocketUID == docket.DocketUID);
 				RunSheetManager.Update(RunSheet);
 				DocketManager.DeleteDocket(docket);
 				UpdateLocations();
