@@ -9,6 +9,7 @@ using ZalraVan.BusinessLayer.Managers;
 using ZalraVan.BusinessLayer.Managers.IOS;
 using ZalraVan.Core.MT;
 using ZalraVan.Server;
+using au.com.pelreza.mobile.runsheetmanagement;
 using AppSettings = ZalraVan.Settings.IOS.Settings;
 
 namespace ZalraVan.Tests
@@ -283,6 +284,172 @@ namespace ZalraVan.Tests
 			if (OnMain(() => Visible is ZalraVan.Views.DeliveryWindowListViewController))
 				Tap(OnMain(() => Visible.NavigationItem.RightBarButtonItem));
 			return Showing<RunSheetViewController>();
+		}
+
+		// From a fresh install's log-on screen: logged on, run 1001 downloaded, loaded and the warehouse departed. Leaves the Run
+		// tab listing S1, S2, C1 with "Next>>", workflow DEPARTED, the run DepartedWarehouse (its update to the server pending
+		// DepartUpdateDelay seconds).
+		public static RunSheetViewController StartRun()
+		{
+			LogOn();
+			DownloadRun();
+			LoadAtWarehouse();
+			return DepartWarehouse();
+		}
+
+		// The docket as the server stand-in holds it now (the last UpdateDocket/AddDocket it received).
+		public static Docket OnServer(BackEnd server, string docketUID)
+		{
+			lock (server.Gate)
+				return server.Runs.SelectMany(r => r.Dockets).Single(d => d.DocketUID == docketUID);
+		}
+
+		// The user's choice of a segment of a segmented control (an outlet of the screen).
+		public static void Segment(UIViewController screen, string outlet, int segment)
+		{
+			OnMain(() =>
+			{
+				var buttons = Outlet<UISegmentedControl>(screen, outlet);
+				buttons.SelectedSegment = segment;
+				buttons.SendActionForControlEvents(UIControlEvent.ValueChanged);
+			});
+		}
+
+		// The user's tap on a button of a screen (an outlet, or a button made in code held in a property).
+		public static void Press(UIViewController screen, string button)
+		{
+			OnMain(() => Outlet<UIButton>(screen, button).SendActionForControlEvents(UIControlEvent.TouchUpInside));
+		}
+
+		// A photo for the camera stand-in to hand over when the user next takes one: a tiny JPEG-like byte run, unique per call.
+		public static byte[] Photo()
+		{
+			var photo = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 }.Concat(Guid.NewGuid().ToByteArray()).ToArray();
+			Plugin.Media.CrossMedia.QueuePhoto(photo);
+			return photo;
+		}
+
+		// The run departed from the warehouse: the site's details opened as the user would, from the Run tab (its row, "Start"
+		// on the row's sheet), or kept when they are on screen (the SMS screen over them closed with Back). Leaves the details of
+		// the site shown, nothing recorded.
+		public static ZalraVan.Views.LocationDetailsViewController Details(string site)
+		{
+			if (OnMain(() => Visible is ZalraVan.Views.NextCustomerSmsViewController))
+				OnMain(() => AppDelegate.RunSheetNavigationController.PopViewController(true));
+			if (OnMain(() => (Visible as ZalraVan.Views.LocationDetailsViewController)?.Location.SiteCode == site))
+				return (ZalraVan.Views.LocationDetailsViewController)Visible;
+			var runs = Showing<RunSheetViewController>();
+			TapRow(Outlet<UITableView>(runs, "LocationTableView"), OnMain(() => runs.Locations.FindIndex(l => l.Location.SiteCode == site)));
+			TapSheet("Start");
+			return Showing<ZalraVan.Views.LocationDetailsViewController>();
+		}
+
+		// The site's details, then Arrive. Leaves the arrived screen of the site, the location Arrived (its dockets queued for the
+		// server, UpdateDocket), workflow ARRIVED_STORE_WAITING_TO_UNLOAD, the current location the site.
+		public static ZalraVan.Views.ArriveLocationWithDocketsViewController Arrive(string site)
+		{
+			var details = Details(site);
+			Tap(OnMain(() => details.NavigationItem.RightBarButtonItem));
+			return Showing<ZalraVan.Views.ArriveLocationWithDocketsViewController>();
+		}
+
+		// Arrived at the site, Unload tapped and every item unloaded: scanned at a store, the row's Unload at a home (scanning is off
+		// there); "Delivery completed" answered Next. Leaves the items Delivered, at a store the "Proof of Delivery Required" alert
+		// shown, at a home the payment screen.
+		public static void UnloadAll(string site)
+		{
+			Tap(OnMain(() => Arrive(site).NavigationItem.RightBarButtonItem));
+			var unload = Showing<ZalraVan.Views.ArriveLocationController>();
+			var table = Outlet<UITableView>(unload, "ItemsTable");
+			var home = OnMain(() => unload.LocationWithDockets.Location.IsHome());
+			foreach (var barcode in OnMain(() => unload.LocationWithDockets.DeliveryItems.Select(i => i.Barcode).ToList()))
+			{
+				if (!home)
+				{
+					ObveTra.Sdk.iOS.DTDevices.SharedDevice.Scan(barcode, 0);
+					continue;
+				}
+				TapRow(table, OnMain(() => ((ItemTableDataSource)table.Source).Items.FindIndex(i => i.Barcode == barcode)));
+				TapSheet("Unload");
+			}
+			TapAlert("Delivery completed", "Next");
+		}
+
+		// On the payment screen: Add Payment, Cash for the total to collect, Collect; the receipt number typed; Done. Leaves the
+		// payment on the dockets (sent with their next UpdateDocket) and the "Proof of Delivery Required" alert shown.
+		public static void PayCash(string receipt)
+		{
+			var confirm = Showing<ZalraVan.Views.ConfirmPaymentViewController>();
+			Press(confirm, "AddPaymentButton");
+			var collect = Showing<ZalraVan.Views.CollectPaymentViewController>();
+			OnMain(() =>
+			{
+				Outlet<UIPickerView>(collect, "PaymentTypeSelector").Select(0, 0, true);
+				Outlet<UITextField>(collect, "AmountTF").TypeText(collect.Dockets.Sum(d => d.ToCollectAsFloat()).ToString("0.00"));
+			});
+			Segment(collect, "CollectCancelBTNS", 0);
+			Showing<ZalraVan.Views.ConfirmPaymentViewController>();
+			OnMain(() => Outlet<UITextField>(confirm, "ReceiptNumberTF").TypeText(receipt));
+			Tap(OnMain(() => confirm.NavigationItem.RightBarButtonItem));
+		}
+
+		// "Proof of Delivery Required" answered Ok; the receiver's name typed, a signature signed, a photo taken; Done. Leaves the
+		// PODs on the delivered dockets (name, signature, photo), then at a store the depart screen, at a home with nothing to pick
+		// up the location departed (what follows Depart shown). Returns the photo.
+		public static byte[] ProofOfDelivery(string receiver)
+		{
+			TapAlert("Proof of Delivery Required", "Ok");
+			var pod = Showing<ZalraVan.Views.ProofOfDeliveryViewController>();
+			OnMain(() =>
+			{
+				Outlet<UITextField>(pod, "NameTF").TypeText(receiver);
+				Find<Xamarin.Controls.SignaturePadView>(pod.View).Sign(new CoreGraphics.CGPoint(10, 10), new CoreGraphics.CGPoint(60, 40));
+			});
+			var photo = Photo();
+			Press(pod, "TakePhotoBTN");
+			WaitFor(() => pod.Photos.Count == 1);
+			Tap(pod.Done);
+			return photo;
+		}
+
+		// Run tab (or the site's details) shown: every item at the site delivered with its proof (and, at a home, paid in cash with
+		// this receipt number). Leaves at a store the depart screen ("Location Complete" answered No), at a home the location
+		// departed (what follows Depart shown).
+		public static void Deliver(string site, string receiver = "Sam Store", string receipt = "R-1001")
+		{
+			UnloadAll(site);
+			var home = OnMain(() => Visible is ZalraVan.Views.ConfirmPaymentViewController);
+			if (home)
+				PayCash(receipt);
+			ProofOfDelivery(receiver);
+			if (!home)
+				TapAlert("Location Complete", "No");
+		}
+
+		// Run tab (or the site's details) shown: arrived, Load tapped, every scheduled item scanned, Done; on the depart screen
+		// the collection signed for. Leaves the depart screen, the items PickedUp, the signature ready to go with Depart.
+		public static ZalraVan.Views.DepartLocationController PickUp(string site, string receiver = "Sam Store")
+		{
+			Tap(OnMain(() => Arrive(site).NavigationItem.RightBarButtonItem));
+			var pickups = Showing<ZalraVan.Views.PickupItemsViewController>();
+			foreach (var barcode in OnMain(() => pickups.Location.PickupItems.Select(i => i.Barcode).ToList()))
+				ObveTra.Sdk.iOS.DTDevices.SharedDevice.Scan(barcode, 0);
+			WaitFor(() => pickups.Location.PickupDocketsCompleted);
+			Tap(pickups.Done);
+			var depart = Showing<ZalraVan.Views.DepartLocationController>();
+			Press(depart, "SignatureBTN");
+			Sign(receiver);
+			return Showing<ZalraVan.Views.DepartLocationController>();
+		}
+
+		// On the depart screen: Depart tapped. Leaves the location Departed, its update to the server waiting DepartUpdateDelay
+		// seconds (a "Return" from the Run tab can still take it back), and what follows shown: the Run tab, the next home's
+		// details with its SMS screen, or the "Run Completed?" alert.
+		public static void Depart()
+		{
+			var depart = Showing<ZalraVan.Views.DepartLocationController>();
+			Tap(OnMain(() => depart.NavigationItem.RightBarButtonItem));
+			WaitFor(() => !(Visible is ZalraVan.Views.DepartLocationController));
 		}
 	}
 }

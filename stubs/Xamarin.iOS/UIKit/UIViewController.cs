@@ -128,7 +128,9 @@ namespace UIKit
 				Console.Error.WriteLine("Warning: Attempt to present " + viewControllerToPresent.GetType().Name + " on " + GetType().Name + " which is already presenting " + PresentedViewController.GetType().Name);
 				return;
 			}
-			Screen.Hide(this, animated);
+			// A custom or "over" presentation leaves the presenter on screen: it gets no Disappear/Appear calls.
+			if (!(viewControllerToPresent.ModalPresentationStyle is UIModalPresentationStyle.Custom or UIModalPresentationStyle.OverFullScreen or UIModalPresentationStyle.OverCurrentContext))
+				Screen.Hide(this, animated);
 			PresentedViewController = viewControllerToPresent;
 			viewControllerToPresent.presenting = this;
 			Screen.Show("present", viewControllerToPresent, animated);

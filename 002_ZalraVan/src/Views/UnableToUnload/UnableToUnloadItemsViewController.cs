@@ -233,6 +233,7 @@ namespace ZalraVan.Views
 						}
 					
 						ItemManager.Save(item);
+						docket = ItemManager.GetDocketForItem (item);
 
 						var list = new List<au.com.pelreza.mobile.runsheetmanagement.Docket>();
 						list.Add(docket);

@@ -91,7 +91,7 @@ namespace ZalraVan.Views
 				if (smsTask.CanSendSms)
 				{
 					var time = mETAMinutes ?? 0;
-					var options = new { Location = this.mLocation, ETA = time, ExistingSms = this.existingSms };
+					var options = new { Location = this.mLocation, ETA = time, UpdateETA = this.existingSms };
 					var smsBody = Smart.Format(Sms.NextCustomerSmsTemplate, options);
 					smsTask.SendSms(this.mLocation.Location.Phone, smsBody, (smsResult) =>
 						{

@@ -25,7 +25,7 @@ namespace ZalraVan.Settings.IOS
         private const string GPSBatchSizeKey = "batch";
         private static readonly int GPSBatchSizeDefault = 5;
 
-        private const string DepartUpdateDelayKey = "update";
+        private const string DepartUpdateDelayKey = "DepartUpdateDelay";
         private static readonly int DepartUpdateDelayDefault = 5;
 
         private const string UseNewServicesKey              = "UseNewServices";
@@ -537,7 +537,7 @@ namespace ZalraVan.Settings.IOS
 	        private static readonly string DeliveryWindowSmsTemplateDefault = "Hi, thanks for ordering from ZalraVan, your delivery window is {WindowStart:h:mm tt} - {WindowEnd:h:mm tt}. Please expect your driver to arrive during this time.";
 
 	        private const string NextCustomerSmsTemplateKey = "NextCustomerSmsTemplate";
-	        private static readonly string NextCustomerSmsTemplateDefault = "{UpdateETA:Hi I now expect to arrive at your address in the next {ETA} minutes.|Hi, I have just completed the job before yours. I {ETA:will be arriving at your address soon.|expect to be at your address in the next minute.|expect to be at your address in the next {ETA} minutes.";
+	        private static readonly string NextCustomerSmsTemplateDefault = "{UpdateETA:Hi I now expect to arrive at your address in the next {ETA} minutes.|Hi, I have just completed the job before yours. I {ETA:will be arriving at your address soon.|expect to be at your address in the next minute.|expect to be at your address in the next {ETA} minutes.}}";
 
 	        public static string DeliveryWindowSmsTemplate
 	        {

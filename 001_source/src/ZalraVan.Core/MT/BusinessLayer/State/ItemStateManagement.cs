@@ -66,6 +66,7 @@ namespace ZalraVan.BusinessLayer.Managers
                 case (int)ITEM_STATUS.UNLOADED:
                 case (int)ITEM_STATUS.CUSTOMERCOLLECTED:
                 case (int)ITEM_STATUS.ITEM_STATUS_DELIVERY_SCANNED:
+                case (int)ITEM_STATUS.ITEM_STATUS_UNABLE_TO_RETURN:
                 case (int)ITEM_STATUS.DELIVERED:
                     st = "Delivered";
                     break;
@@ -116,7 +117,6 @@ namespace ZalraVan.BusinessLayer.Managers
                 case (int)ITEM_STATUS.UnableToUnload:
                 case (int)ITEM_STATUS.UNABLETOUNLOAD:
                 case (int)ITEM_STATUS.NEAR_WAREHOUSE:
-                case (int)ITEM_STATUS.ITEM_STATUS_UNABLE_TO_RETURN:
                 case (int)ITEM_STATUS.CONVERT_DELIVERY:
                 case (int)ITEM_STATUS.UNABLE_TO_UNLOAD:
                     st = "UnableToUnload";
@@ -136,6 +136,7 @@ namespace ZalraVan.BusinessLayer.Managers
                 case ITEM_STATUS.UNLOADED:
                 case ITEM_STATUS.CUSTOMERCOLLECTED:
                 case ITEM_STATUS.ITEM_STATUS_DELIVERY_SCANNED:
+                case ITEM_STATUS.ITEM_STATUS_UNABLE_TO_RETURN:
                 case ITEM_STATUS.DELIVERED:
                     st = "Delivered";
                     break;
@@ -186,7 +187,6 @@ namespace ZalraVan.BusinessLayer.Managers
                 case ITEM_STATUS.UnableToUnload:
                 case ITEM_STATUS.UNABLETOUNLOAD:
                 case ITEM_STATUS.NEAR_WAREHOUSE:
-                case ITEM_STATUS.ITEM_STATUS_UNABLE_TO_RETURN:
                 case ITEM_STATUS.CONVERT_DELIVERY:
                 case ITEM_STATUS.UNABLE_TO_UNLOAD:
                     st = "UnableToUnload";

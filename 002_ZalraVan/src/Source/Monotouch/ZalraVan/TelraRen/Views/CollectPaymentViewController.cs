@@ -237,6 +237,11 @@ namespace ZalraVan.Views
 							return;
 						}
 
+						if (SelectedCode.Name == "Card") {
+							PresentViewController (new Paypal.PayPalPaymentViewController (new Paypal.PayPalPayment { Amount = new NSDecimalNumber ((NSDecimal)amount), CurrencyCode = "AUD", ShortDescription = Dockets [0].DocketNumber }, new Paypal.PayPalConfiguration { AcceptCreditCards = true }, new PPDelegate (this)), true, null);
+							return;
+						}
+
 						if (Dockets.Count > 1) {
 							if (CheckMultipleDocketPayment (payment)) {
 								SavePayment (payment);
