@@ -377,12 +377,6 @@ namespace ZalraVan.Tests
 			});
 		}
 
-		// The user's tap on a button of a screen (an outlet, or a button made in code held in a property).
-		public static void Press(UIViewController screen, string button)
-		{
-			OnMain(() => Outlet<UIButton>(screen, button).SendActionForControlEvents(UIControlEvent.TouchUpInside));
-		}
-
 		// A photo for the camera stand-in to hand over when the user next takes one: a tiny JPEG-like byte run, unique per call.
 		public static byte[] Photo()
 		{

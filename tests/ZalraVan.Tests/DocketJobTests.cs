@@ -34,16 +34,6 @@ namespace ZalraVan.Tests
 			return App.Showing<LocationWithDocketsDetailsViewController>();
 		}
 
-		internal static void Segment(UIViewController screen, string outlet, int segment)
-		{
-			App.OnMain(() =>
-			{
-				var buttons = App.Outlet<UISegmentedControl>(screen, outlet);
-				buttons.SelectedSegment = segment;
-				buttons.SendActionForControlEvents(UIControlEvent.ValueChanged);
-			});
-		}
-
 		// The dispatcher moves dockets of run 1002 to run 1001 on the server.
 		internal static void MoveOnServer(Server.BackEnd server, params string[] dockets)
 		{
@@ -87,7 +77,7 @@ namespace ZalraVan.Tests
 			var transfer = App.Showing<TransferDocketsViewController>();
 			Assert.Equal(new[] { "1002" }, PickRun(transfer, 0));
 			Assert.Equal("1002", App.OnMain(() => App.Outlet<UITextField>(transfer, "RunNoTF").Text));
-			Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
+			App.Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
 			App.TapAlert("Transfer Docket", "Yes");
 			App.TapAlert("Removing Location", "Ok");
 
@@ -118,7 +108,7 @@ namespace ZalraVan.Tests
 			var transfer = App.Showing<TransferDocketsViewController>();
 			Assert.False(App.OnMain(() => App.Outlet<UITextField>(transfer, "PinTF").Hidden));
 			App.OnMain(() => App.Outlet<UITextField>(transfer, "PinTF").TypeText("1234"));
-			Segment(transfer, "TransferUnAllocateCancelBTNS", 0);
+			App.Segment(transfer, "TransferUnAllocateCancelBTNS", 0);
 			App.TapAlert("Reject Docket", "Yes");
 
 			Assert.Same(load, App.Showing<LoadDocketsViewController>());
@@ -280,7 +270,7 @@ namespace ZalraVan.Tests
 			App.Tap(App.OnMain(() => runs.NavigationItem.RightBarButtonItem));
 			App.Showing<LocationDetailsViewController>();
 			App.Menu("Cannot Complete");
-			Segment(App.Showing<UnableToUnLoadLocationViewController>(), "ConfirmCancelBTNS", 0);
+			App.Segment(App.Showing<UnableToUnLoadLocationViewController>(), "ConfirmCancelBTNS", 0);
 			Assert.Same(runs, App.Showing<RunSheetViewController>());
 
 			App.Menu("Log Off");

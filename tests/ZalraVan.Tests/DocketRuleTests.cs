@@ -25,13 +25,13 @@ namespace ZalraVan.Tests
 			var transfer = App.Showing<TransferDocketsViewController>();
 			Assert.True(App.OnMain(() => App.Outlet<UITextField>(transfer, "PinTF").Hidden));
 
-			Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
+			App.Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
 			App.TapAlert("Runsheet Number is Required", "OK");
 			App.OnMain(() => App.Outlet<UITextField>(transfer, "RunNoTF").TypeText("1001"));
-			Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
+			App.Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
 			App.TapAlert("Run Number Not Found", "OK");
 			Assert.Same(transfer, App.Visible);
-			Segment(transfer, "TransferUnAllocateCancelBTNS", 2);
+			App.Segment(transfer, "TransferUnAllocateCancelBTNS", 2);
 
 			Assert.Same(details, App.Showing<LocationWithDocketsDetailsViewController>());
 			Assert.Equal("Acknowledged", DocketManager.FindByGUID(Docket100102).Status);
@@ -63,10 +63,10 @@ namespace ZalraVan.Tests
 
 			PickRun(transfer, 0);
 			App.OnMain(() => App.Outlet<UITextField>(transfer, "PinTF").TypeText("9999"));
-			Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
+			App.Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
 			App.TapAlert("Invalid PIN", "Retry");
 			App.OnMain(() => App.Outlet<UITextField>(transfer, "PinTF").TypeText("4321"));
-			Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
+			App.Segment(transfer, "TransferUnAllocateCancelBTNS", 1);
 			App.TapAlert("Transfer Docket", "Yes");
 
 			Assert.Same(load, App.Showing<LoadDocketsViewController>());
