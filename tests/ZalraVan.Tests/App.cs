@@ -6,7 +6,6 @@ using System.Threading;
 using Foundation;
 using UIKit;
 using Microsoft.Data.Sqlite;
-using Mivoza.Runtime.QueueManagement;
 using Xunit;
 using ZalraVan.BusinessLayer.Managers;
 using ZalraVan.BusinessLayer.Managers.IOS;
@@ -127,8 +126,6 @@ namespace ZalraVan.Tests
 				GPSLocationManager.getInstance().StopUpdatingLocations();
 				RunStatusManager.ClearDepartTimers();
 				backEnd = TestServer.Start();
-				new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", true);
-				ServerUpdateQueue.RecoverTasks();
 				new ZalraVan.DataLayer.DatabaseHelper("ZalraVanMobile", true);
 				AuthenticationManager.CreateAdminUser();
 				AuthenticationManager.Current = null;

@@ -34,7 +34,8 @@ namespace ZalraVan.Tests
 	{
 		public RuntimeTests()
 		{
-			new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", false);
+			new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", true);
+			ServerUpdateQueue.RecoverTasks();
 			try { NetworkUtility.Instance.Initialise(new Uri("http://localhost:1/")); }
 			catch (InvalidOperationException) { }
 			RecordingTask.Runs.Clear();

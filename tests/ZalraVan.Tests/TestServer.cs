@@ -1,5 +1,6 @@
 using System;
 using Mivoza.Runtime.Network;
+using Mivoza.Runtime.QueueManagement;
 using ZalraVan.Core.MT;
 using ZalraVan.Server;
 using ZalraVan.Services;
@@ -10,8 +11,11 @@ namespace ZalraVan.Tests
 	// A fresh back-end stand-in on a free loopback port, with the app pointed at it as AppDelegate.RefreshHessianServices does.
 	static class TestServer
 	{
+		// A new server gets none of the updates still queued for an earlier one.
 		public static BackEnd Start()
 		{
+			new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", true);
+			ServerUpdateQueue.RecoverTasks();
 			return PointAt(BackEnd.Start());
 		}
 

@@ -91,7 +91,7 @@ namespace ZalraVan
 				runSheet = value;
 				InvokeOnMainThread(() => {
 					UpdateLocations ();
-					RunSheetManager.CreateSchedule (locations, DateTime.Now);
+					RunSheetManager.CreateSchedule (locations, DateTime.Today);
 					SetActionButton();
 				});
 			}
