@@ -103,7 +103,12 @@ namespace ZalraVan.Tests
 		// Waits for the visible controller to be a T.
 		public static T Showing<T>(int seconds = 20) where T : UIViewController
 		{
-			WaitFor(() => Top(UIApplication.SharedApplication.KeyWindow.RootViewController) is T, seconds);
+			try { WaitFor(() => Top(UIApplication.SharedApplication.KeyWindow.RootViewController) is T, seconds); }
+			catch (Xunit.Sdk.TrueException)
+			{
+				throw new Xunit.Sdk.XunitException("waited for " + typeof(T).Name + ", showing " + Visible.GetType().Name + " under alerts: "
+					+ string.Join(", ", OnMain(() => UIAlertView.Visible.Where(a => !shownBefore.Contains(a)).Select(a => a.Title).ToArray())));
+			}
 			return (T)Visible;
 		}
 
@@ -125,6 +130,8 @@ namespace ZalraVan.Tests
 				shownBefore = UIAlertView.Visible.Cast<object>().Concat(UIActionSheet.Visible).ToArray();
 				GPSLocationManager.getInstance().StopUpdatingLocations();
 				RunStatusManager.ClearDepartTimers();
+				// Unload screens earlier tests left stay subscribed to the static drop zone event; a new process has none.
+				typeof(ZalraVan.Notifications.NotificationManager).GetField("DropZonesReceivedHandler", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 				backEnd = TestServer.Start();
 				new ZalraVan.DataLayer.DatabaseHelper("ZalraVanMobile", true);
 				AuthenticationManager.CreateAdminUser();
@@ -308,7 +315,7 @@ namespace ZalraVan.Tests
 			TapAlert("Download Run", "Yes");
 			TapAlert("Run Downloaded", "Acknowledge Run");
 			WaitFor(() => runs.Locations.Count > 0);
-			return runs;
+				return runs;
 		}
 
 		// Run downloaded, Run tab shown: Load tapped and every docket loaded (LOAD, Loaded) on the docket loading screen, then
@@ -502,7 +509,7 @@ namespace ZalraVan.Tests
 		{
 			var depart = Showing<ZalraVan.Views.DepartLocationController>();
 			Tap(OnMain(() => depart.NavigationItem.RightBarButtonItem));
-			WaitFor(() => !(Visible is ZalraVan.Views.DepartLocationController));
+			WaitFor(() => !(Visible is ZalraVan.Views.DepartLocationController) || UIAlertView.Visible.Any(a => a.Title == "Run Completed?" && !shownBefore.Contains(a)));
 		}
 	}
 }

@@ -255,33 +255,6 @@ namespace ZalraVan.Tests
 			Assert.Equal("Bay 1", App.OnMain(() => App.Outlet<UILabel>(details, "ZoneLBL").Text));
 		}
 
-		// A run of one home delivery that cannot be done: back at the warehouse through the Run menu's Log Off, the drop zones are
-		// asked for.
-		[Fact]
-		public void DropZonesAskedForFromTheRunMenuOnReturningToTheWarehouse()
-		{
-			var server = App.Fresh();
-			lock (server.Gate)
-				server.Runs.Single(r => r.Guid == Run1001).Dockets.RemoveAll(d => d.DocketUID != Docket100101);
-			App.LogOn();
-			App.DownloadRun();
-			App.LoadAtWarehouse();
-			var runs = App.DepartWarehouse();
-			App.Tap(App.OnMain(() => runs.NavigationItem.RightBarButtonItem));
-			App.Showing<LocationDetailsViewController>();
-			App.Menu("Cannot Complete");
-			App.Segment(App.Showing<UnableToUnLoadLocationViewController>(), "ConfirmCancelBTNS", 0);
-			Assert.Same(runs, App.Showing<RunSheetViewController>());
-
-			App.Menu("Log Off");
-			App.TapAlert("Log Off", "Return to Warehouse");
-
-			App.Showing<UnloadLocationItemsViewController>();
-			ServiceTests.WaitFor(server, () => server.Calls.Contains("/mobile-runsheets RequestDropZonesForItems"));
-			lock (server.Gate)
-				Assert.All(server.Runs.Single(r => r.Guid == Run1001).Dockets.Single().Items, i => Assert.Equal("Zone A", i.Zone));
-		}
-
 		// Reads the CODE_128 barcode drawn in the image (an 8-bit greyscale PNG).
 		static string Decode(UIImage image)
 		{

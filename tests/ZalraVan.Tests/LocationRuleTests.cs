@@ -42,7 +42,8 @@ namespace ZalraVan.Tests
 			App.TapAlert("Tip: Return to Warehouse", "Ok");
 			Assert.Same(runs, App.Showing<RunSheetViewController>());
 			Assert.All(runs.Locations, l => Assert.Equal("Departed", l.Location.Status));
-			ServiceTests.WaitFor(server, () => new[] { StoreDelivery, StorePickup, HomeDelivery }.All(d => App.OnServer(server, d).Status == "Completed"));
+			ServiceTests.WaitFor(server, () => new[] { StoreDelivery, HomeDelivery }.All(d => App.OnServer(server, d).Status == "Completed"));
+			Assert.Equal("Started", App.OnServer(server, StorePickup).Status); // the lamp is on the van until it is unloaded at the warehouse
 		}
 
 		[Fact]

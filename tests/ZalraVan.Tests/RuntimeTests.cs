@@ -34,8 +34,7 @@ namespace ZalraVan.Tests
 	{
 		public RuntimeTests()
 		{
-			new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", true);
-			ServerUpdateQueue.RecoverTasks();
+			TestServer.EmptyQueue();
 			try { NetworkUtility.Instance.Initialise(new Uri("http://localhost:1/")); }
 			catch (InvalidOperationException) { }
 			RecordingTask.Runs.Clear();

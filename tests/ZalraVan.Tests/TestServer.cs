@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Data.Sqlite;
 using Mivoza.Runtime.Network;
 using Mivoza.Runtime.QueueManagement;
 using ZalraVan.Core.MT;
@@ -14,9 +15,22 @@ namespace ZalraVan.Tests
 		// A new server gets none of the updates still queued for an earlier one.
 		public static BackEnd Start()
 		{
-			new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", true);
-			ServerUpdateQueue.RecoverTasks();
+			EmptyQueue();
 			return PointAt(BackEnd.Start());
+		}
+
+		// Emptied in place: deleting the file while an earlier queue thread still writes would leave its journal to corrupt the new one.
+		public static void EmptyQueue()
+		{
+			var db = new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", false);
+			using (var connection = new SqliteConnection("Data source=" + db.DBPath + ";Pooling=False"))
+			{
+				connection.Open();
+				var command = connection.CreateCommand();
+				command.CommandText = "DELETE FROM ServerUpdateQueueRecord";
+				command.ExecuteNonQuery();
+			}
+			ServerUpdateQueue.RecoverTasks();
 		}
 
 		public static BackEnd PointAt(BackEnd backEnd)

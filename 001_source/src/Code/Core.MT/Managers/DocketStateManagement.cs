@@ -37,7 +37,6 @@ namespace ZalraVan.BusinessLayer.Managers
 					str = "Accepted";
 					break;
 
-				case DOCKET_STATUS.ON_VAN:
 				case DOCKET_STATUS.STARTED:
 					str = "Started";
 					break;
