@@ -125,7 +125,7 @@ namespace Catnap
 
 		public DbCommandSpec SetCommandText(string commandText, params object[] args)
 		{
-			CommandText = args.Length > 0 ? string.Format(commandText, args) : commandText;
+			CommandText = commandText;
 			return this;
 		}
 
@@ -180,7 +180,7 @@ namespace Catnap
 			connection = factory.Adapter.CreateConnection();
 			connection.ConnectionString = factory.ConnectionString;
 			connection.Open();
-			ExecuteNonQuery(new DbCommandSpec().SetCommandText("PRAGMA busy_timeout = 30000; PRAGMA journal_mode = WAL;"));
+			ExecuteNonQuery(new DbCommandSpec().SetCommandText("PRAGMA journal_mode = WAL;"));
 		}
 
 		internal void Begin()
@@ -365,18 +365,14 @@ namespace Catnap
 				var kept = new List<string>();
 				foreach (var item in items)
 				{
-					if (p.Saves)
-						Save(item, p.ParentColumn, id);
+					Save(item, p.ParentColumn, id);
 					var itemId = itemMap.Id.Get(item);
 					if (Convert.ToInt64(itemId) != 0)
 						kept.Add(delete.Param(itemId));
 				}
-				if (p.Deletes)
-				{
-					delete.CommandText = "DELETE FROM " + Quote(itemMap.Table) + " WHERE " + Quote(p.ParentColumn) + " = " + delete.Param(id)
-						+ (kept.Count > 0 ? " AND " + Quote(itemMap.Id.Column) + " NOT IN (" + string.Join(", ", kept) + ")" : "");
-					ExecuteNonQuery(delete);
-				}
+				delete.CommandText = "DELETE FROM " + Quote(itemMap.Table) + " WHERE " + Quote(p.ParentColumn) + " = " + delete.Param(id)
+					+ (kept.Count > 0 ? " AND " + Quote(itemMap.Id.Column) + " NOT IN (" + string.Join(", ", kept) + ")" : "");
+				ExecuteNonQuery(delete);
 			}
 		}
 

@@ -18,7 +18,7 @@ namespace Catnap.Configuration
 	{
 		readonly string connectionString;
 		readonly DomainMap domain = new DomainMap();
-		SqliteAdapter adapter = new SqliteAdapter(typeof(SqliteConnection));
+		SqliteAdapter adapter;
 
 		internal SessionFactoryConfiguration(string connectionString)
 		{

@@ -98,7 +98,6 @@ namespace Catnap.Mapping.Impl
 		internal string Column;
 		internal Type ItemType;
 		internal string ParentColumn;
-		internal bool Saves, Deletes;
 
 		internal PropertyMap(MapKind kind, LambdaExpression property)
 		{
@@ -190,15 +189,14 @@ namespace Catnap.Mapping.Impl
 
 		PropertyMap IMapInfo.Info { get { return info; } }
 
+		// Saves and deletes always cascade to the items.
 		public ListPropertyMap<TEntity, TItem> CascadeSaves(bool cascade)
 		{
-			info.Saves = cascade;
 			return this;
 		}
 
 		public ListPropertyMap<TEntity, TItem> CascadeDeletes(bool cascade)
 		{
-			info.Deletes = cascade;
 			return this;
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for MessageBar (MessageBarManager): each message shown prints one line, e.g. `messagebar: Error "title" "description"`,
-// and is kept in Shown (stand-in only, for tests); HideAll hides the ones still visible.
+// and is kept in Shown (stand-in only, for tests); a printed line has nothing to hide.
 using System;
 using System.Collections.Generic;
 
@@ -26,8 +26,6 @@ namespace MessageBar
 
 		public void HideAll()
 		{
-			lock (Shown)
-				foreach (var m in Shown) m.Hidden = true;
 		}
 
 		static string Line(string s) => (s ?? "").Replace("\r", "").Replace("\n", "\\n");
@@ -38,6 +36,5 @@ namespace MessageBar
 	{
 		public string Title, Description;
 		public MessageType Type;
-		public bool Hidden;
 	}
 }

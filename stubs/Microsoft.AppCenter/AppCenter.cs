@@ -39,15 +39,11 @@ namespace Microsoft.AppCenter.Crashes
 
 	public class ErrorAttachmentLog
 	{
-		public string Text { get; private set; }
-		public string FileName { get; private set; }
-
-		public static ErrorAttachmentLog AttachmentWithText(string text, string fileName) => new ErrorAttachmentLog { Text = text, FileName = fileName };
+		public static ErrorAttachmentLog AttachmentWithText(string text, string fileName) => new ErrorAttachmentLog();
 	}
 
 	public class FailedToSendErrorReportEventArgs : EventArgs
 	{
-		public ErrorReport Report { get; set; }
 		public object Exception { get; set; }
 	}
 

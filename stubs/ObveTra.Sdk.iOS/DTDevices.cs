@@ -1,6 +1,6 @@
 // Stand-in for the Linea Pro native SDK's DTDevices (the scanner sled) as its binding shows it: a sled that is
-// attached and connects on Connect(). Callbacks go to every added delegate on the main loop. A barcode or a card
-// comes only from Scan or SwipeCard, which a test or a run calls; nothing is ever read by itself.
+// attached and connects on Connect(). Callbacks go to every added delegate on the main loop. A barcode
+// comes only from Scan, which a test or a run calls; nothing is ever read by itself.
 using System;
 using System.Collections.Generic;
 using Foundation;
@@ -105,13 +105,6 @@ namespace ObveTra.Sdk.iOS
 				var data = NSData.FromString(barcode);
 				Each(d => d.OnBarcodeNSData(data, type));
 			}
-		});
-
-		// Stand-in only: a magnetic card swiped through the sled, by a test or a run.
-		public void SwipeCard(string track1, string track2, string track3) => BeginInvokeOnMainThread(() =>
-		{
-			if (state == ConnStates.Connected)
-				Each(d => d.OnMagneticCardData(track1, track2, track3));
 		});
 
 		void Change(ConnStates to) => BeginInvokeOnMainThread(() =>

@@ -46,7 +46,6 @@ namespace ZalraVan.Server
 
 		public readonly List<StatusUpdate> RunStatuses = new List<StatusUpdate>();
 		public readonly List<StatusUpdate> DocketStatuses = new List<StatusUpdate>();
-		public readonly List<StatusUpdate> LocationStatuses = new List<StatusUpdate>();
 		public readonly List<Acknowledgement> RunAcks = new List<Acknowledgement>();
 		public readonly List<Acknowledgement> DocketAcks = new List<Acknowledgement>();
 		public readonly List<Acknowledgement> MessageAcks = new List<Acknowledgement>();
@@ -210,7 +209,7 @@ namespace ZalraVan.Server
 				{
 					e = (e as TargetInvocationException)?.InnerException ?? e;
 					Console.WriteLine("server: " + path + " " + method?.Name + " fault: " + e.Message);
-					output.WriteFault(e is MissingMethodException ? "NoSuchMethodException" : "ServiceException", e.Message);
+					new CHessianOutput(reply).WriteFault(e is MissingMethodException ? "NoSuchMethodException" : "ServiceException", e.Message);
 				}
 			}
 			return reply.ToArray();

@@ -118,7 +118,7 @@ namespace ZalraVan.Server
 
 		public bool RequestRunSheetDispatchForLoggedInDriver(Authentication auth)
 		{
-			string driverGUID = auth?.DriverGUID ?? b.Drivers.Find(d => d.Username == auth?.Username)?.DriverGUID;
+			string driverGUID = auth?.DriverGUID;
 			if (driverGUID == null)
 				return false;
 			if (b.Runs.Exists(r => Active(r) && b.RunDrivers.TryGetValue(r.Guid, out string d) && d == driverGUID))
@@ -254,8 +254,6 @@ namespace ZalraVan.Server
 			List<Location> tasks = b.Runs.SelectMany(r => r.Dockets).SelectMany(d => new[] { d.PickupLocation, d.DeliveryLocation })
 				.Where(l => l?.TaskUID == taskUID).ToList();
 			tasks.ForEach(l => l.Status = locationStatus);
-			if (tasks.Count > 0)
-				b.LocationStatuses.Add(new StatusUpdate(taskUID, locationStatus, reason, date));
 			return tasks.Count > 0;
 		}
 
@@ -412,11 +410,8 @@ namespace ZalraVan.Server
 			return GetDriverMessages(driverGUID).Find(m => m.MessageGUID == guid);
 		}
 
-		// The app's task and wrapper name these two arguments in opposite orders: the message is whichever one is known.
 		public bool AcknowledgeDriverMessage(string deviceId, string messageGUID)
 		{
-			if (!b.Messages.Exists(m => m.Message.MessageGUID == messageGUID))
-				(deviceId, messageGUID) = (messageGUID, deviceId);
 			if (!b.Messages.Exists(m => m.Message.MessageGUID == messageGUID))
 				return false;
 			b.MessageAcks.Add(new Acknowledgement(messageGUID, deviceId, DateTime.Now));

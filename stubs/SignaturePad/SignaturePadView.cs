@@ -18,11 +18,9 @@ namespace Xamarin.Controls
 
 		public void Clear() => strokes.Clear();
 
-		// Stand-in only: the user's pen stroke through `points` (view coordinates); none: a line across the middle.
+		// Stand-in only: the user's pen stroke through `points` (view coordinates).
 		public void Sign(params CGPoint[] points)
 		{
-			if (points.Length == 0)
-				points = new[] { new CGPoint(Frame.Width * 0.1, Frame.Height / 2), new CGPoint(Frame.Width * 0.9, Frame.Height / 2) };
 			strokes.Add(points);
 		}
 
@@ -42,7 +40,7 @@ namespace Xamarin.Controls
 						if (x >= 0 && x < w && y >= 0 && y < h) black[x, y] = true;
 					}
 				}
-			return UIImage.LoadFromData(NSData.FromArray(ThirdParty.Png.Write(black)));
+			return UIImage.LoadFromData(NSData.FromArray(Png.Write(black)));
 		}
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for XamDialogs: modal picker dialogs. Show prints one line (`screen: dialog XamDatePickerDialog "Title"`) and makes the dialog
-// the Visible one; a test's hand picks a value with Select and presses OK (Confirm) or Cancel. The changed event is raised on every
-// Select when ConstantUpdates is set, otherwise once on OK; Cancel raises nothing.
+// the Visible one; a test's hand picks a value with Select and presses OK (Confirm). The changed event is raised on every
+// Select when ConstantUpdates is set, otherwise once on OK.
 using System;
 using System.Collections.Generic;
 using UIKit;
@@ -41,8 +41,6 @@ namespace XamDialogs
 			if (!ConstantUpdates) RaiseChanged();
 		}
 
-		// Stand-in only: the user presses Cancel.
-		public void Cancel() => Close();
 
 		void Close()
 		{

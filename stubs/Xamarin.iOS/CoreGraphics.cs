@@ -8,7 +8,6 @@ namespace CoreGraphics
 	{
 		public nfloat X { get; set; }
 		public nfloat Y { get; set; }
-		public static readonly CGPoint Empty = new CGPoint();
 		public CGPoint(nfloat x, nfloat y) { X = x; Y = y; }
 		public CGPoint(double x, double y) { X = (nfloat)x; Y = (nfloat)y; }
 		public override string ToString() => "{" + X + ", " + Y + "}";
@@ -42,9 +41,7 @@ namespace CoreGraphics
 		public CGSize Size { get => new CGSize(Width, Height); set { Width = value.Width; Height = value.Height; } }
 		public nfloat Top => Y;
 		public nfloat Bottom => Y + Height;
-		public nfloat Left => X;
 		public nfloat Right => X + Width;
-		public bool Contains(CGPoint p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Bottom;
 		public bool Contains(CGRect r) => r.X >= X && r.Y >= Y && r.Right <= Right && r.Bottom <= Bottom;
 
 		public static implicit operator CGRect(RectangleF r) => new CGRect(r.X, r.Y, r.Width, r.Height);
@@ -62,18 +59,12 @@ namespace CoreGraphics
 		public static CGAffineTransform MakeScale(nfloat sx, nfloat sy) => new CGAffineTransform(sx, 0, 0, sy, 0, 0);
 	}
 
-	public class CGColor
-	{
-		public nfloat[] Components { get; }
-		public CGColor(nfloat red, nfloat green, nfloat blue, nfloat alpha) { Components = new[] { red, green, blue, alpha }; }
-	}
+	public class CGColor { }
 
 	public class CGImage : IDisposable
 	{
 		internal readonly UIKit.UIImage Image;
 		internal CGImage(UIKit.UIImage image) { Image = image; }
-		public nint Width => (nint)(double)Image.Size.Width;
-		public nint Height => (nint)(double)Image.Size.Height;
 		public void Dispose() { }
 	}
 

@@ -50,15 +50,8 @@ namespace CoreLocation
 
 		public double DesiredAccuracy { get; set; } = CLLocation.AccuracyBest;
 		public double DistanceFilter { get; set; } = -1;
-		public bool PausesLocationUpdatesAutomatically { get; set; } = true;
-		public bool AllowsBackgroundLocationUpdates { get; set; }
 
 		public event EventHandler<CLLocationsUpdatedEventArgs> LocationsUpdated;
-
-		public static bool LocationServicesEnabled => true;
-
-		public void RequestAlwaysAuthorization() { }
-		public void RequestWhenInUseAuthorization() { }
 
 		public void StartUpdatingLocation()
 		{

@@ -1,6 +1,4 @@
-// Stand-in for Xamarin.iOS MapKit: a map view that keeps its annotations, centre and region; nothing is drawn.
-using System;
-using System.Collections.Generic;
+// Stand-in for Xamarin.iOS MapKit: a map view that draws nothing, so nothing reads back its annotations, centre or region and it keeps none.
 using CoreLocation;
 using Foundation;
 using UIKit;
@@ -44,20 +42,10 @@ namespace MapKit
 
 	public class MKMapView : UIView
 	{
-		readonly List<IMKAnnotation> annotations = new List<IMKAnnotation>();
-
-		public IMKAnnotation[] Annotations => annotations.ToArray();
 		public bool ShowsUserLocation { get; set; }
-		public CLLocationCoordinate2D CenterCoordinate { get; set; }
-		public MKCoordinateRegion Region { get; set; }
 
-		public void AddAnnotation(IMKAnnotation annotation) => annotations.Add(annotation);
-		public void SetCenterCoordinate(CLLocationCoordinate2D coordinate, bool animated) => CenterCoordinate = coordinate;
-
-		public void SetRegion(MKCoordinateRegion region, bool animated)
-		{
-			Region = region;
-			CenterCoordinate = region.Center;
-		}
+		public void AddAnnotation(IMKAnnotation annotation) { }
+		public void SetCenterCoordinate(CLLocationCoordinate2D coordinate, bool animated) { }
+		public void SetRegion(MKCoordinateRegion region, bool animated) { }
 	}
 }

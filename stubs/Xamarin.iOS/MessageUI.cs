@@ -11,15 +11,13 @@ namespace MessageUI
 
 	public class MFComposeResultEventArgs : EventArgs
 	{
-		public MFComposeResultEventArgs(MFMailComposeViewController controller, MFMailComposeResult result, NSError error)
+		public MFComposeResultEventArgs(MFMailComposeViewController controller, MFMailComposeResult result)
 		{
 			Controller = controller;
 			Result = result;
-			Error = error;
 		}
 		public MFMailComposeViewController Controller { get; }
 		public MFMailComposeResult Result { get; }
-		public NSError Error { get; }
 	}
 
 	public class MFMessageComposeResultEventArgs : EventArgs
@@ -40,20 +38,19 @@ namespace MessageUI
 		public string[] ToRecipients { get; private set; } = new string[0];
 		public string Subject { get; private set; }
 		public string Body { get; private set; }
-		public bool IsHtml { get; private set; }
 		public List<(NSData Data, string MimeType, string FileName)> Attachments { get; } = new List<(NSData, string, string)>();
 
 		public event EventHandler<MFComposeResultEventArgs> Finished;
 
 		public void SetToRecipients(string[] recipients) => ToRecipients = recipients ?? new string[0];
 		public void SetSubject(string subject) => Subject = subject;
-		public void SetMessageBody(string body, bool isHtml) { Body = body; IsHtml = isHtml; }
+		public void SetMessageBody(string body, bool isHtml) => Body = body;
 		public void AddAttachmentData(NSData attachment, string mimeType, string fileName) => Attachments.Add((attachment, mimeType, fileName));
 
 		internal override string ScreenTitle => Subject + "\" to \"" + string.Join(",", ToRecipients);
 
 		// Stand-in only: the user sends, saves or cancels the mail.
-		public void Finish(MFMailComposeResult result) => Finished?.Invoke(this, new MFComposeResultEventArgs(this, result, null));
+		public void Finish(MFMailComposeResult result) => Finished?.Invoke(this, new MFComposeResultEventArgs(this, result));
 	}
 
 	public class MFMessageComposeViewController : UINavigationController

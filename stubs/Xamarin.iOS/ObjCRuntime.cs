@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.iOS ObjCRuntime: handle lookups over NSObject's handle table, class/selector handles as interned numbers, binding attributes.
+// Stand-in for Xamarin.iOS ObjCRuntime: handle lookups over NSObject's handle table, class/selector handles as interned numbers.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -48,12 +48,5 @@ namespace ObjCRuntime
 	public abstract class BaseWrapper : NSObject
 	{
 		public BaseWrapper(IntPtr handle, bool owns) : base(handle) { }
-	}
-
-	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
-	public class BaseTypeAttribute : Attribute
-	{
-		public BaseTypeAttribute(Type t) { BaseType = t; }
-		public Type BaseType { get; }
 	}
 }

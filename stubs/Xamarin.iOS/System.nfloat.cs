@@ -10,9 +10,6 @@ namespace System
 		public nfloat(float value) { v = value; }
 		public nfloat(double value) { v = value; }
 
-		public static readonly nfloat MaxValue = new nfloat(double.MaxValue);
-		public static readonly nfloat MinValue = new nfloat(double.MinValue);
-
 		public static implicit operator nfloat(int value) => new nfloat((double)value);
 		public static implicit operator nfloat(long value) => new nfloat((double)value);
 		public static implicit operator nfloat(float value) => new nfloat((double)value);

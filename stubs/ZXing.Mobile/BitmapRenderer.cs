@@ -14,7 +14,7 @@ namespace ZXing.Mobile
 			for (int y = 0; y < matrix.Height; y++)
 				for (int x = 0; x < matrix.Width; x++)
 					black[x, y] = matrix[x, y];
-			return UIImage.LoadFromData(NSData.FromArray(ThirdParty.Png.Write(black)));
+			return UIImage.LoadFromData(NSData.FromArray(Png.Write(black)));
 		}
 	}
 }

@@ -208,8 +208,9 @@ namespace ZalraVan.Tests
 			((AppDelegate)UIApplication.SharedApplication.Delegate).ReceivedRemoteNotification(UIApplication.SharedApplication, payload);
 		}
 
-		// The program started again, as a new process on the state this one has left (its home folder): the first screen it shows.
-		public static string StartAgain()
+		// The program started again, as a new process on the state this one has left (its home folder): the first screen it shows, or
+		// what `running` finds in it.
+		public static string StartAgain(Func<Process, string, string> running = null)
 		{
 			var home = TestHome.Path + "-again-" + Guid.NewGuid().ToString("N");
 			var app = (AppDelegate)UIApplication.SharedApplication.Delegate;
@@ -228,7 +229,21 @@ namespace ZalraVan.Tests
 				else
 					File.Copy(file, to);
 			}
-			var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "ZalraVan.dll") + "\"")
+			try
+			{
+				return Launch(AppContext.BaseDirectory, home, running ?? ((program, screen) => screen));
+			}
+			finally
+			{
+				Directory.Delete(home, true);
+			}
+		}
+
+		// The program of `bin` started as a new process in the home folder `home`: `running` gets it, with the first screen it shows, and
+		// says what it found; then the process is ended.
+		public static string Launch(string bin, string home, Func<Process, string, string> running)
+		{
+			var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + Path.Combine(bin, "ZalraVan.dll") + "\"")
 			{
 				RedirectStandardOutput = true,
 				UseShellExecute = false,
@@ -240,15 +255,14 @@ namespace ZalraVan.Tests
 				try
 				{
 					var line = program.StandardOutput.ReadLine();
-					while (line != null && !line.StartsWith("screen: root "))
+					while (line != null && !line.StartsWith("screen: "))
 						line = program.StandardOutput.ReadLine();
-					return line;
+					return running(program, line);
 				}
 				finally
 				{
 					program.Kill(true);
 					program.WaitForExit();
-					Directory.Delete(home, true);
 				}
 			}
 		}

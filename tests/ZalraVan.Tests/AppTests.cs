@@ -41,28 +41,13 @@ namespace ZalraVan.Tests
 			}
 			Directory.CreateDirectory(home);
 
-			var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + Path.Combine(bin, "ZalraVan.dll") + "\"")
+			try
 			{
-				RedirectStandardOutput = true,
-				UseShellExecute = false,
-				WorkingDirectory = home
-			};
-			start.Environment["HOME"] = home;
-			using (var program = Process.Start(start))
+				Assert.Equal("screen: root NoSuchSettingsController \"Settings Required\"", App.Launch(bin, home, (program, screen) => screen));
+			}
+			finally
 			{
-				try
-				{
-					var line = program.StandardOutput.ReadLine();
-					while (line != null && !line.StartsWith("screen: "))
-						line = program.StandardOutput.ReadLine();
-					Assert.Equal("screen: root NoSuchSettingsController \"Settings Required\"", line);
-				}
-				finally
-				{
-					program.Kill(true);
-					program.WaitForExit();
-					Directory.Delete(output, true);
-				}
+				Directory.Delete(output, true);
 			}
 		}
 	}

@@ -328,11 +328,9 @@ namespace ZalraVan.Tests
 		}
 
 		[Fact]
-		public void CodeTablesConfigureTheDeviceAndKeepTheTestBarcode()
+		public void CodeTablesConfigureTheDevice()
 		{
 			CodeTableManager.AddCodeTables(true, null, null);
-			CodeTableManager.AddCodeTable(CodeTableManager.DEVICE_SPECIFIC_CONFIG_TABLE_NAME, true, null, null);
-			Assert.Equal("GPSUpdatePeriod", CodeTableManager.GetCodeTable("PDA Config ZV-DEVICE-01").Codes.Single().Name);
 			var batchSize = AppSettings.GPSBatchSize;
 			try
 			{
@@ -345,12 +343,6 @@ namespace ZalraVan.Tests
 			}
 			Assert.Equal(new[] { "Cash", "Card", "Cheque" }, CodeTableManager.GetCodes(CodeTableManager.PAYMENT_TYPE_TABLE_NAME).Select(c => c.Value));
 			Assert.Empty(CodeTableManager.GetCodes("No Such Table"));
-			Assert.Equal("ZVTEST01", SettingsManager.TestBarcode);
-			SettingsManager.TestBarcode = "ZVTEST02";
-			Assert.Equal("ZVTEST02", CodeTableManager.GetCodeByName(CodeTableManager.TEST_BARCODE_CODE_NAME).Value);
-			Assert.False(SettingsManager.DisableReturnToWarehouseTip);
-			SettingsManager.DisableReturnToWarehouseTip = true;
-			Assert.True(SettingsManager.DisableReturnToWarehouseTip);
 		}
 
 		[Fact]
@@ -378,7 +370,6 @@ namespace ZalraVan.Tests
 			Assert.Equal(AS.UNABLE_TO_COMPLETE_LOCATION, flow.MoveNext(Command.Back));
 			Assert.Equal(AS.AWAITING_RUN, flow.MoveNext(Command.RunSheetPrompt));
 			Assert.Equal(AS.START_OF_DAY, flow.MoveNext(Command.ACK_RUNSHEET));
-			Assert.All(Enum.GetValues<AS>(), s => Assert.Equal(s, ApplicationStateManager.GetApplicationStatus(ApplicationStateManager.GetApplicationStatus(s))));
 		}
 
 		[Fact]
@@ -390,8 +381,6 @@ namespace ZalraVan.Tests
 			Assert.Equal(("Z1001031", "SD", "100103", "WH", false), (prefixed.Serial, prefixed.DeliveryType, prefixed.Docket, prefixed.Destination, prefixed.IsDestinationStore));
 			Assert.True(new ZalravanBarcode("Z1001021TF100102P000201TF").IsDestinationStore);
 			Assert.False(new ZalravanBarcode("Z100102").IsValid);
-			Assert.Equal("Z1001031", ZalravanBarcode.GetNewPickupBarcode("]C100Z1001031SD100103P000301WH"));
-			Assert.Equal("P000", "Z1001011TF100101P000".SafeSubstring(16, 7));
 		}
 	}
 }

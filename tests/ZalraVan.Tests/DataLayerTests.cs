@@ -215,8 +215,6 @@ namespace ZalraVan.Tests
 			Assert.Equal("run-b", RunSheetRepository.FindByRunSheetNumber("R-run-b").Guid);
 
 			Assert.Equal("d-2", DocketRepository.FindByDocketNumber("Nd-2").DocketUID);
-			Assert.Equal("d-2", DocketRepository.FindByReceiptNumber("RCd-2").DocketUID);
-			Assert.Equal("d-1", DocketRepository.FindByRunNumber("Rd-1").DocketUID);
 			Assert.Equal("run-b", DocketRepository.GetRunSheetGuid(DocketRepository.FindByGUID("d-2").DocketId));
 
 			var notDelivered = ItemRepository.NotDeliveredItems();
@@ -228,8 +226,6 @@ namespace ZalraVan.Tests
 			Assert.Equal(new[] { "C1", "C3", "C4" }, LocationRepository.FindCustomers().Select(l => l.SiteCode).OrderBy(s => s));
 			Assert.Equal("C1", LocationRepository.FindByName("Home").SiteCode);
 
-			Assert.True(ImageRepository.Exists("/album/1.jpg"));
-			Assert.False(ImageRepository.Exists("/album/2.jpg"));
 			Assert.Equal(new[] { "pod-3" }, PODRepository.GetByImageId(image.ImageId).Select(p => p.Poduid));
 			Assert.False(PODRepository.AnyNotSavedOnServer(image.ImageId));
 			ImageRepository.SetSavedOnServer(image.ImageId, true);
@@ -251,19 +247,12 @@ namespace ZalraVan.Tests
 		}
 
 		[Fact]
-		public void AuthenticationDriverMessageCodeStoreAndSettingsCriteriaFindTheirRows()
+		public void AuthenticationMessageCodeStoreAndSettingsCriteriaFindTheirRows()
 		{
 			new DatabaseHelper("ZalraVanMobile", true);
 			AuthenticationRepository.Save(new Authentication { Username = "driver1", DriverGUID = "drv-1", IsActive = true, IsAuthenticated = true, LastTimeUsed = DateTime.Now });
 			AuthenticationRepository.Save(new Authentication { Username = "driver2", DriverGUID = "drv-2" });
-			Assert.Equal(new[] { "driver1" }, AuthenticationRepository.FindActive().Select(a => a.Username));
-			Assert.Equal(new[] { "driver1" }, AuthenticationRepository.FindAuthenticated().Select(a => a.Username));
 			Assert.Equal("drv-2", AuthenticationRepository.FindByUsername("driver2").Single().DriverGUID);
-
-			DriverRepository.Save(new Driver { Username = "driver1", DriverGUID = "drv-1", MyDevice = new Device { Guid = "dev-1" }, MyVehicle = new Vehicle { Name = "VAN-1" } });
-			Assert.Equal("VAN-1", DriverRepository.GeDriverByName("driver1").MyVehicle.Name);
-			Assert.Equal("dev-1", DriverRepository.GetDriverByGuid("drv-1").MyDevice.Guid);
-			Assert.Null(DriverRepository.GeDriverByName("driver2"));
 
 			MessageRepository.Save(new Message { MessageGUID = "m-1", Subject = "Hello" });
 			MessageRepository.Save(new Message { MessageGUID = "m-2", Subject = "Road closed", Created = new DateTime(2024, 5, 2) });

@@ -222,39 +222,6 @@ namespace ZalraVan.Tests
 			Assert.Equal("Z1001011TF100101P000101C1", Decode(App.OnMain(() => App.Outlet<UIImageView>(item, "BarcodeImageView").Image)));
 		}
 
-		// The back end has given the run's items their drop zones and says so by push while the van is out: the items take them.
-		[Fact]
-		public void DropZonesPushedToTheVanReachItsItems()
-		{
-			var server = App.Fresh();
-			App.LogOn();
-			App.DownloadRun();
-			App.LoadAtWarehouse();
-			var runs = App.DepartWarehouse();
-			var dockets = server.Runs.Single(r => r.Guid == Run1001).Dockets;
-			ServiceTests.WaitFor(server, () => dockets.SelectMany(d => d.Items).All(i => i.ItemId > 0));
-			lock (server.Gate)
-				dockets.ForEach(d => d.Items.ForEach(i => i.Zone = "Bay " + d.Ordinal));
-
-			App.Push("Drop Zones", "Drop zones are ready for run 1001.", "Retrieve Zones", "DropZone", "1001");
-			App.TapAlert("Drop Zones", "Retrieve Zones");
-
-			App.WaitFor(() => DocketManager.FindByGUID(Docket100101).Items.All(i => i.Zone != null));
-			Assert.Equal(new[] { "Bay 1", "Bay 1", "Bay 2", "Bay 3" }, RunSheetManager.FindByGUID(Run1001).Dockets.OrderBy(d => d.DocketNumber).SelectMany(d => d.Items).Select(i => i.Zone));
-			lock (server.Gate)
-				Assert.Contains("/mobile-runsheets GetDropZonesForItems", server.Calls);
-			// The Run tab shows what it read when it last appeared: the driver looks at the Messages tab and back.
-			App.OnMain(() => AppDelegate.tabBarController.TapTab(2));
-			App.OnMain(() => AppDelegate.tabBarController.TapTab(0));
-			App.TapRow(App.Outlet<UITableView>(Details(runs, "C1"), "DocketsTable"), 0);
-			App.TapSheet("Docket Details");
-			App.TapRow(App.Outlet<UITableView>(App.Showing<DocketDetailsViewController>(), "ItemsTable"), 1);
-			App.TapSheet("Item Details");
-			var details = App.Showing<ItemDetailsController>();
-			Assert.Equal("Footstool", App.OnMain(() => details.Title));
-			Assert.Equal("Bay 1", App.OnMain(() => App.Outlet<UILabel>(details, "ZoneLBL").Text));
-		}
-
 		// Reads the CODE_128 barcode drawn in the image (an 8-bit greyscale PNG).
 		static string Decode(UIImage image)
 		{

@@ -190,6 +190,41 @@ namespace ZalraVan.Tests
 			Assert.Single(Calls(server, "LoginAndRegister"));
 		}
 
+		[System.Runtime.InteropServices.DllImport("libc", EntryPoint = "kill")]
+		static extern int Signal(int pid, int signal);
+
+		// App exit: stopped with Ctrl+C, the program is told it terminates: it disconnects the scanner, clears the log entries older
+		// than 30 days from its database and logs its end.
+		[Fact]
+		public void StoppedWithCtrlCTheProgramDisconnectsTheScannerAndClearsOldLogEntries()
+		{
+			App.Start();
+			LogEntryRepository.Save(new LogEntryRecord { LogType = "Info", LogMessage = "last month", Created = DateTime.Now.AddDays(-31) });
+			LogEntryRepository.Save(new LogEntryRecord { LogType = "Info", LogMessage = "yesterday", Created = DateTime.Now.AddDays(-1) });
+			var mivoza = System.IO.Path.GetRelativePath(TestHome.Path, ((AppDelegate)UIApplication.SharedApplication.Delegate).MivozaDatabasePath);
+			var found = App.StartAgain((program, screen) =>
+			{
+				Signal(program.Id, 2);
+				Assert.True(program.WaitForExit(20000));
+				var home = program.StartInfo.Environment["HOME"];
+				var log = System.IO.Directory.EnumerateFiles(home, "ZalraVan-*.log", System.IO.SearchOption.AllDirectories).Single(f => !f.EndsWith(".old.log"));
+				using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + System.IO.Path.Combine(home, mivoza) + ";Pooling=False"))
+				{
+					db.Open();
+					var messages = db.CreateCommand();
+					messages.CommandText = "SELECT LogMessage FROM LogEntryRecord WHERE LogMessage IN ('last month', 'yesterday')";
+					var kept = new System.Collections.Generic.List<string>();
+					using (var rows = messages.ExecuteReader())
+						while (rows.Read())
+							kept.Add(rows.GetString(0));
+					return string.Join(" ", kept) + "\n" + System.IO.File.ReadAllText(log);
+				}
+			});
+			Assert.StartsWith("yesterday\n", found);
+			Assert.Contains("Disconnected the scanner", found);
+			Assert.Contains("---------- Application Terminated ---------", found);
+		}
+
 		[Fact]
 		public void ALogOnIsNotResumedAfterItsExpiryOrALogOff()
 		{

@@ -84,13 +84,8 @@ namespace ZalraVan.Tests
 
 			App.Menu("Reject Run");
 			var reject = App.Showing<RejectRunViewController>();
-			App.OnMain(() =>
-			{
-				App.Outlet<UITextField>(reject, "PinTF").TypeText("1234");
-				var buttons = App.Outlet<UISegmentedControl>(reject, "RejectCancelBTNS");
-				buttons.SelectedSegment = 0;
-				buttons.SendActionForControlEvents(UIControlEvent.ValueChanged);
-			});
+			App.OnMain(() => App.Outlet<UITextField>(reject, "PinTF").TypeText("1234"));
+			App.Segment(reject, "RejectCancelBTNS", 0);
 			App.TapAlert("Reject Run", "Yes");
 
 			Assert.Same(runs, App.Showing<RunSheetViewController>());
@@ -136,13 +131,8 @@ namespace ZalraVan.Tests
 			// Add Location to Run: the store not in the run, picked and selected, opens at the end of the run.
 			App.Menu("Add Location to Run");
 			var add = App.Showing<NewLocationViewController>();
-			App.OnMain(() =>
-			{
-				Assert.Equal("Store Frankston", add.SelectedLocation.Name);
-				var buttons = App.Outlet<UISegmentedControl>(add, "SelectCancelBtns");
-				buttons.SelectedSegment = 0;
-				buttons.SendActionForControlEvents(UIControlEvent.ValueChanged);
-			});
+			Assert.Equal("Store Frankston", App.OnMain(() => add.SelectedLocation.Name));
+			App.Segment(add, "SelectCancelBtns", 0);
 			Assert.Equal("S3", App.Showing<LocationDetailsViewController>().Location.SiteCode);
 		}
 
@@ -165,10 +155,8 @@ namespace ZalraVan.Tests
 			{
 				App.Outlet<UIPickerView>(unable, "ReasonSelector").Select(1, 0, true);
 				App.Outlet<UITextField>(unable, "PinTF").TypeText("4321");
-				var buttons = App.Outlet<UISegmentedControl>(unable, "CompleteCancelButtons");
-				buttons.SelectedSegment = 0;
-				buttons.SendActionForControlEvents(UIControlEvent.ValueChanged);
 			});
+			App.Segment(unable, "CompleteCancelButtons", 0);
 			Assert.Same(runs, App.Showing<RunSheetViewController>());
 			var docket = DocketManager.FindByGUID("dc000000-0000-4000-8000-000000100101");
 			Assert.Equal("c0de0000-0000-4000-8000-000000000802", docket.ReasonUID);

@@ -14,16 +14,6 @@ namespace ZalraVan.Tests
 	// Issue 9: the rules and error paths the run sheet and warehouse jobs rest on.
 	public class RunSheetRuleTests
 	{
-		static void Segment(UIViewController screen, string outlet, int segment)
-		{
-			App.OnMain(() =>
-			{
-				var buttons = App.Outlet<UISegmentedControl>(screen, outlet);
-				buttons.SelectedSegment = segment;
-				buttons.SendActionForControlEvents(UIControlEvent.ValueChanged);
-			});
-		}
-
 		[Fact]
 		public void DownloadWithNoRunForTheDriverSaysSo()
 		{
@@ -80,7 +70,7 @@ namespace ZalraVan.Tests
 			App.Menu("Reject Run");
 			var reject = App.Showing<RejectRunViewController>();
 			App.OnMain(() => App.Outlet<UITextField>(reject, "PinTF").TypeText("9999"));
-			Segment(reject, "RejectCancelBTNS", 0);
+			App.Segment(reject, "RejectCancelBTNS", 0);
 			App.TapAlert("Invalid PIN", "Cancel");
 			Assert.Same(runs, App.Showing<RunSheetViewController>());
 			Assert.NotNull(RunSheetManager.FindByGUID(Run1001));
@@ -116,13 +106,8 @@ namespace ZalraVan.Tests
 		{
 			var server = App.Fresh();
 			lock (server.Gate)
-			{
-				var run = server.Runs.Single(r => r.Guid == Run1001);
-				run.Dockets.RemoveAll(d => d.DocketNumber == "100101");
-				var store = run.Dockets.Single(d => d.DocketNumber == "100102");
-				store.Items.Add(new Item { Barcode = "Z1001022TF100102P000202S1", Description = "Shelf", Quantity = 1, Status = "Unactioned" });
-				store.Items.Add(new Item { Barcode = "Z1001023TF100102P000203S1", Description = "Cabinet", Quantity = 1, Status = "Unactioned" });
-			}
+				server.Runs.Single(r => r.Guid == Run1001).Dockets.RemoveAll(d => d.DocketNumber == "100101");
+			LocationJobTests.ThreeItemsForTheStore(server);
 			App.LogOn();
 			var runs = App.DownloadRun();
 			App.Tap(App.OnMain(() => runs.NavigationItem.RightBarButtonItem));
@@ -139,7 +124,7 @@ namespace ZalraVan.Tests
 				App.Outlet<UITextField>(manual, "PasswordTF").TypeText("pass1");
 				App.Outlet<UIPickerView>(manual, "ReasonSelector").Select(2, 0, true);
 			});
-			Segment(manual, "LoadCancelBTN", 0);
+			App.Segment(manual, "LoadCancelBTN", 0);
 			App.Showing<LoadLocationsItemsViewController>();
 
 			// Unable to load: a reason and a PIN.
@@ -151,7 +136,7 @@ namespace ZalraVan.Tests
 				App.Outlet<UIPickerView>(unable, "ReasonSelector").Select(1, 0, true);
 				App.Outlet<UITextField>(unable, "PinTF").TypeText("1234");
 			});
-			Segment(unable, "CompleteCancelButtons", 0);
+			App.Segment(unable, "CompleteCancelButtons", 0);
 			App.Showing<LoadLocationsItemsViewController>();
 			Assert.Equal(new[] { "Bookcase" }, App.OnMain(() => ((ItemTableDataSource)items.Source).Items.Select(i => i.Description)));
 
@@ -203,7 +188,7 @@ namespace ZalraVan.Tests
 			App.Menu("Cannot Complete");
 			var unable = App.Showing<UnableToLoadLocationViewController>();
 			App.OnMain(() => App.Outlet<UIPickerView>(unable, "ReasonSelector").Select(1, 0, true));
-			Segment(unable, "ConfirmCancelBTNS", 0);
+			App.Segment(unable, "ConfirmCancelBTNS", 0);
 
 			Assert.Same(runs, App.Showing<RunSheetViewController>());
 			var pickup = DocketManager.FindByGUID("dc000000-0000-4000-8000-000000100103");

@@ -90,6 +90,8 @@ namespace ZalraVan.Tests
 			new RecordingTask("recovered", 5).Enqueue();
 
 			ServerUpdateQueue.RecoverTasks();
+			// A restarted process has no processor of the last one: the stopped one is given time to find the network down and end.
+			System.Threading.Thread.Sleep(1000);
 			NetworkReachability.Offline = false;
 
 			WaitFor(() => !Saved("recovered"));

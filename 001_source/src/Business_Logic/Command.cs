@@ -21,7 +21,6 @@ namespace ZalraVan.Core.MT
 		RunSheetPrompt,
 		START_RUN,
 		DepartWarehouse,
-		ALL_LOCATIONS_VISITED,
 		DriverStartExecution,
 		ARRIVE,
 		LOCATION,

@@ -83,7 +83,6 @@ namespace ZalraVan.Core.MT
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.LoggedIn, Command.START_RUN), ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD, Command.DepartWarehouse), ApplicationStateManager.APPLICATION_STATUS.DEPARTED },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_LOADING, Command.DepartWarehouse), ApplicationStateManager.APPLICATION_STATUS.DEPARTED },
-	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED, Command.ALL_LOCATIONS_VISITED), ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED, Command.RETURNED_TO_WAREHOUSE), ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_LOADING },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED, Command.DriverStartExecution), ApplicationStateManager.APPLICATION_STATUS.TRANSPORTING_LOAD },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION, Command.DriverStartExecution), ApplicationStateManager.APPLICATION_STATUS.TRANSPORTING_LOAD },
@@ -96,7 +95,6 @@ namespace ZalraVan.Core.MT
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.HAVE_UNLOADED), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.QUIT), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.Back), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD },
-	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_CUSTOMER_WAITING_TO_UNLOAD, Command.Back), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD, Command.DEPART), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD, Command.DEPART), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD, Command.DEPART), ApplicationStateManager.APPLICATION_STATUS.DEPARTED_LOCATION },
@@ -107,7 +105,6 @@ namespace ZalraVan.Core.MT
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.UNABLE_TO_COMPLETE_LOCATION, Command.RETURNED_TO_WAREHOUSE), ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE, Command.UNLOADING_FINISHED), ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE },
 	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.END_OF_DAY, Command.RUN_COMPLETE), ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE },
-	            { new ApplicationStateTransition(ApplicationStateManager.APPLICATION_STATUS.LOGGING_OFF, Command.LOGGING_OFF), ApplicationStateManager.APPLICATION_STATUS.NOTLOGGEDIN },
 	        };
 	
 			commandResults = new Dictionary<Command, ApplicationStateManager.APPLICATION_STATUS>
@@ -129,7 +126,6 @@ namespace ZalraVan.Core.MT
 				{ Command.RunSheetPrompt, ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN},
 				{ Command.START_RUN, ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD},
 				{ Command.DepartWarehouse, ApplicationStateManager.APPLICATION_STATUS.DEPARTED},
-				{ Command.ALL_LOCATIONS_VISITED, ApplicationStateManager.APPLICATION_STATUS.RUN_COMPLETE},
 				{ Command.DriverStartExecution, ApplicationStateManager.APPLICATION_STATUS.TRANSPORTING_LOAD},
 				{ Command.ARRIVE, ApplicationStateManager.APPLICATION_STATUS.ARRIVED_AT_LOCATION},
 				{ Command.LOCATION, ApplicationStateManager.APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD},
@@ -230,59 +226,8 @@ namespace ZalraVan.Core.MT
 	            case Command.LOG_OFF:
 	                str = "LOG_OFF";
 	                break;
-	            case Command.RUN_SHEET_DOWNLOADED:
-	                str = "RUN_SHEET_DOWNLOADED";
-	                break;
-	            case Command.RunSheetPrompt:
-	                str = "RunSheetPrompt";
-	                break;
-	            case Command.START_RUN:
-	                str = "START_RUN";
-	                break;
-	            case Command.DepartWarehouse:
-	                str = "DepartWarehouse";
-	                break;
-	            case Command.ALL_LOCATIONS_VISITED:
-	                str = "ALL_LOCATIONS_VISITED";
-	                break;
-	            case Command.DriverStartExecution:
-	                str = "DriverStartExecution";
-	                break;
-	            case Command.ARRIVE:
-	                str = "ARRIVE";
-	                break;
-	            case Command.LOCATION:
-	                str = "LOCATION";
-	                break;
-	            case Command.HAVE_UNLOADED:
-	                str = "HAVE_UNLOADED";
-	                break;
-	            case Command.QUIT:
-	                str = "QUIT";
-	                break;
-	            case Command.Back:
-	                str = "Back";
-	                break;
-	            case Command.DEPART:
-	                str = "DEPART";
-	                break;
-	            case Command.RE_START:
-	                str = "RE_START";
-	                break;
-	            case Command.ArrivingAtLocation:
-	                str = "ArrivingAtLocation";
-	                break;
-	            case Command.RETURNED_TO_WAREHOUSE:
-	                str = "RETURNED_TO_WAREHOUSE";
-	                break;
-	            case Command.UNLOADING_FINISHED:
-	                str = "UNLOADING_FINISHED";
-	                break;
-	            case Command.RUN_COMPLETE:
-	                str = "RUN_COMPLETE";
-	                break;
-	            case Command.LOGGING_OFF:
-	                str = "LOGGING_OFF";
+	            default:
+	                str = command.ToString();
 	                break;
 	        }
 	        return str;

@@ -22,38 +22,10 @@ namespace ZalraVan.Core.MT
 			RETURNED_TO_WAREHOUSE,  //case 'Returned To Warehouse'
 			END_OF_DAY,             //case 'End of Day'
 			RUN_COMPLETED,          //case 'Run Completed'
-			OFFERED, //case 'Run Offered'
-			DOWNLOADED, //case 'Run Downloaded'
-			ARRIVED, //case 'Arrived'
-			DEPARTED, //case 'Departed'
-			OFFLOADING, //case 'Offloading'
-			LOGGEDIN, //case 'LoggedIn'
-			NOTLOGGEDIN, //case 'Not Logged In'
-			LoggedIn, //case 'Logged In With Run'
-			AtHome, //case 'At Home'
-			APP_STATUS_STARTAPP, //case 'Start App'
-			APP_STATUS_RUNSDOWNLOADED, //case 'Runs Downloaded'
-			APP_STATUS_DELIVERY_COMPLETE, //case 'App Delivery Complete'
-			AWAITING_RUN, //case 'Awaiting Run'
-			NO_RUN, //case 'No Run'
-			WAREHOUSE_WAITING_TO_LOAD, //case 'Warehouse Waiting To Load'
-			WAREHOUSE_LOADING, //case 'Warehouse Loading'
-			RUN_COMPLETE, //case 'Run Complete'
-			ARRIVED_CUSTOMER_WAITING_TO_UNLOAD, //case 'Arrived Customer Waiting To Unload'
-			ARRIVED_STORE_WAITING_TO_UNLOAD, //case 'Arrived Store Waiting To Unload'
-			DEPARTED_CUSTOMER_WAITING_TO_LOAD, //case 'Departed Customer Waiting To Load'
-			DEPARTED_STORE_WAITING_TO_LOAD, //case 'Departed Store Waiting To Load'
-			AWAITING_UNLOAD_AT_WAREHOUSE, //case 'Awaiting Unload At Warehouse'
-			CHECKING_ITEMS, //case 'Checking Items'
-			TRANSPORTING_LOAD, //case 'Transporting Load'
-			WRKD_UNLOAD, //case 'Warehouse Unload'
-			DELIVERY_COMPLETE, //case 'Delivery Complete'
-			LOGGING_OFF, //case 'Logging Off'
-			ARRIVED_AT_DEPOT, //case 'Arrived At Depot'
-			ARRIVED_AT_LOCATION, //case 'Arrived At Location'
-			BackgroundSyncAtPickupLocation, //case 'Background Sync At Pickup Location'
-			ScannedBarcodesAtDelivery, //case 'Scanned Barcodes At Delivery'
-			ScannedMetrosAtPickupLocation, //case 'Scanned Metros At Pickup Location'
+			OFFERED, DOWNLOADED, ARRIVED, DEPARTED, OFFLOADING, LOGGEDIN, NOTLOGGEDIN, LoggedIn,
+			AtHome, APP_STATUS_STARTAPP, APP_STATUS_RUNSDOWNLOADED, APP_STATUS_DELIVERY_COMPLETE, AWAITING_RUN, NO_RUN, WAREHOUSE_WAITING_TO_LOAD, WAREHOUSE_LOADING,
+			RUN_COMPLETE, ARRIVED_CUSTOMER_WAITING_TO_UNLOAD, ARRIVED_STORE_WAITING_TO_UNLOAD, DEPARTED_CUSTOMER_WAITING_TO_LOAD, DEPARTED_STORE_WAITING_TO_LOAD, AWAITING_UNLOAD_AT_WAREHOUSE, CHECKING_ITEMS, TRANSPORTING_LOAD,
+			WRKD_UNLOAD, DELIVERY_COMPLETE, LOGGING_OFF, ARRIVED_AT_DEPOT, ARRIVED_AT_LOCATION, BackgroundSyncAtPickupLocation, ScannedBarcodesAtDelivery, ScannedMetrosAtPickupLocation,
 			APP_STOPPED,            //case 'Application Stopped'
 			UNKNOWN                 //case 'Unknown'
 		}
@@ -122,134 +94,8 @@ namespace ZalraVan.Core.MT
 			{
 				return APPLICATION_STATUS.UNABLE_TO_COMPLETE_LOCATION;
 			}
-			else if( ApplicationStatus == "Run Offered" )
-			{
-				return APPLICATION_STATUS.OFFERED;
-			}
-			else if( ApplicationStatus == "Run Downloaded" )
-			{
-				return APPLICATION_STATUS.DOWNLOADED;
-			}
-			else if( ApplicationStatus == "Arrived" )
-			{
-				return APPLICATION_STATUS.ARRIVED;
-			}
-			else if( ApplicationStatus == "Departed" )
-			{
-				return APPLICATION_STATUS.DEPARTED;
-			}
-			else if( ApplicationStatus == "Offloading" )
-			{
-				return APPLICATION_STATUS.OFFLOADING;
-			}
-			else if( ApplicationStatus == "LoggedIn" )
-			{
-				return APPLICATION_STATUS.LOGGEDIN;
-			}
-			else if( ApplicationStatus == "Not Logged In" )
-			{
-				return APPLICATION_STATUS.NOTLOGGEDIN;
-			}
-			else if( ApplicationStatus == "Logged In With Run" )
-			{
-				return APPLICATION_STATUS.LoggedIn;
-			}
-			else if( ApplicationStatus == "At Home" )
-			{
-				return APPLICATION_STATUS.AtHome;
-			}
-			else if( ApplicationStatus == "Start App" )
-			{
-				return APPLICATION_STATUS.APP_STATUS_STARTAPP;
-			}
-			else if( ApplicationStatus == "Runs Downloaded" )
-			{
-				return APPLICATION_STATUS.APP_STATUS_RUNSDOWNLOADED;
-			}
-			else if( ApplicationStatus == "App Delivery Complete" )
-			{
-				return APPLICATION_STATUS.APP_STATUS_DELIVERY_COMPLETE;
-			}
-			else if( ApplicationStatus == "Awaiting Run" )
-			{
-				return APPLICATION_STATUS.AWAITING_RUN;
-			}
-			else if( ApplicationStatus == "No Run" )
-			{
-				return APPLICATION_STATUS.NO_RUN;
-			}
-			else if( ApplicationStatus == "Warehouse Waiting To Load" )
-			{
-				return APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD;
-			}
-			else if( ApplicationStatus == "Warehouse Loading" )
-			{
-				return APPLICATION_STATUS.WAREHOUSE_LOADING;
-			}
-			else if( ApplicationStatus == "Run Complete" )
-			{
-				return APPLICATION_STATUS.RUN_COMPLETE;
-			}
-			else if( ApplicationStatus == "Arrived Customer Waiting To Unload" )
-			{
-				return APPLICATION_STATUS.ARRIVED_CUSTOMER_WAITING_TO_UNLOAD;
-			}
-			else if( ApplicationStatus == "Arrived Store Waiting To Unload" )
-			{
-				return APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD;
-			}
-			else if( ApplicationStatus == "Departed Customer Waiting To Load" )
-			{
-				return APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD;
-			}
-			else if( ApplicationStatus == "Departed Store Waiting To Load" )
-			{
-				return APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD;
-			}
-			else if( ApplicationStatus == "Awaiting Unload At Warehouse" )
-			{
-				return APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE;
-			}
-			else if( ApplicationStatus == "Checking Items" )
-			{
-				return APPLICATION_STATUS.CHECKING_ITEMS;
-			}
-			else if( ApplicationStatus == "Transporting Load" )
-			{
-				return APPLICATION_STATUS.TRANSPORTING_LOAD;
-			}
-			else if( ApplicationStatus == "Warehouse Unload" )
-			{
-				return APPLICATION_STATUS.WRKD_UNLOAD;
-			}
-			else if( ApplicationStatus == "Delivery Complete" )
-			{
-				return APPLICATION_STATUS.DELIVERY_COMPLETE;
-			}
-			else if( ApplicationStatus == "Logging Off" )
-			{
-				return APPLICATION_STATUS.LOGGING_OFF;
-			}
-			else if( ApplicationStatus == "Arrived At Depot" )
-			{
-				return APPLICATION_STATUS.ARRIVED_AT_DEPOT;
-			}
-			else if( ApplicationStatus == "Arrived At Location" )
-			{
-				return APPLICATION_STATUS.ARRIVED_AT_LOCATION;
-			}
-			else if( ApplicationStatus == "Background Sync At Pickup Location" )
-			{
-				return APPLICATION_STATUS.BackgroundSyncAtPickupLocation;
-			}
-			else if( ApplicationStatus == "Scanned Barcodes At Delivery" )
-			{
-				return APPLICATION_STATUS.ScannedBarcodesAtDelivery;
-			}
-			else if( ApplicationStatus == "Scanned Metros At Pickup Location" )
-			{
-				return APPLICATION_STATUS.ScannedMetrosAtPickupLocation;
-			}
+			if (Enum.TryParse(ApplicationStatus, out APPLICATION_STATUS parsed))
+				return parsed;
 			
 			return APPLICATION_STATUS.UNKNOWN;
 			
@@ -311,101 +157,10 @@ namespace ZalraVan.Core.MT
 				case APPLICATION_STATUS.APP_STOPPED:
 					app_status = "Application Stopped";
 					break;
-				case APPLICATION_STATUS.OFFERED:
-					app_status = "Run Offered";
+				case APPLICATION_STATUS.UNKNOWN:
 					break;
-				case APPLICATION_STATUS.DOWNLOADED:
-					app_status = "Run Downloaded";
-					break;
-				case APPLICATION_STATUS.ARRIVED:
-					app_status = "Arrived";
-					break;
-				case APPLICATION_STATUS.DEPARTED:
-					app_status = "Departed";
-					break;
-				case APPLICATION_STATUS.OFFLOADING:
-					app_status = "Offloading";
-					break;
-				case APPLICATION_STATUS.LOGGEDIN:
-					app_status = "LoggedIn";
-					break;
-				case APPLICATION_STATUS.NOTLOGGEDIN:
-					app_status = "Not Logged In";
-					break;
-				case APPLICATION_STATUS.LoggedIn:
-					app_status = "Logged In With Run";
-					break;
-				case APPLICATION_STATUS.AtHome:
-					app_status = "At Home";
-					break;
-				case APPLICATION_STATUS.APP_STATUS_STARTAPP:
-					app_status = "Start App";
-					break;
-				case APPLICATION_STATUS.APP_STATUS_RUNSDOWNLOADED:
-					app_status = "Runs Downloaded";
-					break;
-				case APPLICATION_STATUS.APP_STATUS_DELIVERY_COMPLETE:
-					app_status = "App Delivery Complete";
-					break;
-				case APPLICATION_STATUS.AWAITING_RUN:
-					app_status = "Awaiting Run";
-					break;
-				case APPLICATION_STATUS.NO_RUN:
-					app_status = "No Run";
-					break;
-				case APPLICATION_STATUS.WAREHOUSE_WAITING_TO_LOAD:
-					app_status = "Warehouse Waiting To Load";
-					break;
-				case APPLICATION_STATUS.WAREHOUSE_LOADING:
-					app_status = "Warehouse Loading";
-					break;
-				case APPLICATION_STATUS.RUN_COMPLETE:
-					app_status = "Run Complete";
-					break;
-				case APPLICATION_STATUS.ARRIVED_CUSTOMER_WAITING_TO_UNLOAD:
-					app_status = "Arrived Customer Waiting To Unload";
-					break;
-				case APPLICATION_STATUS.ARRIVED_STORE_WAITING_TO_UNLOAD:
-					app_status = "Arrived Store Waiting To Unload";
-					break;
-				case APPLICATION_STATUS.DEPARTED_CUSTOMER_WAITING_TO_LOAD:
-					app_status = "Departed Customer Waiting To Load";
-					break;
-				case APPLICATION_STATUS.DEPARTED_STORE_WAITING_TO_LOAD:
-					app_status = "Departed Store Waiting To Load";
-					break;
-				case APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE:
-					app_status = "Awaiting Unload At Warehouse";
-					break;
-				case APPLICATION_STATUS.CHECKING_ITEMS:
-					app_status = "Checking Items";
-					break;
-				case APPLICATION_STATUS.TRANSPORTING_LOAD:
-					app_status = "Transporting Load";
-					break;
-				case APPLICATION_STATUS.WRKD_UNLOAD:
-					app_status = "Warehouse Unload";
-					break;
-				case APPLICATION_STATUS.DELIVERY_COMPLETE:
-					app_status = "Delivery Complete";
-					break;
-				case APPLICATION_STATUS.LOGGING_OFF:
-					app_status = "Logging Off";
-					break;
-				case APPLICATION_STATUS.ARRIVED_AT_DEPOT:
-					app_status = "Arrived At Depot";
-					break;
-				case APPLICATION_STATUS.ARRIVED_AT_LOCATION:
-					app_status = "Arrived At Location";
-					break;
-				case APPLICATION_STATUS.BackgroundSyncAtPickupLocation:
-					app_status = "Background Sync At Pickup Location";
-					break;
-				case APPLICATION_STATUS.ScannedBarcodesAtDelivery:
-					app_status = "Scanned Barcodes At Delivery";
-					break;
-				case APPLICATION_STATUS.ScannedMetrosAtPickupLocation:
-					app_status = "Scanned Metros At Pickup Location";
+				default:
+					app_status = status.ToString();
 					break;
 				
 			}

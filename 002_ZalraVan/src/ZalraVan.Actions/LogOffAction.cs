@@ -14,6 +14,8 @@ using ZalraVan.BusinessLayer.Managers.IOS;
 
 namespace ZalraVan.Actions
 {
+	using Settings = ZalraVan.Settings.IOS.Settings;
+
 	/// <summary>
 	/// LogOff action, requires the supplied sender to be a UIBarButtonItem
 	/// </summary>
@@ -56,7 +58,7 @@ namespace ZalraVan.Actions
 							return;
 						}
 
-						AuthenticationManager.LogoffAsync (Settings.IOS.Settings.LogoffDelaySeconds, ApplicationStateManager.Current.RunSheetGuid);
+						AuthenticationManager.LogoffAsync (Settings.LogoffDelaySeconds, ApplicationStateManager.Current.RunSheetGuid);
 						GPSLocationManager.getInstance ().StopUpdatingLocations ();
 						Log.LogInfo (string.Format ("Stopped Updating Locations"));
 					} 
@@ -104,12 +106,12 @@ namespace ZalraVan.Actions
 
 								if (initialCount > 0) 
 								{
-									AuthenticationManager.LogoffAsync (Settings.IOS.Settings.LogoffDelaySeconds, runSheetGuid);
+									AuthenticationManager.LogoffAsync (Settings.LogoffDelaySeconds, runSheetGuid);
 									ServerUpdateQueue.ContinueQueuesAsNormal (true, runSheetGuid);
 								} 
 								else 
 								{
-									AuthenticationManager.LogoffAsync (Settings.IOS.Settings.LogoffDelaySeconds, runSheetGuid);
+									AuthenticationManager.LogoffAsync (Settings.LogoffDelaySeconds, runSheetGuid);
 								}
 
 								GPSLocationManager.getInstance ().StopUpdatingLocations ();

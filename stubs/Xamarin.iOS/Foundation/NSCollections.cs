@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Xml.Linq;
 
 namespace Foundation
@@ -22,8 +21,6 @@ namespace Foundation
 		public static NSArray FromNSObjects(params NSObject[] items) => new NSArray(items);
 		public static T[] FromArray<T>(NSArray weakArray) where T : NSObject => weakArray?.Items.Cast<T>().ToArray();
 		public static T[] ArrayFromHandle<T>(IntPtr handle) where T : NSObject => FromArray<T>(Lookup(handle) as NSArray);
-
-		public override string Description => "(\n" + string.Join(",\n", Items.Select(i => "    " + PropertyList.Describe(i, "    "))) + "\n)";
 	}
 
 	public class NSDictionary : NSObject
@@ -54,8 +51,6 @@ namespace Foundation
 		}
 
 		public nuint Count => (nuint)Map.Count;
-		public NSObject[] Keys => Order.ToArray();
-		public NSObject[] Values => Order.Select(k => Map[k]).ToArray();
 		public bool ContainsKey(NSObject key) => Map.ContainsKey(key);
 		public NSObject ObjectForKey(NSObject key) => key != null && Map.TryGetValue(key, out var v) ? v : null;
 		public override NSObject ValueForKey(NSString key) => ObjectForKey(key);
@@ -63,8 +58,6 @@ namespace Foundation
 		public NSObject this[NSObject key] => ObjectForKey(key);
 		public NSObject this[NSString key] => ObjectForKey(key);
 		public NSObject this[string key] => ObjectForKey(new NSString(key));
-
-		public override string Description => PropertyList.Describe(this, "");
 	}
 
 	public class NSMutableDictionary : NSDictionary
@@ -144,24 +137,5 @@ namespace Foundation
 				default: return new XElement("string", o?.ToString() ?? "");
 			}
 		}
-
-		// NSDictionary/NSArray description in Apple's old-style format.
-		internal static string Describe(NSObject o, string indent)
-		{
-			switch (o)
-			{
-				case NSDictionary d:
-					var sb = new StringBuilder("{\n");
-					foreach (var k in d.Order)
-						sb.Append(indent + "    " + Quote(k.ToString()) + " = " + Describe(d.Map[k], indent + "    ") + ";\n");
-					return sb.Append(indent + "}").ToString();
-				case NSString s: return Quote(s.ToString());
-				case null: return "<null>";
-				default: return o.Description;
-			}
-		}
-
-		static string Quote(string s) =>
-			s.Length > 0 && s.All(c => char.IsLetterOrDigit(c) || c == '_' || c == '.') ? s : "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
 	}
 }

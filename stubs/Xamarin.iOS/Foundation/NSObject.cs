@@ -58,8 +58,6 @@ namespace Foundation
 		public virtual string Description => "<" + GetType().Name + ": 0x" + Handle.ToString("x") + ">";
 		public override string ToString() => Description;
 
-		public virtual void AwakeFromNib() { }
-
 		public virtual NSObject ValueForKey(NSString key)
 		{
 			var p = GetType().GetProperty((string)key);

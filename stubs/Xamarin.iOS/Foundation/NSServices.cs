@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Foundation
@@ -56,7 +55,6 @@ namespace Foundation
 		}
 
 		public override NSObject ValueForKey(NSString key) => Get(key);
-		public override void SetValueForKey(NSObject value, NSString key) => Put(key, value);
 		public void RemoveObject(string key) => Put(key, null);
 
 		public string StringForKey(string key) => Get(key) is NSObject v && (v is NSString || v is NSNumber) ? v.ToString() : null;
@@ -106,14 +104,12 @@ namespace Foundation
 	{
 		static NSBundle main;
 		NSDictionary info;
-		Dictionary<string, string> strings;
 
 		NSBundle(string path) { BundlePath = path; }
 
 		public static NSBundle MainBundle => main ??= new NSBundle(AppContext.BaseDirectory.TrimEnd('/', '\\'));
 
 		public string BundlePath { get; }
-		public string ResourcePath => BundlePath;
 
 		public string PathForResource(string name, string ofType)
 		{
@@ -122,20 +118,9 @@ namespace Foundation
 		}
 
 		public NSDictionary InfoDictionary => info ??= NSDictionary.FromFile(Path.Combine(BundlePath, "Info.plist")) ?? new NSDictionary();
-		public NSObject ObjectForInfoDictionary(string key) => InfoDictionary[key];
 
-		public string LocalizedString(string key, string comment)
-		{
-			if (strings == null)
-			{
-				strings = new Dictionary<string, string>();
-				var file = PathForResource("Localizable", "strings");
-				if (file != null)
-					foreach (Match m in Regex.Matches(File.ReadAllText(file), "\"((?:[^\"\\\\]|\\\\.)*)\"\\s*=\\s*\"((?:[^\"\\\\]|\\\\.)*)\"\\s*;"))
-						strings[Regex.Unescape(m.Groups[1].Value)] = Regex.Unescape(m.Groups[2].Value);
-			}
-			return key != null && strings.TryGetValue(key, out var v) ? v : key;
-		}
+		// No Localizable.strings is bundled: iOS answers the key itself.
+		public string LocalizedString(string key, string comment) => key;
 
 		public NSArray LoadNib(string nibName, NSObject owner, NSDictionary options) => new NSArray(UIKit.NibLoader.Load(nibName, this, owner));
 	}
@@ -153,7 +138,6 @@ namespace Foundation
 		class Observer : NSObject
 		{
 			internal string Name;
-			internal NSObject From;
 			internal Action<NSNotification> Handler;
 		}
 
@@ -161,14 +145,12 @@ namespace Foundation
 
 		public static NSNotificationCenter DefaultCenter { get; } = new NSNotificationCenter();
 
-		public NSObject AddObserver(NSString aName, Action<NSNotification> notify, NSObject fromObject)
+		public NSObject AddObserver(NSString aName, Action<NSNotification> notify)
 		{
-			var o = new Observer { Name = aName, From = fromObject, Handler = notify };
+			var o = new Observer { Name = aName, Handler = notify };
 			lock (observers) observers.Add(o);
 			return o;
 		}
-
-		public NSObject AddObserver(NSString aName, Action<NSNotification> notify) => AddObserver(aName, notify, null);
 
 		public void RemoveObserver(NSObject observer)
 		{
@@ -180,7 +162,7 @@ namespace Foundation
 		{
 			var n = new NSNotification(aName, anObject, aUserInfo);
 			Observer[] matching;
-			lock (observers) matching = observers.Where(o => (o.Name == null || o.Name == aName) && (o.From == null || o.From == anObject)).ToArray();
+			lock (observers) matching = observers.Where(o => o.Name == null || o.Name == aName).ToArray();
 			foreach (var o in matching) o.Handler(n);
 		}
 
@@ -234,28 +216,8 @@ namespace Foundation
 	{
 		public string DateFormat { get; set; }
 
+		// The app's only pattern ("HH:mm") reads the same in .NET.
 		public string StringFor(NSObject value) =>
-			value is NSDate d ? ((DateTime)d).ToLocalTime().ToString(NetFormat(DateFormat ?? ""), CultureInfo.CurrentCulture) : null;
-
-		// Unicode (TR35) date pattern -> .NET custom format.
-		static string NetFormat(string f) =>
-			Regex.Replace(f, "'[^']*'|[/:]|a+|E+|y+|Y+|d+|H+|h+|k+|K+|m+|s+|S+|M+|L+|Z+|z+", m =>
-			{
-				var t = m.Value;
-				switch (t[0])
-				{
-					case '\'': return t;
-					case '/': case ':': return "\\" + t;
-					case 'a': return "tt";
-					case 'E': return t.Length >= 4 ? "dddd" : "ddd";
-					case 'Y': case 'y': return t.Length == 2 ? "yy" : "yyyy";
-					case 'L': return new string('M', t.Length);
-					case 'k': return new string('H', t.Length);
-					case 'K': return new string('h', t.Length);
-					case 'S': return new string('f', t.Length);
-					case 'Z': case 'z': return "zzz";
-					default: return t.Length == 1 ? "%" + t : t;
-				}
-			});
+			value is NSDate d ? ((DateTime)d).ToLocalTime().ToString(DateFormat, CultureInfo.InvariantCulture) : null;
 	}
 }

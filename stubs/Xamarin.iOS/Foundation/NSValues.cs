@@ -104,9 +104,7 @@ namespace Foundation
 		public NSNumber(double value) { Value = value; }
 
 		public bool BoolValue => Value is bool b ? b : Convert.ToDouble(Value, CultureInfo.InvariantCulture) != 0;
-		public int Int32Value => Value is bool b ? (b ? 1 : 0) : (int)Convert.ToDouble(Value, CultureInfo.InvariantCulture);
 		public double DoubleValue => Value is bool b ? (b ? 1 : 0) : Convert.ToDouble(Value, CultureInfo.InvariantCulture);
-		public float FloatValue => (float)DoubleValue;
 
 		public override string Description => Value is bool b ? (b ? "1" : "0") : Convert.ToString(Value, CultureInfo.InvariantCulture);
 		public override bool Equals(NSObject other) => other is NSNumber n && n.DoubleValue == DoubleValue;
@@ -118,7 +116,6 @@ namespace Foundation
 		internal decimal Value;
 		NSDecimal(decimal value) { Value = value; }
 		public static explicit operator NSDecimal(float value) => new NSDecimal((decimal)value);
-		public static explicit operator NSDecimal(double value) => new NSDecimal((decimal)value);
 		public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
 	}
 
@@ -235,8 +232,6 @@ namespace Foundation
 	{
 		public NSErrorException(NSError error) : base(error.LocalizedDescription) { Error = error; }
 		public NSError Error { get; }
-		public nint Code => Error.Code;
-		public string Domain => Error.Domain;
 	}
 
 	public class NSIndexPath : NSObject

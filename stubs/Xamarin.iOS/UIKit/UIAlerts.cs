@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.iOS UIKit alerts and action sheets: Show prints one line and records the alert in Visible;
-// DismissWithClickedButtonIndex (the user's tap, or the app's own call) raises Clicked then Dismissed and takes it off Visible.
+// DismissWithClickedButtonIndex (the user's tap, or the app's own call) raises Clicked and takes it off Visible.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,10 +15,7 @@ namespace UIKit
 
 	public interface IUIAlertViewDelegate { }
 
-	public class UIAlertViewDelegate : NSObject, IUIAlertViewDelegate
-	{
-		public virtual void Clicked(UIAlertView alertview, nint buttonIndex) { }
-	}
+	public class UIAlertViewDelegate : NSObject, IUIAlertViewDelegate { }
 
 	public class UIAlertView : UIView
 	{
@@ -43,16 +40,12 @@ namespace UIKit
 			foreach (var b in otherButtons ?? new string[0]) if (b != null) AddButton(b);
 		}
 
-		public UIAlertView(string title, string message, UIAlertViewDelegate del, string cancelButtonTitle, params string[] otherButtons)
-			: this(title, message, (IUIAlertViewDelegate)del, cancelButtonTitle, otherButtons) { }
-
 		public virtual string Title { get; set; }
 		public virtual string Message { get; set; }
 		public virtual IUIAlertViewDelegate Delegate { get; set; }
 		public virtual nint CancelButtonIndex { get; set; } = -1;
 
 		public event EventHandler<UIButtonEventArgs> Clicked;
-		public event EventHandler<UIButtonEventArgs> Dismissed;
 
 		public virtual nint AddButton(string title)
 		{
@@ -71,10 +64,7 @@ namespace UIKit
 		public virtual void DismissWithClickedButtonIndex(nint index, bool animated)
 		{
 			lock (visible) visible.Remove(this);
-			var args = new UIButtonEventArgs(index);
-			(Delegate as UIAlertViewDelegate)?.Clicked(this, index);
-			Clicked?.Invoke(this, args);
-			Dismissed?.Invoke(this, args);
+			Clicked?.Invoke(this, new UIButtonEventArgs(index));
 		}
 	}
 

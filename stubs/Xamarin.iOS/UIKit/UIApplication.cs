@@ -15,7 +15,6 @@ namespace UIKit
 	{
 		public UIApplicationDelegate() { }
 		public UIApplicationDelegate(IntPtr handle) : base(handle) { }
-		protected UIApplicationDelegate(NSObjectFlag t) : base(t) { }
 
 		public virtual bool FinishedLaunching(UIApplication application, NSDictionary launchOptions) => true;
 		public virtual void DidEnterBackground(UIApplication application) { }
@@ -56,6 +55,8 @@ namespace UIKit
 			var type = NibLoader.FindType(delegateClassName) ?? throw new InvalidOperationException("no class registered as " + delegateClassName);
 			var del = (UIApplicationDelegate)Create(type);
 			app.Delegate = del;
+			// Stopped with Ctrl+C, the app is told it terminates, as iOS tells it before ending its process.
+			Console.CancelKeyPress += (sender, e) => app.InvokeOnMainThread(() => del.WillTerminate(app));
 			MainLoop.Run(() => del.FinishedLaunching(app, null));
 		}
 
@@ -79,8 +80,6 @@ namespace UIKit
 			Console.WriteLine("screen: open \"" + url.AbsoluteString + "\"");
 			return true;
 		}
-
-		public bool CanOpenUrl(NSUrl url) => true;
 
 		// Set once the app has asked APNs for a token; the token comes from a test's or run's RegisteredForRemoteNotifications.
 		public bool IsRegisteredForRemoteNotifications { get; private set; }
@@ -171,7 +170,7 @@ namespace UIKit
 
 		public string SystemVersion => "12.0";
 
-		public bool CheckSystemVersion(int major, int minor) => 12 > major || (12 == major && 0 >= minor);
+		public bool CheckSystemVersion(int major, int minor) => new Version(SystemVersion) >= new Version(major, minor);
 
 		public bool BatteryMonitoringEnabled { get; set; }
 		public float BatteryLevel => BatteryMonitoringEnabled ? level : -1;

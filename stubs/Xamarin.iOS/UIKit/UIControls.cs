@@ -60,7 +60,6 @@ namespace UIKit
 		public virtual void SetTitle(string title, UIControlState forState) => titles[forState] = title;
 
 		public virtual string Title(UIControlState state) => ForState(titles, state);
-		public virtual string CurrentTitle => ForState(titles, State);
 		public virtual void SetImage(UIImage image, UIControlState forState) => images[forState] = image;
 		public virtual UIImage CurrentImage => ForState(images, State);
 		public virtual void SetTitleColor(UIColor color, UIControlState forState) { }
@@ -167,17 +166,10 @@ namespace UIKit
 
 	public class UISegmentedControl : UIControl
 	{
-		readonly List<string> segments = new List<string>();
-
 		public UISegmentedControl() { }
-		public UISegmentedControl(params string[] titles) { segments.AddRange(titles); }
 		public UISegmentedControl(IntPtr handle) : base(handle) { }
 
 		public virtual nint SelectedSegment { get; set; } = -1;
-		public virtual nint NumberOfSegments => segments.Count;
-		public virtual string TitleAt(nint segment) => segments[segment];
-		public virtual void SetTitle(string title, nint segment) => segments[segment] = title;
-		public virtual void InsertSegment(string title, nint pos, bool animated) => segments.Insert(Math.Min(pos, segments.Count), title);
 	}
 
 	public class UIPickerViewModel : NSObject

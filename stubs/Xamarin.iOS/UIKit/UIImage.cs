@@ -1,12 +1,15 @@
 // Stand-in for Xamarin.iOS UIKit images: UIImage holds the bytes (or nothing, for a drawn image) and a size; UIGraphics contexts draw nothing
 // and give a blank image; AsPNG returns the PNG bytes, or a blank PNG of the image's size.
 using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using CoreGraphics;
 using Foundation;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ThirdParty")]
 
 namespace UIKit
 {
@@ -16,8 +19,6 @@ namespace UIKit
 
 		internal UIImage(byte[] bytes, CGSize size) { this.bytes = bytes; Size = size; }
 		UIImage(byte[] bytes) : this(bytes, ImageSize(bytes)) { }
-
-		public UIImage(string filename) : this(File.ReadAllBytes(filename)) { }
 
 		public CGSize Size { get; }
 		public CGImage CGImage => new CGImage(this);
@@ -29,12 +30,6 @@ namespace UIKit
 			return path == null ? null : new UIImage(File.ReadAllBytes(path));
 		}
 
-		public static UIImage FromFile(string filename)
-		{
-			var path = Path.IsPathRooted(filename) ? filename : Path.Combine(NSBundle.MainBundle.BundlePath, filename);
-			return File.Exists(path) ? new UIImage(File.ReadAllBytes(path)) : null;
-		}
-
 		public static UIImage LoadFromData(NSData data) => data == null || data.Data.Length == 0 ? null : new UIImage(data.ToArray());
 
 		public UIImage Scale(CGSize newSize) => new UIImage(bytes, newSize);
@@ -43,47 +38,45 @@ namespace UIKit
 		static bool IsPng(byte[] b) => b != null && b.Length > 24 && b[0] == 0x89 && b[1] == (byte)'P' && b[2] == (byte)'N' && b[3] == (byte)'G';
 		static bool IsJpeg(byte[] b) => b != null && b.Length > 4 && b[0] == 0xFF && b[1] == 0xD8;
 
-		public NSData AsPNG() => new NSData(IsPng(bytes) ? (byte[])bytes.Clone() : BlankPng((int)(double)Size.Width, (int)(double)Size.Height));
-
-		// A photo's own JPEG bytes; anything else comes back as PNG.
-		public NSData AsJPEG() => IsJpeg(bytes) ? new NSData((byte[])bytes.Clone()) : AsPNG();
-		public NSData AsJPEG(nfloat compressionQuality) => AsJPEG();
+		public NSData AsPNG() => new NSData(IsPng(bytes) ? (byte[])bytes.Clone()
+			: Png.Write(new bool[Math.Max(1, (int)(double)Size.Width), Math.Max(1, (int)(double)Size.Height)]));
 
 		static CGSize ImageSize(byte[] b)
 		{
 			if (IsPng(b))
-				return new CGSize(BigEndian(b, 16, 4), BigEndian(b, 20, 4));
+				return new CGSize(BinaryPrimitives.ReadInt32BigEndian(b.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(b.AsSpan(20)));
 			if (IsJpeg(b))
 				for (int i = 2; i + 9 < b.Length && b[i] == 0xFF;)
 				{
-					int marker = b[i + 1], len = BigEndian(b, i + 2, 2);
+					int marker = b[i + 1], len = BinaryPrimitives.ReadUInt16BigEndian(b.AsSpan(i + 2));
 					if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-						return new CGSize(BigEndian(b, i + 7, 2), BigEndian(b, i + 5, 2));
+						return new CGSize(BinaryPrimitives.ReadUInt16BigEndian(b.AsSpan(i + 7)), BinaryPrimitives.ReadUInt16BigEndian(b.AsSpan(i + 5)));
 					i += 2 + len;
 				}
 			return new CGSize(1, 1);
 		}
+	}
 
-		static int BigEndian(byte[] b, int at, int n)
+	// Writes a black-and-white picture as an 8-bit greyscale PNG (also for the SignaturePad and ZXing.Mobile stand-ins).
+	internal static class Png
+	{
+		// black[x, y] true paints the pixel black; the rest is white.
+		internal static byte[] Write(bool[,] black)
 		{
-			int v = 0;
-			for (int i = 0; i < n; i++) v = (v << 8) | b[at + i];
-			return v;
-		}
-
-		// A white PNG of the given size (8-bit greyscale).
-		internal static byte[] BlankPng(int width, int height)
-		{
-			width = Math.Max(1, width);
-			height = Math.Max(1, height);
+			int width = black.GetLength(0), height = black.GetLength(1);
 			var raw = new byte[(width + 1) * height];
 			for (int y = 0; y < height; y++)
-				Array.Fill(raw, (byte)0xFF, y * (width + 1) + 1, width);
+				for (int x = 0; x < width; x++)
+					raw[y * (width + 1) + 1 + x] = black[x, y] ? (byte)0 : (byte)0xFF;
 			var z = new MemoryStream();
 			using (var zs = new ZLibStream(z, CompressionLevel.Optimal, true)) zs.Write(raw, 0, raw.Length);
+			var header = new byte[13];
+			BinaryPrimitives.WriteInt32BigEndian(header, width);
+			BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+			header[8] = 8;
 			var png = new MemoryStream();
 			png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
-			Chunk(png, "IHDR", new byte[] { (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width, (byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height, 8, 0, 0, 0, 0 });
+			Chunk(png, "IHDR", header);
 			Chunk(png, "IDAT", z.ToArray());
 			Chunk(png, "IEND", new byte[0]);
 			return png.ToArray();
@@ -91,18 +84,18 @@ namespace UIKit
 
 		static void Chunk(Stream s, string type, byte[] data)
 		{
-			var body = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+			var chunk = new byte[12 + data.Length];
+			BinaryPrimitives.WriteInt32BigEndian(chunk, data.Length);
+			Encoding.ASCII.GetBytes(type, 0, 4, chunk, 4);
+			data.CopyTo(chunk, 8);
 			uint crc = 0xFFFFFFFF;
-			foreach (var x in body)
+			foreach (var b in chunk.AsSpan(4, 4 + data.Length))
 			{
-				crc ^= x;
+				crc ^= b;
 				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
 			}
-			crc ^= 0xFFFFFFFF;
-			void U32(uint v) => s.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
-			U32((uint)data.Length);
-			s.Write(body);
-			U32(crc);
+			BinaryPrimitives.WriteUInt32BigEndian(chunk.AsSpan(8 + data.Length), ~crc);
+			s.Write(chunk);
 		}
 	}
 

@@ -12,13 +12,7 @@ namespace UIKit
 {
 	public class UINib : NSObject
 	{
-		readonly string name;
-		readonly NSBundle bundle;
-
-		UINib(string name, NSBundle bundle) { this.name = name; this.bundle = bundle ?? NSBundle.MainBundle; }
-
-		public static UINib FromName(string name, NSBundle bundleOrNil) => new UINib(name, bundleOrNil);
-		public NSObject[] Instantiate(NSObject ownerOrNil, NSDictionary optionsOrNil) => NibLoader.Load(name, bundle, ownerOrNil).ToArray();
+		public static UINib FromName(string name, NSBundle bundleOrNil) => new UINib();
 	}
 
 	internal static class NibLoader
@@ -30,15 +24,15 @@ namespace UIKit
 			["view"] = typeof(UIView), ["label"] = typeof(UILabel), ["textField"] = typeof(UITextField), ["textView"] = typeof(UITextView),
 			["button"] = typeof(UIButton), ["tableView"] = typeof(UITableView), ["scrollView"] = typeof(UIScrollView),
 			["imageView"] = typeof(UIImageView), ["segmentedControl"] = typeof(UISegmentedControl), ["pickerView"] = typeof(UIPickerView),
-			["datePicker"] = typeof(UIDatePicker), ["switch"] = typeof(UISwitch), ["toolbar"] = typeof(UIToolbar),
+			["switch"] = typeof(UISwitch), ["toolbar"] = typeof(UIToolbar),
 			["mapView"] = typeof(MapKit.MKMapView), ["tableViewCell"] = typeof(UITableViewCell), ["barButtonItem"] = typeof(UIBarButtonItem),
-			["stackView"] = typeof(UIStackView), ["webView"] = typeof(UIWebView),
+			["webView"] = typeof(UIWebView),
 		};
 
 		static Dictionary<string, Type> registered;
 		static int scanned;
 
-		// A [Register("name")] class in the loaded assemblies (entry assembly first), else a class of that simple name.
+		// The [Register("name")] class in the loaded assemblies (entry assembly first).
 		internal static Type FindType(string name)
 		{
 			var loaded = AppDomain.CurrentDomain.GetAssemblies();
@@ -53,8 +47,7 @@ namespace UIKit
 				}
 				registered = map;
 			}
-			return registered.TryGetValue(name, out var found) ? found
-				: loaded.SelectMany(Types).FirstOrDefault(t => t.Name == name && typeof(NSObject).IsAssignableFrom(t));
+			return registered.TryGetValue(name, out var found) ? found : null;
 		}
 
 		static IEnumerable<Type> Types(Assembly a)
@@ -90,8 +83,6 @@ namespace UIKit
 			}
 			foreach (var (source, connections) in wiring)
 				Connect(source, connections, ids);
-			foreach (var o in ids.Values.Distinct().Where(o => o != owner))
-				o.AwakeFromNib();
 			return top;
 		}
 
@@ -147,8 +138,6 @@ namespace UIKit
 					break;
 				case UIBarButtonItem i: i.Title = title; break;
 				case UISegmentedControl s:
-					foreach (var seg in e.Element("segments")?.Elements("segment") ?? Enumerable.Empty<XElement>())
-						s.InsertSegment((string)seg.Attribute("title"), s.NumberOfSegments, false);
 					if (int.TryParse((string)e.Attribute("selectedSegmentIndex"), out var sel)) s.SelectedSegment = sel;
 					break;
 			}

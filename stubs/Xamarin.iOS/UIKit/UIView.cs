@@ -49,8 +49,6 @@ namespace UIKit
 		public UIView() { }
 		public UIView(CGRect frame) { Frame = frame; }
 		public UIView(IntPtr handle) : base(handle) { }
-		public UIView(NSCoder coder) { }
-		protected UIView(NSObjectFlag t) : base(t) { }
 
 		public virtual CGRect Frame { get; set; }
 		public virtual CGRect Bounds { get => new CGRect(0, 0, Frame.Width, Frame.Height); set => Frame = new CGRect(Frame.Location, value.Size); }
@@ -73,7 +71,6 @@ namespace UIKit
 
 		public UIView Superview { get; private set; }
 		public virtual UIView[] Subviews => subviews.ToArray();
-		public UIWindow Window => this as UIWindow ?? Superview?.Window;
 
 		public virtual void AddSubview(UIView view)
 		{
@@ -97,8 +94,6 @@ namespace UIKit
 			Superview?.subviews.Remove(this);
 			Superview = null;
 		}
-
-		public virtual UIView ViewWithTag(nint tag) => Tag == tag ? this : subviews.Select(v => v.ViewWithTag(tag)).FirstOrDefault(v => v != null);
 
 		internal IEnumerable<UIView> Descendants() => subviews.SelectMany(v => new[] { v }.Concat(v.Descendants()));
 
@@ -199,7 +194,6 @@ namespace UIKit
 	public struct UIEdgeInsets
 	{
 		public nfloat Top, Left, Bottom, Right;
-		public static readonly UIEdgeInsets Zero = new UIEdgeInsets();
 		public UIEdgeInsets(nfloat top, nfloat left, nfloat bottom, nfloat right) { Top = top; Left = left; Bottom = bottom; Right = right; }
 	}
 
@@ -225,7 +219,7 @@ namespace UIKit
 		public static UIColor FromRGBA(int red, int green, int blue, int alpha) => new UIColor(red / 255f, green / 255f, blue / 255f, alpha / 255f);
 
 		public UIColor ColorWithAlpha(nfloat alpha) => new UIColor(R, G, B, alpha);
-		public CGColor CGColor => new CGColor(R, G, B, A);
+		public CGColor CGColor => new CGColor();
 		public override string Description => "UIExtendedSRGBColorSpace " + R + " " + G + " " + B + " " + A;
 	}
 
@@ -250,11 +244,9 @@ namespace UIKit
 
 	public class UITouch : NSObject
 	{
-		public UITouch(UIView view, CGPoint location, nint tapCount) { View = view; Location = location; TapCount = tapCount; }
+		public UITouch(UIView view, nint tapCount) { View = view; TapCount = tapCount; }
 		public UIView View { get; }
 		public nint TapCount { get; }
-		internal CGPoint Location;
-		public CGPoint LocationInView(UIView view) => Location;
 	}
 
 	public class UIGestureRecognizer : NSObject

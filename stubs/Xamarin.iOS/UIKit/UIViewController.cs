@@ -88,7 +88,6 @@ namespace UIKit
 		public virtual IUIViewControllerTransitioningDelegate TransitioningDelegate { get; set; }
 
 		public UIViewController ParentViewController { get; internal set; }
-		public UIViewController[] ChildViewControllers => children.ToArray();
 		public UINavigationController NavigationController => Ancestor<UINavigationController>();
 		public UITabBarController TabBarController => Ancestor<UITabBarController>();
 		public UIViewController PresentedViewController { get; private set; }
@@ -190,7 +189,6 @@ namespace UIKit
 
 		public virtual UIViewController[] ViewControllers { get => stack.ToArray(); set => SetViewControllers(value, false); }
 		public virtual UIViewController TopViewController => stack.LastOrDefault();
-		public virtual UIViewController VisibleViewController => PresentedViewController ?? TopViewController?.PresentedViewController ?? TopViewController;
 
 		void SetViewControllers(UIViewController[] controllers, bool animated)
 		{
@@ -277,12 +275,6 @@ namespace UIKit
 				selected = value;
 				if (shown) Screen.Show("tab", selected, false);
 			}
-		}
-
-		public virtual nint SelectedIndex
-		{
-			get => Array.IndexOf(controllers, selected);
-			set => SelectedViewController = value >= 0 && value < controllers.Length ? controllers[value] : selected;
 		}
 
 		// Stand-in only: the user's tap on tab `index`; ShouldSelectViewController is asked first, as iOS does for taps.

@@ -110,11 +110,6 @@ namespace hessiancsharp.io
 		private object ReadList(Type type)
 		{
 			int tag = Read();
-			if (tag == 't')
-			{
-				ReadChars(Read() << 8 | Read());
-				tag = Read();
-			}
 			if (tag == 'l')
 			{
 				ReadInt32();
@@ -143,18 +138,6 @@ namespace hessiancsharp.io
 			{
 				type = Resolve(ReadChars(Read() << 8 | Read()), type);
 				tag = Read();
-			}
-			if (type == typeof(object) || typeof(IDictionary).IsAssignableFrom(type))
-			{
-				var map = (IDictionary)(type.IsAbstract || type == typeof(object) ? new Dictionary<object, object>() : New(type));
-				Type[] kv = map.GetType().IsGenericType ? map.GetType().GetGenericArguments() : new[] { typeof(object), typeof(object) };
-				refs.Add(map);
-				for (; tag != 'z'; tag = Read())
-				{
-					object key = ReadObject(tag, kv[0]);
-					map[key] = ReadObject(Read(), kv[1]);
-				}
-				return map;
 			}
 			object obj = New(type);
 			refs.Add(obj);

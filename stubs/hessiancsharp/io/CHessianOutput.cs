@@ -95,16 +95,7 @@ namespace hessiancsharp.io
 				return;
 			}
 			refs.Add(value, refs.Count);
-			if (value is IDictionary map)
-			{
-				Tag('M');
-				foreach (DictionaryEntry entry in map)
-				{
-					WriteObject(entry.Key);
-					WriteObject(entry.Value);
-				}
-			}
-			else if (value is IEnumerable list)
+			if (value is IEnumerable list)
 			{
 				var items = new List<object>();
 				foreach (object item in list)

@@ -19,11 +19,7 @@ namespace Mivoza.Runtime.DataLayer
 	{
 		private string dbPath;
 
-		public string DBPath
-		{
-			get { return dbPath; }
-			set { dbPath = value; }
-		}
+		public string DBPath { get { return dbPath; } }
 
 		public DatabaseHelper(string databaseName, bool dropSchema)
 		{

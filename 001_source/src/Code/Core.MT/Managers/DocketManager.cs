@@ -41,11 +41,10 @@ namespace ZalraVan.BusinessLayer.Managers
             PHOTO = 1,
 	        UTD = 2,
 	        UTP = 3,
-	        PICKUP = 4,
-	        PICKUP_SERIAL = 5,
-	        CUSTOMERSIGNATURE = 6,
-	        CUSTOMERPHOTO = 7,
-	        NO_ACTION = 8
+	        PICKUP = SIGNATURE, CUSTOMERSIGNATURE = SIGNATURE,
+	        CUSTOMERPHOTO = PHOTO,
+	        NO_ACTION = UTD,
+	        PICKUP_SERIAL = UTP,
         }
 
 		public static string GetPodType(POD_TYPE podType)
@@ -54,20 +53,15 @@ namespace ZalraVan.BusinessLayer.Managers
 
 			switch (podType)
 			{
-				case POD_TYPE.PICKUP:
-				case POD_TYPE.CUSTOMERSIGNATURE:
 				case POD_TYPE.SIGNATURE:
 					str = "Signature";
 					break;
-                case POD_TYPE.CUSTOMERPHOTO:
                 case POD_TYPE.PHOTO:
 					str = "Photo";
 					break;
-                case POD_TYPE.NO_ACTION:
                 case POD_TYPE.UTD:
 		            str = "UTD";
 		            break;
-                case POD_TYPE.PICKUP_SERIAL:
                 case POD_TYPE.UTP:
 		            str = "UTP";
 		            break;

@@ -15,8 +15,8 @@ namespace ZalraVan.BusinessLayer.Managers
 			ACKNOWLEDGED = 5,
 			NEW = 6,
 			UNKNOWN = 7,
-			DELIVERED = 8,
-			ON_VAN = 9,
+			DELIVERED = COMPLETED,
+			ON_VAN = UNKNOWN,
 		}
 
 		public static string GetDocketStatus(DOCKET_STATUS status)
@@ -40,7 +40,6 @@ namespace ZalraVan.BusinessLayer.Managers
 				case DOCKET_STATUS.STARTED:
 					str = "Started";
 					break;
-				case DOCKET_STATUS.DELIVERED:
 				case DOCKET_STATUS.COMPLETED:
 					str = "Completed";
 					break;

@@ -12,10 +12,6 @@ namespace ZalraVan.Views.Components
 	{
 		string placeholder;
 
-		public PlaceholderTextView ()
-		{
-		}
-
 		public PlaceholderTextView (IntPtr handle) : base (handle)
 		{
 		}

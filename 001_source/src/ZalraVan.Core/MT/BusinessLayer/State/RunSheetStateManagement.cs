@@ -17,17 +17,12 @@ namespace ZalraVan.BusinessLayer.Managers
             REJECTED = 7, 
             ACKNOWLEDGED = 8,
             UNKNOWN = 9,
-            LOADING = 10,
-            IN_PROGRESS = 11,
-            DEPARTED = 12,
-            Departed = 13,
-            EN_ROUTE = 14,
-            ON_HOLD = 15,
-            OFFLOADING = 16,
-            AWAITING_UNLOAD_AT_WAREHOUSE = 17,
-            RUNNING_LOW = 18,
-            COMPLETE = 19,
-            COMPLIANCED = 20
+            OFFLOADING = 10,
+            LOADING = STARTED, IN_PROGRESS = STARTED,
+            DEPARTED = DEPARTED_WAREHOUSE, Departed = DEPARTED_WAREHOUSE, EN_ROUTE = DEPARTED_WAREHOUSE, ON_HOLD = DEPARTED_WAREHOUSE,
+            AWAITING_UNLOAD_AT_WAREHOUSE = RETURNED_TO_WAREHOUSE, RUNNING_LOW = RETURNED_TO_WAREHOUSE,
+            COMPLETE = COMPLETED,
+            COMPLIANCED = REJECTED,
         }
         #endregion
         
@@ -73,15 +68,9 @@ namespace ZalraVan.BusinessLayer.Managers
                 case (int)RUN_SHEET_STATUS.ACCEPTED:
                     st = "Accepted";
                     break;
-                case (int)RUN_SHEET_STATUS.LOADING:
-                case (int)RUN_SHEET_STATUS.IN_PROGRESS:
                 case (int)RUN_SHEET_STATUS.STARTED:
                     st = "Started";
                     break;
-                case (int)RUN_SHEET_STATUS.DEPARTED:
-                case (int)RUN_SHEET_STATUS.Departed:
-                case (int)RUN_SHEET_STATUS.EN_ROUTE:
-                case (int)RUN_SHEET_STATUS.ON_HOLD:
                 case (int)RUN_SHEET_STATUS.DEPARTED_WAREHOUSE:
                     st = "DepartedWarehouse";
                     break;
@@ -89,16 +78,12 @@ namespace ZalraVan.BusinessLayer.Managers
                     st = "EndOfDay";
                     break;
                 case (int)RUN_SHEET_STATUS.OFFLOADING:
-                case (int)RUN_SHEET_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE:
-                case (int)RUN_SHEET_STATUS.RUNNING_LOW:
                 case (int)RUN_SHEET_STATUS.RETURNED_TO_WAREHOUSE:
                     st = "ReturnedToWarehouse";
                     break;
-                case (int)RUN_SHEET_STATUS.COMPLETE:
                 case (int)RUN_SHEET_STATUS.COMPLETED:
                     st = "Completed";
                     break;
-                case (int)RUN_SHEET_STATUS.COMPLIANCED:
                 case (int)RUN_SHEET_STATUS.REJECTED:
                     st = "Rejected";
                     break;
@@ -124,15 +109,9 @@ namespace ZalraVan.BusinessLayer.Managers
                 case RUN_SHEET_STATUS.ACCEPTED:
                     st = "Accepted";
                     break;
-                case RUN_SHEET_STATUS.LOADING:
-                case RUN_SHEET_STATUS.IN_PROGRESS:
                 case RUN_SHEET_STATUS.STARTED:
                     st = "Started";
                     break;
-                case RUN_SHEET_STATUS.DEPARTED:
-                case RUN_SHEET_STATUS.Departed:
-                case RUN_SHEET_STATUS.EN_ROUTE:
-                case RUN_SHEET_STATUS.ON_HOLD:
                 case RUN_SHEET_STATUS.DEPARTED_WAREHOUSE:
                     st = "DepartedWarehouse";
                     break;
@@ -140,16 +119,12 @@ namespace ZalraVan.BusinessLayer.Managers
                     st = "EndOfDay";
                     break;
                 case RUN_SHEET_STATUS.OFFLOADING:
-                case RUN_SHEET_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE:
-                case RUN_SHEET_STATUS.RUNNING_LOW:
                 case RUN_SHEET_STATUS.RETURNED_TO_WAREHOUSE:
                     st = "ReturnedToWarehouse";
                     break;
-                case RUN_SHEET_STATUS.COMPLETE:
                 case RUN_SHEET_STATUS.COMPLETED:
                     st = "Completed";
                     break;
-                case RUN_SHEET_STATUS.COMPLIANCED:
                 case RUN_SHEET_STATUS.REJECTED:
                     st = "Rejected";
                     break;
