@@ -75,7 +75,6 @@ namespace CoreLocation
 
 	public class CLPlacemark : NSObject
 	{
-		internal CLPlacemark(CLLocation location) { Location = location; }
 		public CLLocation Location { get; }
 	}
 
@@ -83,24 +82,10 @@ namespace CoreLocation
 
 	public class CLGeocoder : NSObject
 	{
-		static readonly Dictionary<string, CLLocation> places = new Dictionary<string, CLLocation>(StringComparer.OrdinalIgnoreCase);
-
-		// Stand-in only: the position the geocoder gives for an address.
-		public static void AddPlace(string address, CLLocation location)
-		{
-			lock (places) places[address] = location;
-		}
-
-		// Answers on the main loop: the known place, else no result (kCLErrorGeocodeFoundNoResult).
+		// Apple's geocoding service is not at hand: it answers on the main loop that it found nothing (kCLErrorGeocodeFoundNoResult).
 		public void GeocodeAddress(string addressString, CLGeocodeCompletionHandler completionHandler)
 		{
-			CLLocation found;
-			lock (places) places.TryGetValue(addressString ?? "", out found);
-			MainLoop.Post(() =>
-			{
-				if (found != null) completionHandler(new[] { new CLPlacemark(found) }, null);
-				else completionHandler(null, new NSError(new NSString("kCLErrorDomain"), 8));
-			});
+			MainLoop.Post(() => completionHandler(null, new NSError(new NSString("kCLErrorDomain"), 8)));
 		}
 	}
 }

@@ -200,6 +200,27 @@ namespace ZalraVan.Tests
 			Assert.Equal("Rejected", DocketManager.FindByGUID(StorePickup).Status);
 		}
 
+		// An item the run does not hold, scanned at a store's pickups, is picked up unscheduled, once; an invalid barcode is refused.
+		[Fact]
+		public void AnUnknownItemScannedAtAStoresPickupsIsAddedOnceAndAnInvalidBarcodeIsRefused()
+		{
+			App.Fresh();
+			App.StartRun();
+			App.Tap(App.OnMain(() => App.Arrive("S2").NavigationItem.RightBarButtonItem));
+			var pickups = App.Showing<PickupItemsViewController>();
+			var scheduled = App.OnMain(() => pickups.PickupItems.Count);
+
+			DTDevices.SharedDevice.Scan("Z9000051TF900005P009005S1", 0);
+			App.WaitFor(() => pickups.PickupItems.Count == scheduled + 1);
+			Assert.Equal(("Z9000051", "900005", "S1"), App.OnMain(() => (pickups.PickupItems.Last().Item.Barcode, pickups.PickupItems.Last().DocketNumber,
+				pickups.PickupItems.Last().DeliveryLocation.SiteCode)));
+			DTDevices.SharedDevice.Scan("Z9000051TF900005P009005S1", 0);
+			App.TapAlert("This Item Already Scanned", "Ok");
+			DTDevices.SharedDevice.Scan("Z9000", 0);
+			App.WaitFor(() => MessageBar.MessageBarManager.SharedInstance.Shown.Last().Title == "ERROR! Invalid Barcode");
+			Assert.Equal(scheduled + 1, App.OnMain(() => pickups.PickupItems.Count));
+		}
+
 		[Fact]
 		public void ALocationCannotBeReturnedToAfterTheGraceWindow()
 		{

@@ -207,7 +207,7 @@ namespace ZalraVan.Tests
 				Signal(program.Id, 2);
 				Assert.True(program.WaitForExit(20000));
 				var home = program.StartInfo.Environment["HOME"];
-				var log = System.IO.Directory.EnumerateFiles(home, "ZalraVan-*.log", System.IO.SearchOption.AllDirectories).Single(f => !f.EndsWith(".old.log"));
+				var log = System.IO.Directory.EnumerateFiles(home, "ZalraVan-" + AppSettings.DeviceID + ".log", System.IO.SearchOption.AllDirectories).Single();
 				using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + System.IO.Path.Combine(home, mivoza) + ";Pooling=False"))
 				{
 					db.Open();

@@ -178,6 +178,10 @@ namespace ZalraVan.Tests
 				Assert.Equal(new[] { "Started", "DepartedWarehouse" }, server.RunStatuses.Select(s => s.Status));
 				Assert.Contains("dc000000-0000-4000-8000-000000100101", server.Unallocated);
 			}
+
+			// Next>>: the first location not done yet opens.
+			App.Tap(App.OnMain(() => runs.NavigationItem.RightBarButtonItem));
+			Assert.Equal("S1", App.Showing<LocationDetailsViewController>().Location.SiteCode);
 			var signed = RunSheetManager.FindByGUID(Run1001).Dockets.Single(d => d.DocketNumber == "100102");
 			Assert.Equal("Wendy Warehouse", signed.Pops.Single().ReceiverName);
 			Assert.All(signed.Items, i => Assert.Equal("PickedUp", i.Status));
