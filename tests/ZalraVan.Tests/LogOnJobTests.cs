@@ -335,26 +335,29 @@ namespace ZalraVan.Tests
 		}
 
 		[Fact]
-		public void APushedMessageIsFetchedAcknowledgedAndListedThenOpenedAndDeleted()
+		public void TheDriversMessagesAreListedAndAPushedOneIsFetchedAcknowledgedThenOpenedAndDeleted()
 		{
 			var server = App.Fresh();
 			App.LogOn();
+			// The messages the server holds for the driver are listed on the Messages tab.
+			App.OnMain(() => AppDelegate.tabBarController.TapTab(2));
+			var messages = App.Showing<MessagesViewController>();
+			App.WaitFor(() => Rows(messages.TableView) == 2);
+
 			App.Push("Road works", "A message from dispatch", "Read", "MessageGUID", RoadWorks);
 			App.TapAlert("Road works", "Read");
-
-			var messages = App.Showing<MessagesViewController>();
+			App.Showing<MessagesViewController>();
 			WaitFor(server, () => server.MessageAcks.Any(a => a.Uid == RoadWorks));
-			var message = MessageManager.GetMessages().Single();
-			Assert.Equal((RoadWorks, true), (message.MessageGUID, message.RespondedTo));
-			Assert.Equal(1, Rows(messages.TableView));
+			Assert.Equal(new[] { (RoadWorks, true), (Welcome, false) }, MessageManager.GetMessages().OrderByDescending(m => m.MessageId).Select(m => (m.MessageGUID, m.RespondedTo)));
+			Assert.Equal(2, Rows(messages.TableView));
 			App.TapRow(messages.TableView, 0);
 			var details = App.Showing<MessageDetailsController>();
 			Assert.Equal(("Road works", "Swan Street is closed from 10:00 to 12:00, use Bridge Road."),
 				App.OnMain(() => (App.Outlet<UILabel>(details, "MessageSubject").Text, App.Outlet<UITextView>(details, "MessageBody").Text)));
 			App.Tap(App.OnMain(() => details.NavigationItem.RightBarButtonItem));
 			App.Showing<MessagesViewController>();
-			Assert.Empty(MessageManager.GetMessages());
-			Assert.Equal(0, Rows(messages.TableView));
+			Assert.Equal(Welcome, MessageManager.GetMessages().Single().MessageGUID);
+			Assert.Equal(1, Rows(messages.TableView));
 		}
 
 		[Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UIKit;
 using au.com.pelreza.mobile.messagemanagement;
+using ZalraVan.BusinessLayer;
 using ZalraVan.BusinessLayer.Managers;
 
 namespace ZalraVan.Views
@@ -27,6 +28,9 @@ namespace ZalraVan.Views
 				EdgesForExtendedLayout = UIRectEdge.None;
 
 			TableView.RowHeight = 90;
+
+			// The driver's messages held on the server are listed once fetched.
+			new TaskQueueGetDriverMessages (AuthenticationManager.Current.DriverGUID, () => BeginInvokeOnMainThread (SetMessages)).Enqueue ();
 		}
 
 		public override void ViewWillAppear (bool animated)
