@@ -190,7 +190,7 @@ namespace ZalraVan.Tests
 		}
 
 		[Fact]
-		public void PaymentAtAHomeByCardIsCancelledByPayPalThenCollectedInCashWithAReceipt()
+		public void PaymentAtAHomeByCardIsRecordedOnlyWhenPayPalCompletesIt()
 		{
 			var server = App.Fresh();
 			App.StartRun();
@@ -198,29 +198,31 @@ namespace ZalraVan.Tests
 			var confirm = App.Showing<ConfirmPaymentViewController>();
 			var payments = App.Outlet<UITableView>(confirm, "PaymentsTable");
 
-			// By card: PayPal answers the payment cancelled.
+			// PayPal answers the payment cancelled: nothing is recorded.
 			AddPayment(1, "49.95");
 			App.TapAlert("Payment Cancelled", "Ok");
 			Assert.Same(confirm, App.Showing<ConfirmPaymentViewController>());
 			Assert.Empty(DocketManager.FindByGUID(HomeDelivery).Payments);
 
-			// In cash, with the receipt number.
-			AddPayment(0, "49.95");
+			// PayPal completes it: the payment is on the docket, then the receipt number.
+			Paypal.PayPalPaymentViewController.NextPaymentCompletes = true;
+			AddPayment(1, "49.95");
+			App.TapAlert("Payment Completed", "Ok");
 			App.Showing<ConfirmPaymentViewController>();
 			Assert.Equal(1, App.OnMain(() => payments.Source.RowsInSection(payments, 0)));
 			App.OnMain(() => App.Outlet<UITextField>(confirm, "ReceiptNumberTF").TypeText("R-4995"));
 			App.Tap(App.OnMain(() => confirm.NavigationItem.RightBarButtonItem));
 
 			App.ProofOfDelivery("Alice Brown");
-			App.TapAlert("Run Completed?", "Continue");
+			// The stores are still to do: back to the Run tab, no "Run Completed?".
 			App.Showing<RunSheetViewController>();
 			var docket = DocketManager.FindByGUID(HomeDelivery);
 			Assert.Equal("R-4995", docket.ReceiptNumber);
-			var cash = docket.Payments.Single();
-			Assert.Equal((49.95f, "c0de0000-0000-4000-8000-000000000401"), (cash.Amount, cash.PaymentType));
+			var card = docket.Payments.Single();
+			Assert.Equal((49.95f, "c0de0000-0000-4000-8000-000000000402"), (card.Amount, card.PaymentType));
 			ServiceTests.WaitFor(server, () => App.OnServer(server, HomeDelivery) is var d && d.ReceiptNumber == "R-4995" && d.Status == "Completed");
 			var paid = App.OnServer(server, HomeDelivery).Payments.Single();
-			Assert.Equal((49.95f, "c0de0000-0000-4000-8000-000000000401"), (paid.Amount, paid.PaymentType));
+			Assert.Equal((49.95f, "c0de0000-0000-4000-8000-000000000402"), (paid.Amount, paid.PaymentType));
 		}
 
 		[Fact]
@@ -297,34 +299,46 @@ namespace ZalraVan.Tests
 			Assert.Empty(ApplicationStateManager.Current.GetScheduledDepartUpdatesList());
 		}
 
+		internal static UIButton Button(UIView view, string title)
+		{
+			return view is UIButton b && b.Title(UIControlState.Normal).StartsWith(title) ? b : view.Subviews.Select(v => Button(v, title)).FirstOrDefault(v => v != null);
+		}
+
 		[Fact]
-		public void UnableToCompleteAStoreWithItsReasonAndPhotoIsSentWithTheImage()
+		public void UnableToCompleteAnArrivedHomeWithItsReasonRebookDateAndPhotoIsSentWhenTheDriverDeparts()
 		{
 			var server = App.Fresh();
 			var runs = App.StartRun();
-			App.Tap(App.OnMain(() => App.Arrive("S1").NavigationItem.RightBarButtonItem));
+			App.Tap(App.OnMain(() => App.Arrive("C1").NavigationItem.RightBarButtonItem));
 			App.Showing<ArriveLocationController>();
 
 			App.Menu("Cannot Complete");
 			var unable = App.Showing<UnableToUnLoadLocationViewController>();
-			Assert.Equal("Store Richmond", Text(unable, "LocationNameLBL"));
+			Assert.Equal("Alice Brown", Text(unable, "LocationNameLBL"));
 			Assert.True(App.OnMain(() => App.Outlet<UITextField>(unable, "PinTF").Hidden));
-			App.OnMain(() => App.Outlet<UIPickerView>(unable, "ReasonSelector").Select(2, 0, true));
+			App.OnMain(() => App.Outlet<UIPickerView>(unable, "ReasonSelector").Select(1, 0, true));
 			var photo = App.Photo();
 			App.Segment(unable, "ConfirmCancelBTNS", 1);
+			App.OnMain(() => Button(unable.View, "Rebook Date").SendActionForControlEvents(UIControlEvent.TouchUpInside));
+			App.OnMain(() =>
+			{
+				((XamDatePickerDialog)XamDialogView.Visible).Select(DateTime.Today.AddDays(2));
+				XamDialogView.Visible.Confirm();
+			});
 			App.Segment(unable, "ConfirmCancelBTNS", 0);
 
+			// Arrived: on to the depart screen, whose Depart sends the home's dockets.
+			App.Depart();
 			Assert.Same(runs, App.Showing<RunSheetViewController>());
-			var docket = DocketManager.FindByGUID(StoreDelivery);
-			Assert.Equal(("UnableToComplete", "c0de0000-0000-4000-8000-000000000603"), (docket.DeliveryLocation.Status, docket.ReasonUID));
-			Assert.Equal("UnableToDeliver", docket.Items.Single().Status);
-			var utd = docket.Pods.Single();
-			Assert.Equal(("UTD", "Unable to Deliver @Store Richmond"), (utd.Type, utd.ReceiverName));
-			ServiceTests.WaitFor(server, () => server.Images.ContainsKey(utd.Poduid) && App.OnServer(server, StoreDelivery).ReasonUID != null);
+			var utd = DocketManager.FindByGUID(HomeDelivery).Pods.Single();
+			Assert.Equal(("UTD", "Unable to Deliver @Alice Brown"), (utd.Type, utd.ReceiverName));
+			ServiceTests.WaitFor(server, () => server.Images.ContainsKey(utd.Poduid) && App.OnServer(server, HomeDelivery).ReasonUID != null);
 			lock (server.Gate)
 				Assert.Equal(Convert.ToBase64String(photo), server.Images[utd.Poduid]);
-			var sent = App.OnServer(server, StoreDelivery);
-			Assert.Equal(("UnableToComplete", "c0de0000-0000-4000-8000-000000000603"), (sent.DeliveryLocation.Status, sent.ReasonUID));
+			var sent = App.OnServer(server, HomeDelivery);
+			Assert.Equal(("Departed", "c0de0000-0000-4000-8000-000000000602", DateTime.Today.AddDays(2)), (sent.DeliveryLocation.Status, sent.ReasonUID, sent.RebookDate));
+			Assert.Equal(new[] { "UnableToDeliver", "UnableToDeliver" }, sent.Items.Select(i => i.Status));
+			Assert.Equal(new[] { utd.Poduid }, sent.Pods.Select(p => p.Poduid));
 		}
 	}
 }

@@ -237,57 +237,36 @@ namespace ZalraVan.Tests
 			ServiceTests.WaitFor(server, () => App.OnServer(server, StoreDelivery).DeliveryLocation.Status == "Departed");
 		}
 
-		static UIButton Button(UIView view, string title)
-		{
-			return view is UIButton b && b.Title(UIControlState.Normal).StartsWith(title) ? b : view.Subviews.Select(v => Button(v, title)).FirstOrDefault(v => v != null);
-		}
-
-		// The home's unable to complete waits for the return to the warehouse; driving there, the warehouse's update went first.
+		// Marked unable from its details, before arriving: the home waits for the return to the warehouse, and stays open to a return.
 		[Fact]
-		public void CannotCompleteIsRefusedOnceSomethingIsDeliveredAndAHomeMarkedUnableCanBeReturnedTo()
+		public void AHomeMarkedUnableCanBeReturnedToAndCannotCompleteIsRefusedOnceSomethingIsDelivered()
 		{
 			var server = App.Fresh();
 			var runs = App.StartRun();
-			App.WaitFor(() => ApplicationStateManager.Current.GetScheduledDepartUpdatesList().Count == 0);
-			App.Tap(App.OnMain(() => App.Arrive("C1").NavigationItem.RightBarButtonItem));
+			App.Details("C1");
+			App.Menu("Cannot Complete");
+			App.Segment(App.Showing<UnableToUnLoadLocationViewController>(), "ConfirmCancelBTNS", 0);
+
+			Assert.Same(runs, App.Showing<RunSheetViewController>());
+			var docket = DocketManager.FindByGUID(HomeDelivery);
+			Assert.Equal(("UnableToComplete", "c0de0000-0000-4000-8000-000000000601"), (docket.DeliveryLocation.Status, docket.ReasonUID));
+			Assert.Equal(new[] { "UnableToDeliver", "UnableToDeliver" }, docket.Items.Select(i => i.Status));
+
+			App.TapRow(App.Outlet<UITableView>(runs, "LocationTableView"), 2);
+			App.TapSheet("Return");
+			var arrived = App.Showing<ArriveLocationWithDocketsViewController>();
+			docket = DocketManager.FindByGUID(HomeDelivery);
+			Assert.Equal("Arrived", docket.DeliveryLocation.Status);
+			Assert.Equal(new[] { "PickedUp", "PickedUp" }, docket.Items.Select(i => i.Status));
+
+			// The armchair delivered: Cannot Complete is refused.
+			App.Tap(App.OnMain(() => arrived.NavigationItem.RightBarButtonItem));
 			var unload = App.Showing<ArriveLocationController>();
 			App.TapRow(App.Outlet<UITableView>(unload, "ItemsTable"), 0);
 			App.TapSheet("Unload");
 			App.Menu("Cannot Complete");
 			App.TapAlert("Cannot Complete", "Ok");
-
-			// The armchair set back to unable to unload: nothing delivered, the home can be marked unable, with a rebook date.
-			App.Menu("Find Item");
-			App.TapRow(App.Find<UITableView>(App.Showing<SearchViewController>().View), 0);
-			App.TapSheet("Unable to Unload");
-			App.TapAlert("Unable to Unload", "Ok");
-			App.Segment(App.Showing<UnableToUnloadItemsViewController>(), "CompleteCancelButtons", 0);
-			App.OnMain(() => AppDelegate.RunSheetNavigationController.PopViewController(true));
-			App.Showing<ArriveLocationController>();
-			App.Menu("Cannot Complete");
-			var unable = App.Showing<UnableToUnLoadLocationViewController>();
-			App.OnMain(() => Button(unable.View, "Rebook Date").SendActionForControlEvents(UIControlEvent.TouchUpInside));
-			App.OnMain(() =>
-			{
-				((XamDatePickerDialog)XamDialogView.Visible).Select(DateTime.Today.AddDays(2));
-				XamDialogView.Visible.Confirm();
-			});
-			App.Segment(unable, "ConfirmCancelBTNS", 0);
-
-			Assert.Same(runs, App.Showing<RunSheetViewController>());
-			var docket = DocketManager.FindByGUID(HomeDelivery);
-			Assert.Equal(("UnableToComplete", "c0de0000-0000-4000-8000-000000000601", DateTime.Today.AddDays(2)), (docket.DeliveryLocation.Status, docket.ReasonUID, docket.RebookDate));
-			Assert.Equal(new[] { "UnableToUnload", "UnableToDeliver" }, docket.Items.Select(i => i.Status));
-			ServiceTests.WaitFor(server, () => App.OnServer(server, HomeDelivery).DeliveryLocation.Status == "Arrived");
-			Assert.Null(App.OnServer(server, HomeDelivery).ReasonUID);
-
-			// Marked unable, the home stays open to a return.
-			App.TapRow(App.Outlet<UITableView>(runs, "LocationTableView"), 2);
-			App.TapSheet("Return");
-			App.Showing<ArriveLocationWithDocketsViewController>();
-			docket = DocketManager.FindByGUID(HomeDelivery);
-			Assert.Equal("Arrived", docket.DeliveryLocation.Status);
-			Assert.Equal(new[] { "UnableToUnload", "PickedUp" }, docket.Items.Select(i => i.Status));
+			Assert.Same(unload, App.Showing<ArriveLocationController>());
 		}
 
 		// On the pickup item editor: the fields typed, the final destination picked by name on its modal picker, Done.

@@ -611,8 +611,8 @@ namespace ZalraVan.Views
 
 				List<LocationWithDockets> nextActiveLocations =
 					runSheetLocations
-									 .Where((LocationWithDockets l) => l.Location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.UNLOADING) || 
-                                            l.Location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.UNKNOWN))
+									 .Where((LocationWithDockets l) => l.Location.SiteCode != LocationWithDockets.Location.SiteCode && (l.Location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.PENDING) || 
+                                            l.Location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.UNKNOWN)))
 									 .ToList();
 
 				if (nextActiveLocations != null)

@@ -551,7 +551,7 @@ namespace ZalraVan.Views.Menus
 						confirmLocation.AddButton ("Ok");
 						confirmLocation.Show ();
 					} else {
-						AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetUnableToUnloadLocationViewController (location, LocationStateManagement.LOCATION_STATUS.DELIVERED, controller.RunSheetLocations), true);
+						AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetUnableToUnloadLocationViewController (location, LocationStateManagement.LOCATION_STATUS.TASK_ARRIVED, controller.RunSheetLocations), true);
 					}
 					controller.SlideMenuController ().ToggleMenuAnimated ();
 					break;

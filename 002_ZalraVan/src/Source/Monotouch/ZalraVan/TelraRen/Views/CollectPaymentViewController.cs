@@ -67,6 +67,8 @@ namespace ZalraVan.Views
 			public override void DidCompletePayment(Paypal.PayPalPaymentViewController paymentViewController, Paypal.PayPalPayment completedPayment)
 			{
 				Logging.Log.LogInfo("Payment Completed");
+				var collect = (CollectPaymentViewController)parent;
+				collect.SavePayment(collect.Payment);
 				var alert = new UIAlertView { Title = "Payment Completed", Message = "The current payment has been successfully submitted to Pay Pal for processing" };
 				alert.AddButton("Ok");
 				alert.Show();
@@ -238,6 +240,7 @@ namespace ZalraVan.Views
 						}
 
 						if (SelectedCode.Name == "Card") {
+							Payment = payment;
 							PresentViewController (new Paypal.PayPalPaymentViewController (new Paypal.PayPalPayment { Amount = new NSDecimalNumber ((NSDecimal)amount), CurrencyCode = "AUD", ShortDescription = Dockets [0].DocketNumber }, new Paypal.PayPalConfiguration { AcceptCreditCards = true }, new PPDelegate (this)), true, null);
 							return;
 						}
