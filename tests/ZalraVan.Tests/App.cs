@@ -7,6 +7,7 @@ using Foundation;
 using UIKit;
 using Microsoft.Data.Sqlite;
 using Xunit;
+using Mivoza.Runtime.QueueManagement;
 using ZalraVan.BusinessLayer.Managers;
 using ZalraVan.BusinessLayer.Managers.IOS;
 using ZalraVan.Core.MT;
@@ -20,6 +21,10 @@ namespace ZalraVan.Tests
 	// UIApplication.Main on a thread of its own, which becomes the main thread. Job tests drive its screens through these helpers.
 	static class App
 	{
+		// How long a helper waits for the app or the server stand-in before the test fails: only a failing test waits it out, so it
+		// is generous enough for a busy machine.
+		public const int Limit = 180;
+
 		static readonly object gate = new object();
 		static BackEnd server;
 		static object[] shownBefore = new object[0];
@@ -40,11 +45,11 @@ namespace ZalraVan.Tests
 				AppSettings.Write();
 				new Thread(() => UIApplication.Main(new string[0], null, "AppDelegate")) { IsBackground = true, Name = "Main" }.Start();
 				// Until the main loop runs, every thread counts as the main thread.
-				WaitUntil(() => !NSThread.Current.IsMainThread, 30);
-				WaitFor(() => UIApplication.SharedApplication.KeyWindow?.RootViewController != null, 30);
+				WaitUntil(() => !NSThread.Current.IsMainThread, Limit);
+				WaitFor(() => UIApplication.SharedApplication.KeyWindow?.RootViewController != null, Limit);
 				StartRoot = OnMain(() => UIApplication.SharedApplication.KeyWindow.RootViewController);
 				// The start's background work (queue recovery, then the first ping) is done before a test goes on.
-				WaitUntil(() => { lock (server.Gate) return server.Pings.Count > 0; }, 30);
+				WaitUntil(() => { lock (server.Gate) return server.Pings.Count > 0; }, Limit);
 				return server;
 			}
 		}
@@ -62,7 +67,7 @@ namespace ZalraVan.Tests
 		}
 
 		// Polls the condition (on the main thread) until it holds; fails after the timeout.
-		public static void WaitFor(Func<bool> condition, int seconds = 20)
+		public static void WaitFor(Func<bool> condition, int seconds = Limit)
 		{
 			WaitUntil(() => OnMain(condition), seconds);
 		}
@@ -101,7 +106,7 @@ namespace ZalraVan.Tests
 		}
 
 		// Waits for the visible controller to be a T.
-		public static T Showing<T>(int seconds = 20) where T : UIViewController
+		public static T Showing<T>(int seconds = Limit) where T : UIViewController
 		{
 			try { WaitFor(() => Top(UIApplication.SharedApplication.KeyWindow.RootViewController) is T, seconds); }
 			catch (Xunit.Sdk.TrueException)
@@ -113,7 +118,7 @@ namespace ZalraVan.Tests
 		}
 
 		// Waits for an alert with this title on screen (shown since the last Fresh).
-		public static UIAlertView Alert(string title, int seconds = 20)
+		public static UIAlertView Alert(string title, int seconds = Limit)
 		{
 			WaitFor(() => UIAlertView.Visible.Any(a => a.Title == title && !shownBefore.Contains(a)), seconds);
 			return UIAlertView.Visible.Last(a => a.Title == title && !shownBefore.Contains(a));
@@ -123,6 +128,13 @@ namespace ZalraVan.Tests
 		// the log-on screen shown. What earlier tests left on screen is ignored.
 		public static BackEnd Fresh()
 		{
+			// What the last test left on its way to its server (a departure waits DepartUpdateDelay first) gets there before the next
+			// server is up: sent later, it would change the next test's run, or write the last run's state into the new database.
+			WaitUntil(() =>
+			{
+				ServerUpdateQueue.WakeUpQueues(false);
+				return ApplicationStateManager.Current.GetScheduledDepartUpdatesList().Count == 0 && ServerUpdateQueue.GetTotalQueueCount() == 0;
+			}, Limit);
 			Start();
 			BackEnd backEnd = null;
 			OnMain(() =>
@@ -148,7 +160,7 @@ namespace ZalraVan.Tests
 		public static void LogOn(string driver = "driver1", string password = "pass1", string vehicle = "VAN-1")
 		{
 			EnterLogOn(driver, password, vehicle);
-			WaitFor(() => AppDelegate.window.RootViewController is ZalraVanTabBarController, 30);
+			WaitFor(() => AppDelegate.window.RootViewController is ZalraVanTabBarController, Limit);
 		}
 
 		// The driver types name, password and vehicle into the log-on screen and taps Log On.

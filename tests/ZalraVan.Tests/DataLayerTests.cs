@@ -30,6 +30,12 @@ namespace ZalraVan.Tests
 		static readonly string[] Tables = { "ApplicationState", "Authentications", "Codes", "CodeTables", "Devices", "Drivers", "Dockets", "Items", "Locations",
 			"LocationIndex", "Messages", "MobileWebPositions", "Notes", "Payments", "PODS", "POPS", "Images", "RunSheets", "ScheduledEvents", "StoreLocations", "Vehicles", "Settings" };
 
+		// The updates earlier tests left queued would read and write the databases these tests open.
+		public DataLayerTests()
+		{
+			TestServer.EmptyQueue();
+		}
+
 		static object Scalar(string path, string sql)
 		{
 			using (var c = new SqliteConnection("Data Source=" + path + ";Pooling=False"))

@@ -57,6 +57,8 @@ namespace ZalraVan.Tests
 			App.TapAlert("Nothing to Return", "Ok");
 			App.DownloadRun();
 			App.LoadAtWarehouse();
+			// The server's settings give a grace window of 5 s; the first departure's is a minute, which a busy machine does not outlast.
+			ZalraVan.Settings.IOS.Settings.DepartUpdateDelay = 60;
 			var runs = App.DepartWarehouse();
 
 			App.Menu("Return to Warehouse");
@@ -65,6 +67,7 @@ namespace ZalraVan.Tests
 			Assert.Equal(ApplicationStateManager.APPLICATION_STATUS.WAREHOUSE_LOADING, AppDelegate.WorkFlow.CurrentState);
 			Assert.Empty(ApplicationStateManager.Current.GetScheduledDepartUpdatesList());
 			App.TapAlert("Loading Completed", "Continue");
+			ZalraVan.Settings.IOS.Settings.DepartUpdateDelay = 5;
 			App.DepartWarehouse();
 
 			App.WaitFor(() => ApplicationStateManager.Current.GetScheduledDepartUpdatesList().Count == 0);

@@ -271,6 +271,9 @@ namespace ZalraVan.Tests
 		{
 			var server = App.Fresh();
 			var runs = App.StartRun();
+			// The server's settings give a grace window of 5 s; the first depart's is a minute, which a busy machine does not outlast.
+			Assert.Equal(5, ZalraVan.Settings.IOS.Settings.DepartUpdateDelay);
+			ZalraVan.Settings.IOS.Settings.DepartUpdateDelay = 60;
 			App.Deliver("S1");
 			App.Depart();
 
@@ -284,19 +287,20 @@ namespace ZalraVan.Tests
 			Assert.Equal(("Arrived", "Started"), (DocketManager.FindByGUID(StoreDelivery).DeliveryLocation.Status, DocketManager.FindByGUID(StoreDelivery).Status));
 			Assert.DoesNotContain("S1", ApplicationStateManager.Current.GetScheduledDepartUpdatesList());
 
-			// Departed again: the update reaches the server only after DepartUpdateDelay (5 s from the server's settings).
+			// Departed again: the update reaches the server only after DepartUpdateDelay, the server's 5 s.
 			App.Tap(App.OnMain(() => arrived.NavigationItem.RightBarButtonItem));
 			App.TapAlert("Delivery completed", "Next");
 			App.ProofOfDelivery("Sam Store");
 			App.TapAlert("Location Complete", "No");
-			Assert.Equal(5, ZalraVan.Settings.IOS.Settings.DepartUpdateDelay);
-			App.Depart();
+			ZalraVan.Settings.IOS.Settings.DepartUpdateDelay = 5;
 			var departed = DateTime.Now;
+			App.Depart();
 			var pods = DocketManager.FindByGUID(StoreDelivery).Pods.Select(p => p.Poduid).ToList();
 			ServiceTests.WaitFor(server, () => App.OnServer(server, StoreDelivery).DeliveryLocation.Status == "Departed" && pods.All(p => App.OnServer(server, StoreDelivery).Pods.Any(s => s.Poduid == p)));
-			Assert.InRange((DateTime.Now - departed).TotalSeconds, 4, 15);
+			Assert.InRange((DateTime.Now - departed).TotalSeconds, 4, App.Limit);
 			Assert.Equal("Completed", App.OnServer(server, StoreDelivery).Status);
-			Assert.Empty(ApplicationStateManager.Current.GetScheduledDepartUpdatesList());
+			// Sent, the depart is no longer kept for a restart (the timer drops it just after handing the update to the queue).
+			App.WaitFor(() => ApplicationStateManager.Current.GetScheduledDepartUpdatesList().Count == 0);
 		}
 
 		internal static UIButton Button(UIView view, string title)

@@ -98,7 +98,7 @@ namespace ZalraVan.Tests
 					try { tick.Invoke(appDelegate, new object[] { null, new ElapsedEventArgs(DateTime.Now) }); }
 					finally { ticked.Set(); }
 				});
-				Assert.True(ticked.Wait(20000));
+				Assert.True(ticked.Wait(TimeSpan.FromSeconds(App.Limit)));
 				meanwhile();
 			}
 			finally
@@ -205,7 +205,7 @@ namespace ZalraVan.Tests
 			var found = App.StartAgain((program, screen) =>
 			{
 				Signal(program.Id, 2);
-				Assert.True(program.WaitForExit(20000));
+				Assert.True(program.WaitForExit(TimeSpan.FromSeconds(App.Limit)));
 				var home = program.StartInfo.Environment["HOME"];
 				var log = System.IO.Directory.EnumerateFiles(home, "ZalraVan-" + AppSettings.DeviceID + ".log", System.IO.SearchOption.AllDirectories).Single();
 				using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + System.IO.Path.Combine(home, mivoza) + ";Pooling=False"))

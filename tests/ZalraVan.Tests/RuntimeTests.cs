@@ -53,7 +53,7 @@ namespace ZalraVan.Tests
 
 		static void WaitFor(Func<bool> condition)
 		{
-			for (int i = 0; i < 200 && !condition(); i++)
+			for (var until = DateTime.Now.AddSeconds(App.Limit); DateTime.Now < until && !condition();)
 				Thread.Sleep(50);
 			Assert.True(condition());
 		}

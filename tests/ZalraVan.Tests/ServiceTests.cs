@@ -29,11 +29,11 @@ namespace ZalraVan.Tests
 			server.Dispose();
 		}
 
-		// Polls (waking the queues) until the condition holds or 20 s have passed.
+		// Polls (waking the queues) until the condition holds or App.Limit seconds have passed.
 		internal static void WaitFor(BackEnd server, Func<bool> condition)
 		{
 			Func<bool> check = () => { lock (server.Gate) return condition(); };
-			for (int i = 0; i < 400 && !check(); i++)
+			for (var until = DateTime.Now.AddSeconds(App.Limit); DateTime.Now < until && !check();)
 			{
 				ServerUpdateQueue.WakeUpQueues(false);
 				Thread.Sleep(50);

@@ -20,8 +20,10 @@ namespace ZalraVan.Tests
 		}
 
 		// Emptied in place: deleting the file while an earlier queue thread still writes would leave its journal to corrupt the new one.
+		// The depart updates an earlier test left waiting are dropped with it.
 		public static void EmptyQueue()
 		{
+			RunStatusManager.ClearDepartTimers();
 			var db = new Mivoza.Runtime.DataLayer.DatabaseHelper("Mivoza", false);
 			using (var connection = new SqliteConnection("Data source=" + db.DBPath + ";Pooling=False"))
 			{
