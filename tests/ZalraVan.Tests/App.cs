@@ -128,14 +128,14 @@ namespace ZalraVan.Tests
 		// the log-on screen shown. What earlier tests left on screen is ignored.
 		public static BackEnd Fresh()
 		{
-			// What the last test left on its way to its server (a departure waits DepartUpdateDelay first) gets there before the next
-			// server is up: sent later, it would change the next test's run, or write the last run's state into the new database.
-			// An image may wait for a docket the run never sends again: it is dropped with the queue.
+			// What the last test left on its way to its server (departures waiting DepartUpdateDelay are sent now) gets there before
+			// the next server is up: sent later, it would change the next test's run, or write the last run's state into the new
+			// database. An image may wait for a docket the run never sends again: it is dropped with the queue.
+			RunStatusManager.InvokeDepartUpdatesNow();
 			WaitUntil(() =>
 			{
 				ServerUpdateQueue.WakeUpQueues(false);
-				return ApplicationStateManager.Current.GetScheduledDepartUpdatesList().Count == 0
-					&& ServerUpdateQueue.GetTotalQueueCount() == ServerUpdateQueue.GetQueueCount("-images", true);
+				return ServerUpdateQueue.GetTotalQueueCount() == ServerUpdateQueue.GetQueueCount("-images", true);
 			}, Limit);
 			Start();
 			BackEnd backEnd = null;
