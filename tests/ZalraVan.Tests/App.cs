@@ -143,7 +143,6 @@ namespace ZalraVan.Tests
 			{
 				shownBefore = UIAlertView.Visible.Cast<object>().Concat(UIActionSheet.Visible).ToArray();
 				GPSLocationManager.getInstance().StopUpdatingLocations();
-				RunStatusManager.ClearDepartTimers();
 				// Unload screens earlier tests left stay subscribed to the static drop zone event; a new process has none.
 				typeof(ZalraVan.Notifications.NotificationManager).GetField("DropZonesReceivedHandler", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 				backEnd = TestServer.Start();

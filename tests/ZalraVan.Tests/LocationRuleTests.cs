@@ -241,7 +241,7 @@ namespace ZalraVan.Tests
 		[Fact]
 		public void AHomeMarkedUnableCanBeReturnedToAndCannotCompleteIsRefusedOnceSomethingIsDelivered()
 		{
-			var server = App.Fresh();
+			App.Fresh();
 			var runs = App.StartRun();
 			App.Details("C1");
 			App.Menu("Cannot Complete");
