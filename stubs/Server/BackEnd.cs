@@ -179,7 +179,7 @@ namespace ZalraVan.Server
 			catch (Exception e)
 			{
 				Console.WriteLine("server: " + e.Message);
-				response.StatusCode = 500;
+				try { response.StatusCode = 500; } catch (ObjectDisposedException) { } // closed with its listener while it served
 			}
 			finally
 			{
