@@ -237,7 +237,8 @@ namespace ZalraVan.Tests
 					using (var copy = new SqliteConnection("Data Source=" + to + ";Pooling=False"))
 					{
 						from.Open();
-						from.BackupDatabase(copy);
+						// The app's own connections may hold the database busy for a moment (a backup does not wait as a command does).
+						WaitUntil(() => { try { from.BackupDatabase(copy); return true; } catch (SqliteException e) when (e.SqliteErrorCode == 5) { return false; } }, Limit);
 					}
 				else
 					File.Copy(file, to);
