@@ -478,6 +478,9 @@ namespace ZalraVan.Tests
 		{
 			var server = App.Fresh();
 			App.LogOn();
+			// The log-on's own downloads are done (and their records gone) before the network goes.
+			WaitFor(server, () => server.Calls.Contains("/mobile-codetable GetCodeTableByName") && server.Calls.Contains("/mobile-runsheets GetAvailableRunIds"));
+			App.WaitFor(() => ServerUpdateQueue.GetQueueCount("System_Queue") == 0 && ServerUpdateQueue.GetQueueCount(ZalraVan.BusinessLayer.TaskQueueGetRunSheetNumbers.QUEUE_NAME) == 0);
 			NetworkReachability.Offline = true;
 			try
 			{
