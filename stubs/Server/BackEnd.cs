@@ -61,6 +61,7 @@ namespace ZalraVan.Server
 
 		private readonly Dictionary<string, object> services = new Dictionary<string, object>();
 		private readonly HttpListener listener = new HttpListener();
+		private int serving; // requests taken and not answered yet
 
 		public BackEnd(int port)
 		{
@@ -118,8 +119,10 @@ namespace ZalraVan.Server
 			return new BackEnd(port);
 		}
 
+		// Requests taken are answered before the listener closes, as a server shutting down does.
 		public void Dispose()
 		{
+			SpinWait.SpinUntil(() => Volatile.Read(ref serving) == 0);
 			listener.Close();
 		}
 
@@ -153,6 +156,7 @@ namespace ZalraVan.Server
 				{
 					return;
 				}
+				Interlocked.Increment(ref serving);
 				ThreadPool.QueueUserWorkItem(_ => Serve(context));
 			}
 		}
@@ -184,6 +188,7 @@ namespace ZalraVan.Server
 			finally
 			{
 				try { response.Close(); } catch (Exception) { }
+				Interlocked.Decrement(ref serving);
 			}
 		}
 

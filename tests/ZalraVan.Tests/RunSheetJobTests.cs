@@ -172,12 +172,11 @@ namespace ZalraVan.Tests
 			Assert.Equal("Next>>", App.OnMain(() => runs.NavigationItem.RightBarButtonItem.Title));
 			Assert.Equal(new[] { "S1", "S2" }, Sites(runs));
 			Assert.Equal("Rejected", DocketManager.FindByGUID("dc000000-0000-4000-8000-000000100101").Status);
-			ServiceTests.WaitFor(server, () => server.RunStatuses.Any(s => s.Uid == Run1001 && s.Status == "DepartedWarehouse"));
+			// The unallocation goes on a queue of its own: it may come after the departure.
+			ServiceTests.WaitFor(server, () => server.RunStatuses.Any(s => s.Uid == Run1001 && s.Status == "DepartedWarehouse")
+				&& server.Unallocated.Contains("dc000000-0000-4000-8000-000000100101"));
 			lock (server.Gate)
-			{
 				Assert.Equal(new[] { "Started", "DepartedWarehouse" }, server.RunStatuses.Select(s => s.Status));
-				Assert.Contains("dc000000-0000-4000-8000-000000100101", server.Unallocated);
-			}
 
 			// Next>>: the first location not done yet opens.
 			App.Tap(App.OnMain(() => runs.NavigationItem.RightBarButtonItem));
