@@ -73,6 +73,8 @@ namespace ZalraVan.Tests
 		{
 			var runs = App.Showing<RunSheetViewController>();
 			App.Tap(App.OnMain(() => runs.NavigationItem.RightBarButtonItem));
+			// The start runs in the background and ends with the loading screen (pushed later, it would land on the next log-on's tabs).
+			App.Showing<LoadDocketsViewController>();
 			App.WaitFor(() => ServerUpdateQueue.GetQueueCount(Run1001, true) > 0);
 		}
 
