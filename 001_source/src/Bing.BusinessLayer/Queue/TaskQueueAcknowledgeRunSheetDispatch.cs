@@ -44,8 +44,10 @@ namespace ZalraVan.BusinessLayer
 					taskResult = service.AcknowledgeRunSheetDispatch (Args [0] as string, Args [1] as string, date);
 					Log.LogInfo ("TaskQueueAcknowledgeRunSheetDispatch - Received response from server - " + (taskResult ? "successful" : "not successful"));
 
-					if (done != null)
+					if (taskResult && done != null)
 						done ();
+					else if (!taskResult && fail != null)
+						fail ();
 				} catch(System.Net.WebException we) {
 					Log.LogWarn("Error for TaskQueueAcknowledgeRunSheetDispatch", we);
 					if (fail != null)
