@@ -131,6 +131,7 @@ namespace ZalraVan.BusinessLayer.Managers
 
 		public static void UpdateDocketsToServer(IEnumerable<Docket> dockets, Action done, Action fail)
 		{
+			var failed = false;
 			foreach (var docket in dockets) 
 			{
 				try
@@ -143,9 +144,18 @@ namespace ZalraVan.BusinessLayer.Managers
 				catch (Exception e)
 				{
 					Log.LogErrorStr("Failed to update Docket " + docket.DocketNumber, e);
+					failed = true;
 				}
 
 			}
+
+			if (failed)
+			{
+				if (fail != null)
+					fail();
+			}
+			else if (done != null)
+				done();
 		}
 
 		public static void AddDocketsToServer(Docket[] dockets, Action done, Action fail)
