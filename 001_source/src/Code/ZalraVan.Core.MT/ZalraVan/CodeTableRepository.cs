@@ -77,6 +77,8 @@ namespace ZalraVan
 			DeleteOrphanedCodes();
 
 			DeleteExistingCodeTables(tables);
+
+			bool success = true;
 			
 			foreach (var table in tables)
 			{
@@ -90,12 +92,13 @@ namespace ZalraVan
 					catch (Exception ex)
 					{
 						Log.LogErrorStr("Failed to add CodeTable " + table.Name, ex);
+						success = false;
 					}
 				}
 			}
 
 
-			return true;
+			return success;
 		}
 
 		private static void DeleteExistingCodeTables(CodeTables[] tables)
