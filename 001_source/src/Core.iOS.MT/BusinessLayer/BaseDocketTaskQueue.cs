@@ -49,7 +49,7 @@ namespace ZalraVan.BusinessLayer
                         Mivoza.Runtime.Logging.Log.LogInfo("Docket returned from server.");
                         //If exists then delete docket. This would mean we are refreshing the docket.
                         au.com.pelreza.mobile.runsheetmanagement.Docket currentDocket = DataAccessLayer.DocketRepository.FindByDocketNumber(matching.DocketNumber);
-                        if (currentDocket != null)
+                        if (currentDocket != null && ZalraVan.BusinessLayer.Managers.RunSheetManager.GetCurrent() != null)
                         {
                             Mivoza.Runtime.Logging.Log.LogInfo("Docket already exists so removing existing copy first.");
                             DataAccessLayer.DocketRepository.Delete(currentDocket);
@@ -150,7 +150,7 @@ namespace ZalraVan.BusinessLayer
                         {
                             //If exists then delete docket. This would mean we are refreshing the docket.
                             au.com.pelreza.mobile.runsheetmanagement.Docket currentDocket = DataAccessLayer.DocketRepository.FindByDocketNumber(match.DocketNumber);
-                            if (currentDocket != null)
+                            if (currentDocket != null && Managers.RunSheetManager.GetCurrent() != null)
                             {
                                 Mivoza.Runtime.Logging.Log.LogInfo("Docket already exists so removing existing copy first.");
                                 DataAccessLayer.DocketRepository.Delete(currentDocket);
