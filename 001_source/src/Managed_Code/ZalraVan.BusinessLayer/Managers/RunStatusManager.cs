@@ -241,6 +241,8 @@ namespace ZalraVan.Core.MT
 
         private static void ScheduleDepartUpdateToServer(LocationWithDockets location, bool restoring)
         {
+            lock(timerLock)
+            {
             if(DepartTimers.ContainsKey(location.Location.SiteCode))
             {
                 Log.LogWarn("RunStatusManager::ScheduleDepartUpdateToServer - Already scheduled a depart timer for this location (site code: " + location.Location.SiteCode + ")");
@@ -257,6 +259,7 @@ namespace ZalraVan.Core.MT
             var timerData = new DepartTimerData { Location = location, Timer = new Timer(DepartTimerCallback, location, delayTimer, -1) };
             
             DepartTimers.Add(location.Location.SiteCode, timerData);            
+            }
         }
 
         private static void DepartTimerCallback(object state)
