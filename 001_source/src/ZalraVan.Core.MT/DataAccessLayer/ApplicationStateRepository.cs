@@ -29,6 +29,10 @@ namespace ZalraVan.Core.MT.DataAccessLayer
         public static void ClearLocationIndexes()
         {
             var applicationState = GetApplicationState();
+            if (applicationState == null)
+            {
+                return;
+            }
             using (var unitOfWork = UnitOfWork.Start())
             {
                 foreach (var locationIndex in applicationState.LocationOrder)
