@@ -26,6 +26,8 @@ namespace ZalraVan.Core.MT
 							album = g;;
 							stop = true;
 							searchFinishedEvent.Set();
+						} else if (g == null) {
+							searchFinishedEvent.Set();
 						}
 					}, findAlbumError => {
 						Log.LogWarn("Problem finding Zalravan album: " + findAlbumError.LocalizedDescription);
@@ -41,7 +43,8 @@ namespace ZalraVan.Core.MT
 						}
 						library.AssetForUrl (assetUrl, asset => {
 							searchFinishedEvent.Wait ();
-							album.AddAsset (asset);
+							if (album != null)
+								album.AddAsset (asset);
 							library.AssetForUrl (assetUrl, origAssest => {
 								if (origAssest != null && origAssest.Editable) {
 									origAssest.SetImageData (new NSData (), new NSDictionary (), 
@@ -63,7 +66,7 @@ namespace ZalraVan.Core.MT
 					Log.LogError (e);
 					var av = new UIAlertView ("Problem Saving Image", "A problem has occurred trying to save the photo." +
                         "Please ensure there is enough room on the camera" +
-                        "(you may need to delete some photos) and try again.", null, null, null);
+                        "(you may need to delete some photos) and try again.", null, "OK", null);
 					av.Show ();
 				}
 			}, addAlbumError => {
