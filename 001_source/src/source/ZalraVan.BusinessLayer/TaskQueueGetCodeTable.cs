@@ -58,6 +58,7 @@ namespace ZalraVan.BusinessLayer
                 else
                 {
                     return_value = true;
+                    if (done != null) done();
                 }
                 if (return_value == false && fail != null)
                 {
