@@ -18,7 +18,8 @@ namespace ZalraVan.Dialogs
             Action successfulDownloadAction = () =>
             {
                 var currentRunSheet = RunSheetManager.FindByGUID(runSheetGUID);
-                RunSheetManager.AcknowledgeRunSheetDispatch(currentRunSheet.RunSheetId);
+                if (currentRunSheet != null)
+                    RunSheetManager.AcknowledgeRunSheetDispatch(currentRunSheet.RunSheetId);
             };
 
             UIApplication.SharedApplication.InvokeOnMainThread(() => { topView.Add(loadPop); });
@@ -69,7 +70,8 @@ namespace ZalraVan.Dialogs
                             }
 
                             ApplicationStateManager.SetRunSheetGuid(runSheetGUID);
-                            RunSheetManager.AcknowledgeRunSheetDispatch(AppDelegate.runSheetViewController.RunSheet.RunSheetId);
+                            if (AppDelegate.runSheetViewController.RunSheet != null)
+                                RunSheetManager.AcknowledgeRunSheetDispatch(AppDelegate.runSheetViewController.RunSheet.RunSheetId);
                             AppDelegate.WorkFlow.MoveNext(Command.RunSheetPrompt);
 
                             if (AuthenticationManager.Current != null && AuthenticationManager.Current.IsAuthenticated)
