@@ -337,6 +337,14 @@ namespace ZalraVan.Views
         {
             base.ViewWillDisappear(animated);
             UnregisterKeyboardNotifications();
+
+            if (!AdministrationMode)
+                return;
+            Settings.IOS.Settings.UserName = UsernameTF.Text;
+            Settings.IOS.Settings.Password = PasswordTF.Text;
+            Settings.IOS.Settings.Server = ServerTF.Text;
+            Settings.IOS.Settings.DefaultService = ServiceTF.Text;
+            Settings.IOS.Settings.Write();
         }
 
 		/// <summary>
