@@ -70,6 +70,20 @@ namespace UIKit
 		public virtual CALayer Layer => layer ??= new CALayer();
 
 		public UIView Superview { get; private set; }
+		internal UIViewController Owner;
+
+		// The window the view is in: its topmost superview when that is a window, or the key window while the
+		// controller whose view is topmost is shown (shown controllers' views are not put under the window here).
+		public virtual UIWindow Window
+		{
+			get
+			{
+				var top = this;
+				while (top.Superview != null) top = top.Superview;
+				if (top is UIWindow window) return window;
+				return top.Owner != null && top.Owner.Appeared ? UIApplication.SharedApplication.KeyWindow : null;
+			}
+		}
 		public virtual UIView[] Subviews => subviews.ToArray();
 
 		public virtual void AddSubview(UIView view)

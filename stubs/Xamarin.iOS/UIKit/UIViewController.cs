@@ -43,7 +43,11 @@ namespace UIKit
 				}
 				return view;
 			}
-			set => view = value;
+			set
+			{
+				view = value;
+				if (value != null) value.Owner = this;
+			}
 		}
 
 		public virtual bool IsViewLoaded => view != null;
@@ -57,7 +61,7 @@ namespace UIKit
 				return;
 			}
 			var top = NibLoader.Load(NibName, NibBundle, this);
-			if (view == null) view = top.OfType<UIView>().FirstOrDefault();
+			if (view == null) View = top.OfType<UIView>().FirstOrDefault();
 		}
 
 		public virtual void ViewDidLoad() { }

@@ -62,7 +62,11 @@ namespace ZalraVan.Views
 
 		public override void DidReceiveMemoryWarning (){
 			base.DidReceiveMemoryWarning ();
-			BarcodeImageView.Image.Dispose();
+			if (BarcodeImageView != null && BarcodeImageView.Image != null && View.Window == null) {
+				var image = BarcodeImageView.Image;
+				BarcodeImageView.Image = null;
+				image.Dispose();
+			}
 		}
 
     	public override void ViewDidLoad (){
