@@ -152,6 +152,10 @@ namespace ZalraVan.Views
 			setFont (StateLBL);
 			setFont (ContactLBL);
 
+			if (location == null) {
+				return;
+			}
+
 			if (location.IsWarehouse) {
 				Address1LBL.Text = location.Name;
 				Address2LBL.Text = "";
