@@ -131,6 +131,14 @@ namespace UIKit
 			return null;
 		}
 
+		public virtual NSIndexPath IndexPathForCell(UITableViewCell cell)
+		{
+			LoadIfNeeded();
+			for (int s = 0; s < cells.Count; s++)
+				if (cells[s].Contains(cell)) return NSIndexPath.FromRowSection(cells[s].IndexOf(cell), s);
+			return null;
+		}
+
 		public virtual UITableViewHeaderFooterView GetHeaderView(nint section)
 		{
 			LoadIfNeeded();

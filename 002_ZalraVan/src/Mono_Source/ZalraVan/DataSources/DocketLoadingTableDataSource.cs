@@ -92,7 +92,9 @@ namespace ZalraVan
 
 				if (cell.GestureRecognizers == null || !cell.GestureRecognizers.Any(g => g is UILongPressGestureRecognizer)) {
 					var gesture = new UILongPressGestureRecognizer(gestureRecognizer => {
-						if (gestureRecognizer.State == UIGestureRecognizerState.Began) {
+						NSIndexPath currentPath = tableView.IndexPathForCell(cell);
+						if (gestureRecognizer.State == UIGestureRecognizerState.Began && currentPath != null) {
+							Docket currentDocket = Dockets[currentPath.Row];
 							//This shows as an Action Sheet with options of Docket Details or Cancel
 							UIActionSheet a = new UIActionSheet("Actions");			
 							a.Add("Docket Details");
@@ -102,10 +104,10 @@ namespace ZalraVan
 								switch(e.ButtonIndex){
 									case 0:
 										//Go straight to Docket details
-										AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDocketDetailsController(docket), true);
+										AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDocketDetailsController(currentDocket), true);
 									break;
 									case 1:
-										tableView.DeselectRow(indexPath, true);
+										tableView.DeselectRow(currentPath, true);
 									break;
 								}
 							};
@@ -250,6 +252,13 @@ namespace ZalraVan
 					SelectedDockets.Remove (d);
 				} else if (cell.Accessory == UITableViewCellAccessory.None) {
 					cell.Accessory = UITableViewCellAccessory.Checkmark;
+					SelectedDockets.Add (d);
+				}
+			} else {
+				Docket d = Dockets [indexPath.Row];
+				if (SelectedDockets.Contains (d)) {
+					SelectedDockets.Remove (d);
+				} else {
 					SelectedDockets.Add (d);
 				}
 			}
