@@ -182,7 +182,7 @@ namespace ZalraVan {
 				Log.LogError (ex);
 				new UIAlertView ("Camera Problem", 
 					"A problem has occurred trying to take the photo. Please try again.", 
-					null, null, null).Show ();
+					null, "OK", null).Show ();
 				return null;
 			}
 
@@ -243,7 +243,7 @@ namespace ZalraVan {
 				Log.LogError (ex);
 				new UIAlertView ("Photo Picker Problem", 
 					"A problem has occurred trying to pick the photo. Please try again.", 
-					null, null, null).Show ();
+					null, "OK", null).Show ();
 			}
 			return null;
 		}
