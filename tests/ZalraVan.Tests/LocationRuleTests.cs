@@ -140,6 +140,14 @@ namespace ZalraVan.Tests
 			App.TapAlert("Underpayment", "Cancel");
 			Assert.Equal(40f, DocketManager.FindByGUID(HomeDelivery).Payments.Single().Amount);
 
+			// The payment edited and collected again as it is shown: still the one payment of 40.
+			App.TapRow(App.Outlet<UITableView>(confirm, "PaymentsTable"), 0);
+			App.TapSheet("Edit");
+			App.Segment(App.Showing<CollectPaymentViewController>(), "CollectCancelBTNS", 0);
+			App.TapAlert("Add Another Payment", "Cancel");
+			App.Showing<ConfirmPaymentViewController>();
+			Assert.Equal(40f, DocketManager.FindByGUID(HomeDelivery).Payments.Single().Amount);
+
 			// Paid in store instead: the name of who confirmed it and the store; the payment taken is removed.
 			App.Segment(confirm, "SegmentedButtons", 1);
 			done();

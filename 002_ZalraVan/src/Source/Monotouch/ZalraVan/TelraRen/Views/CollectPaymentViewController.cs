@@ -128,7 +128,7 @@ namespace ZalraVan.Views
 				AmountTF.Text = "";
 
 			} else {
-				var codeChosen = PaymentTypes.DefaultIfEmpty(null).FirstOrDefault (pt => pt.Guid == Payment.PaymentType);
+				var codeChosen = PaymentTypes.DefaultIfEmpty(null).FirstOrDefault (pt => pt != null && pt.Guid == Payment.PaymentType);
 				var paymentType = (codeChosen != null) ? codeChosen.Name : string.Empty;
 
 				if (DataModel.GetIndex (paymentType) >= 0) {
@@ -137,7 +137,7 @@ namespace ZalraVan.Views
 					PaymentTypeSelector.Select (0, 0, true);
 				}
 
-				AmountTF.Text = Payment.Amount.ToString("C");
+				AmountTF.Text = Payment.Amount.ToString();
 			}
 			TotalLBL.Text = Dockets[0].Payments.Sum (p => p.Amount).ToString ("C");
 			RequiredLBL.Text = Dockets.Sum (d => d.ToCollectAsFloat ()).ToString ("C");
@@ -329,6 +329,7 @@ namespace ZalraVan.Views
 			if (Dockets [0].Payments.Count > 0) {
 				var docketsLeft = new List<Docket> (Dockets);
 				var payments	= new List<Payment>(Dockets[0].Payments);
+				payments.RemoveAll (p => p.TransactionGuid == newPayment.TransactionGuid);
 				payments.Add (newPayment);
 
 				foreach (var p in payments) {
