@@ -28,6 +28,22 @@ namespace ZalraVan.Tests
 		}
 
 		[Fact]
+		public void StartedWithAServerWithoutAPortItShowsTheLogOnScreen()
+		{
+			App.Fresh();
+			var server = ZalraVan.Settings.IOS.Settings.Server;
+			Refractored.Xam.Settings.CrossSettings.Current.AddOrUpdateValue("server", "http://localhost");
+			try
+			{
+				Assert.Equal("screen: root ZalraVanNavigationController > LoginDialogController \"Log on to ZalraVan\"", App.StartAgain());
+			}
+			finally
+			{
+				Refractored.Xam.Settings.CrossSettings.Current.AddOrUpdateValue("server", server);
+			}
+		}
+
+		[Fact]
 		public void WithoutSettingsOrDefaultsItShowsNoSuchSettingsController()
 		{
 			var output = Path.Combine(Path.GetTempPath(), "zalravan-app-" + Guid.NewGuid().ToString("N"));

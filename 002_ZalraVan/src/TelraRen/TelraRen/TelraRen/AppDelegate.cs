@@ -271,7 +271,7 @@ namespace ZalraVan
 
         public override void RegisteredForRemoteNotifications(UIApplication application, NSData deviceToken)
         {
-            string deviceTokenStr = deviceToken.Description;
+            string deviceTokenStr = BitConverter.ToString(deviceToken.ToArray()).Replace("-", "").ToLowerInvariant();
 
             if (!String.IsNullOrWhiteSpace(deviceTokenStr))
             {
@@ -531,7 +531,7 @@ namespace ZalraVan
 
             var lastPos = strServerURL.LastIndexOf(":");
 
-            var trimmedFromEnd = strServerURL.Remove(lastPos);
+            var trimmedFromEnd = lastPos > strServerURL.IndexOf("//") ? strServerURL.Remove(lastPos) : strServerURL;
 
             var pos = strServerURL.IndexOf("//");
 
