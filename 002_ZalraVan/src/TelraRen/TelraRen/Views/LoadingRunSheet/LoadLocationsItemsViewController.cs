@@ -111,7 +111,7 @@ namespace ZalraVan.Views
 				case ApplicationStateManager.APPLICATION_STATUS.BackgroundSyncAtPickupLocation:
 					break;
 				case ApplicationStateManager.APPLICATION_STATUS.ScannedBarcodesAtDelivery:
-					AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDepartWarehouseController(this.loadingLocation, this.LocationWithDockets), false);
+					AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDepartWarehouseController(this.loadingLocation, new List<LocationWithDockets>(this.LocationWithDockets.AsEnumerable().Reverse())), false);
 					return;
 				default:
 					AppDelegate.RestoringApplicationState = false;
@@ -266,6 +266,8 @@ namespace ZalraVan.Views
             
 			if (SetLocationToLoad(resetItems) == false && AppDelegate.RestoringApplicationState == false)
 			{
+				if (previousIndex >= 0 && LocationIndex != previousIndex)
+					PickupItemManager.SendNewDocketsToServer(locationWithDockets[previousIndex]);
 				CompleteLoading();
 			}
 			else
