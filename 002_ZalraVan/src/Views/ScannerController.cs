@@ -240,7 +240,8 @@ namespace ZalraVan.Views
 					// Get Battery info
 					NSError be = null;
 					DTBatteryInfo info = LineaDevice.GetBatteryInfo(out be);
-					Log.LogInfo("Scanner battery status - Capacity=" + info.Capacity + ", Voltage=" + info.Voltage + (info.Charging ? ", Charging" : ", Not Charging"));
+					if (info != null)
+						Log.LogInfo("Scanner battery status - Capacity=" + info.Capacity + ", Voltage=" + info.Voltage + (info.Charging ? ", Charging" : ", Not Charging"));
 					
 					if (Settings.IOS.Settings.LineaPro.EnableCharging) {
 						Settings.IOS.Settings.LineaPro.EnableCharging = false;
