@@ -103,7 +103,10 @@ namespace ZalraVan.Views
 		public override void DidReceiveMemoryWarning ()
 		{
 			base.DidReceiveMemoryWarning();
-			ReleaseMemory ();
+			if (!IsViewLoaded || View.Window == null)
+			{
+				ReleaseMemory ();
+			}
 		}
 
 		private void UpdateView()
@@ -127,7 +130,7 @@ namespace ZalraVan.Views
 			else 
 			{
 				PinTF.Hidden = PINLabel.Hidden = true;
-				if (docket.Type == DocketManager.CUSTOMER_DELIVERY) 
+				if (docket != null && docket.Type == DocketManager.CUSTOMER_DELIVERY) 
 				{
 					ItemDescriptionLBL.Text = "If the item " + item.Description + " cannot be unloaded then please confirm the rebook date and select a reason why the item cannot be unloaded from the list below.";
                     string dateStr = "- Not Confirmed";
