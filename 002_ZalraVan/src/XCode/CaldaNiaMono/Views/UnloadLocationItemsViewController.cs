@@ -87,6 +87,7 @@ namespace ZalraVan.Views
             
             SetItems();
             done.Clicked += doneClicked;
+            NotificationManager.DropZonesReceivedHandler += DropZonesReceivedHandler;
         }
 
         private void DropZonesReceivedHandler(object sender, EventArgs e)
@@ -110,6 +111,7 @@ namespace ZalraVan.Views
             {
                 done.Clicked -= doneClicked;
             }
+            NotificationManager.DropZonesReceivedHandler -= DropZonesReceivedHandler;
         }
 
         public override void ViewDidLoad()
@@ -141,7 +143,6 @@ namespace ZalraVan.Views
             NavigationItem.RightBarButtonItem = done;
             NavigationItem.HidesBackButton = true;
 
-            NotificationManager.DropZonesReceivedHandler += DropZonesReceivedHandler;            
         }
 
         protected override void Dispose(bool disposing)
@@ -239,7 +240,7 @@ namespace ZalraVan.Views
                 {
                     //"Unload"
                     case 0:
-                        item.Status = ItemStateManagement.GetItemStatus(ItemStateManagement.ITEM_STATUS.NOT_LOADED);
+                        item.Status = ItemStateManagement.GetItemStatus(ItemStateManagement.ITEM_STATUS.UnloadedWarehouse);
                         ItemManager.Save(item);
                         itemsToUnload.Remove(item);
                         SetItems();
@@ -280,6 +281,7 @@ namespace ZalraVan.Views
                 {
                     //"Unload"
                     case 0:
+                        item.Status = ItemStateManagement.GetItemStatus(ItemStateManagement.ITEM_STATUS.Delivered);
                         ItemManager.Save(item);
                         MessageBarManager.SharedInstance.HideAll();
                         MessageBarManager.SharedInstance.ShowMessage("Last Item scanned", item.Description + " " + item.Barcode, MessageType.Success, TimeSpan.FromSeconds(0.5));
