@@ -55,7 +55,7 @@ namespace ZalraVan.Tests
 		static void AdminPassword(string password)
 		{
 			var alert = App.Alert("Please enter the admin password");
-			App.OnMain(() => alert.Subviews.OfType<UITextField>().Single().TypeText(password));
+			App.OnMain(() => alert.GetTextField(0).TypeText(password));
 			App.TapAlert("Please enter the admin password", "Ok");
 		}
 

@@ -24,13 +24,6 @@ namespace ZalraVan.Actions
 		{
 			controller.View.EndEditing (true);
 
-			passwordTF = new UITextField (new CGRect (12, 30, 260, 25));
-			passwordTF.BackgroundColor = UIColor.White;
-			passwordTF.UserInteractionEnabled = true;
-			passwordTF.AutocorrectionType = UITextAutocorrectionType.No;
-			passwordTF.AutocapitalizationType = UITextAutocapitalizationType.None;
-			passwordTF.SecureTextEntry = true;
-
 			var passwordAlert = new UIAlertView () {
 				Title = "Please enter the admin password",
 				Message = "this line is hidden"
@@ -56,7 +49,10 @@ namespace ZalraVan.Actions
 
 			passwordAlert.AddButton ("Ok");
 			passwordAlert.AddButton ("Cancel");
-			passwordAlert.AddSubview (passwordTF);
+			passwordAlert.AlertViewStyle = UIAlertViewStyle.SecureTextInput;
+			passwordTF = passwordAlert.GetTextField (0);
+			passwordTF.AutocorrectionType = UITextAutocorrectionType.No;
+			passwordTF.AutocapitalizationType = UITextAutocapitalizationType.None;
 			passwordAlert.Show ();
 		}
 	}

@@ -28,13 +28,6 @@ namespace ZalraVan.Actions
 			
 		public void action()
 		{
-			UserPasswordTF = new UITextField (new CGRect (12, 30, 260, 25));
-			UserPasswordTF.BackgroundColor = UIColor.White;
-			UserPasswordTF.UserInteractionEnabled = true;
-			UserPasswordTF.AutocorrectionType = UITextAutocorrectionType.No;
-			UserPasswordTF.AutocapitalizationType = UITextAutocapitalizationType.None;
-			UserPasswordTF.SecureTextEntry = true;
-
 			var passwordAlert = new UIAlertView () {
 				Title = "Please enter your password",
 				Message = "this line is hidden"
@@ -62,7 +55,10 @@ namespace ZalraVan.Actions
 
 			passwordAlert.AddButton ("Ok");
 			passwordAlert.AddButton ("Cancel");
-			passwordAlert.AddSubview (UserPasswordTF);
+			passwordAlert.AlertViewStyle = UIAlertViewStyle.SecureTextInput;
+			UserPasswordTF = passwordAlert.GetTextField (0);
+			UserPasswordTF.AutocorrectionType = UITextAutocorrectionType.No;
+			UserPasswordTF.AutocapitalizationType = UITextAutocapitalizationType.None;
 			passwordAlert.Show ();
 		}
 	}

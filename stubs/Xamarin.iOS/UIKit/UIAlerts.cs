@@ -44,6 +44,8 @@ namespace UIKit
 		public virtual string Message { get; set; }
 		public virtual IUIAlertViewDelegate Delegate { get; set; }
 		public virtual nint CancelButtonIndex { get; set; } = -1;
+		public virtual UIAlertViewStyle AlertViewStyle { get; set; }
+		UITextField textField;
 
 		public event EventHandler<UIButtonEventArgs> Clicked;
 
@@ -54,6 +56,10 @@ namespace UIKit
 		}
 
 		public virtual string ButtonTitle(nint index) => index >= 0 && index < buttons.Count ? buttons[index] : null;
+
+		// The field a text input style shows (subviews added to an alert are not shown).
+		public virtual UITextField GetTextField(nint textFieldIndex) =>
+			AlertViewStyle == UIAlertViewStyle.SecureTextInput && textFieldIndex == 0 ? textField ??= new UITextField { SecureTextEntry = true } : null;
 
 		public virtual void Show()
 		{

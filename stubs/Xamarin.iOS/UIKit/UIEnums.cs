@@ -29,6 +29,7 @@ namespace UIKit
 		Done, Cancel, Edit, Save, Add, FlexibleSpace, FixedSpace, Compose, Reply, Action, Organize, Bookmarks, Search, Refresh, Stop,
 		Camera, Trash, Play, Pause, Rewind, FastForward, Undo, Redo, PageCurl
 	}
+	public enum UIAlertViewStyle : long { Default, SecureTextInput }
 	[Flags] public enum UIRectEdge : ulong { None = 0, Top = 1, Left = 2, Bottom = 4, Right = 8, All = 15 }
 	public enum UIModalPresentationStyle : long { FullScreen, PageSheet, FormSheet, CurrentContext, Custom, OverFullScreen, OverCurrentContext, Popover, None = -1 }
 	public enum UIInterfaceOrientation : long { Unknown, Portrait, PortraitUpsideDown, LandscapeRight, LandscapeLeft }
