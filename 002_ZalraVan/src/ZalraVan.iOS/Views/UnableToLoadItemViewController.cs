@@ -113,7 +113,7 @@ namespace ZalraVan.Views
             PinTF.Text = "";
             PinTF.Hidden = PinLabel.Hidden = !ApplicationStateManager.IsAtWarehouse;
             docket = ItemManager.GetDocketForItem(item);
-            if (docket.Type == DocketManager.CUSTOMER_DELIVERY)
+            if (docket != null && docket.Type == DocketManager.CUSTOMER_DELIVERY)
             {
                 var rebookDate = docket != null && docket.RebookDate.HasValue ? docket.RebookDate.Value.ToString("dd/MM/yy") : "- Not Confirmed";
                 RebookButton.SetTitle("Rebook Date " + rebookDate, UIControlState.Normal);
