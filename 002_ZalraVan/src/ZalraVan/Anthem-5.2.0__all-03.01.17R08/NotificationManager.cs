@@ -448,7 +448,8 @@ namespace ZalraVan.Notifications
                     // Only set the Current Run sheet IF there is no existing runsheet
                     ZalraVan.Core.MT.BusinessLayer.ApplicationState appState = ZalraVan.Core.MT.ApplicationStateManager.Current;
                     RunSheet existing = appState.RunSheetGuid != null ? ZalraVan.BusinessLayer.Managers.RunSheetManager.FindByGUID(appState.RunSheetGuid) : null;
-                    if (existing != null && existing.Status != ZalraVan.BusinessLayer.Managers.RunSheetStateManagement.GetRunSheetStatus(ZalraVan.BusinessLayer.Managers.RunSheetStateManagement.RUN_SHEET_STATUS.COMPLETED))
+                    if (existing != null && existing.Status != ZalraVan.BusinessLayer.Managers.RunSheetStateManagement.GetRunSheetStatus(ZalraVan.BusinessLayer.Managers.RunSheetStateManagement.RUN_SHEET_STATUS.COMPLETED)
+                                         && existing.Status != ZalraVan.BusinessLayer.Managers.RunSheetStateManagement.GetRunSheetStatus(ZalraVan.BusinessLayer.Managers.RunSheetStateManagement.RUN_SHEET_STATUS.COMPLIANCED))
                     {
                         if (existing.Guid == GUID)
                         {
