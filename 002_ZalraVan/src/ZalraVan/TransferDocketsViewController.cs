@@ -82,6 +82,8 @@ namespace ZalraVan.Views
                     alert.AddButton("Ok");
                     alert.CancelButtonIndex = 0;
                     alert.Show();
+                    if ((SEGMENT_INDEX)(int)(sender as UISegmentedControl).SelectedSegment != SEGMENT_INDEX.CANCEL)
+                        return;
                 }
                 switch ((SEGMENT_INDEX)(int)(sender as UISegmentedControl).SelectedSegment)
                 {
