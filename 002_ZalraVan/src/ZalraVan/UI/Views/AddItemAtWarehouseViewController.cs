@@ -221,7 +221,8 @@ namespace ZalraVan.Views
 
 		protected override Task ProcessBarcodeScanned(string barcode)
 		{
-			this.BarCodeTF.Text = barcode;
+			if (!mReadOnly)
+				this.BarCodeTF.Text = barcode;
 			ParseBarCode(barcode);
 
 			return Task.Delay(1);
