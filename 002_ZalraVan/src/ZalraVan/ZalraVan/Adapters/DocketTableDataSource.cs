@@ -234,17 +234,16 @@ namespace ZalraVan
 		private void ChangeSelection (UITableView tableView, NSIndexPath indexPath)
 		{
 			UITableViewCell cell = tableView.CellAt (indexPath);
-			if (cell != null) 
 			{	
 				Docket currDocket = Dockets[indexPath.Row];				
-				if(cell.Accessory == UITableViewCellAccessory.Checkmark)
+				if(SelectedDockets.Contains(currDocket))
 				{
-					cell.Accessory = UITableViewCellAccessory.None;
+					if (cell != null) cell.Accessory = UITableViewCellAccessory.None;
 					SelectedDockets.Remove(currDocket);
 				}
-				else if(cell.Accessory == UITableViewCellAccessory.None)
+				else
 				{
-					cell.Accessory = UITableViewCellAccessory.Checkmark;					
+					if (cell != null) cell.Accessory = UITableViewCellAccessory.Checkmark;					
 					SelectedDockets.Add(currDocket);
 				}
 			}		
