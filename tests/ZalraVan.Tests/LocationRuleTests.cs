@@ -47,6 +47,20 @@ namespace ZalraVan.Tests
 		}
 
 		[Fact]
+		public void DepartingToAHomeWithNoPhoneRecordedLeadsToTheRun()
+		{
+			var server = App.Fresh();
+			lock (server.Gate)
+				server.Runs[0].Dockets.Single(d => d.DocketUID == HomeDelivery).DeliveryLocation.Phone = null;
+			var runs = App.StartRun();
+			App.Deliver("S1");
+			App.Depart();
+			App.PickUp("S2");
+			App.Depart();
+			Assert.Same(runs, App.Showing<RunSheetViewController>());
+		}
+
+		[Fact]
 		public void SmsEtaIsOnlyForHomesWithAMobileAndASecondSmsNeedsAnEtaAndSaysItIsAnUpdate()
 		{
 			App.Fresh();

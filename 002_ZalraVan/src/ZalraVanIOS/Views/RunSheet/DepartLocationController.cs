@@ -61,7 +61,8 @@ namespace ZalraVan.Views
         public override void DidReceiveMemoryWarning()
         {
             base.DidReceiveMemoryWarning();
-            ReleaseMemory();
+            if (!IsViewLoaded || View.Window == null)
+                ReleaseMemory();
         }
         
         public override void ViewWillAppear(bool animated)
@@ -313,7 +314,7 @@ namespace ZalraVan.Views
                             };
                             alert.Show();
                         }
-                        else if (notCompletedLocations[0].Location.IsHome() && Regex.IsMatch(notCompletedLocations[0].Location.Phone, ZalraVan.Settings.IOS.Settings.MobileNumberRegex))
+                        else if (notCompletedLocations[0].Location.IsHome() && notCompletedLocations[0].Location.Phone != null && Regex.IsMatch(notCompletedLocations[0].Location.Phone, ZalraVan.Settings.IOS.Settings.MobileNumberRegex))
                         {
                             AppDelegate.RunSheetNavigationController.PopToRootViewController(false);
                             AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetLocationDetailsController(notCompletedLocations[0], RunSheetLocations), false);
