@@ -374,7 +374,7 @@ namespace ZalraVan
 				Location docketLocation = d.DeliveryLocation.IsWarehouse ? d.PickupLocation : d.DeliveryLocation;
 				
 				//find this site code in the run sheets locations MT array to see if I have to remove this docket from that location
-				var rowIndex = locations.FindIndex(l => l.Location == docketLocation);
+				var rowIndex = locations.FindIndex(l => new LocationComparer ().Equals (l.Location, docketLocation));
 				
 				//if we found a matching location then remove the docket from that location UI elements
 				if(rowIndex >= 0) {
@@ -384,6 +384,7 @@ namespace ZalraVan
 					//if no more items in that location then  remove that row 
 					if(foundLocationInList.Dockets.Count == 0) {
 						RemoveLocationRow(rowIndex);
+						locations.RemoveAt(rowIndex);
 					}
 				}
 				
@@ -660,6 +661,8 @@ namespace ZalraVan
 				break;
 				
 			case UIGestureRecognizerState.Changed:
+				if (snapshot == null)
+					break;
 				CGPoint newCenter = snapshot.Center;
 				newCenter.Y = location.Y;
 				snapshot.Center = newCenter;
@@ -673,6 +676,8 @@ namespace ZalraVan
 				break;
 
 			default:
+				if (sourceIndexPath == null || snapshot == null)
+					break;
 				UITableViewCell cell2 = LocationTableView.CellAt(sourceIndexPath);
 				cell2.Hidden = false;
 				cell2.Alpha = 0.0f;
@@ -738,6 +743,10 @@ namespace ZalraVan
 						Docket docket = DocketManager.FindByGUID(docketGUID);
 
 						_loadPop.Hide();
+						if(docket == null) {
+							Log.LogWarn("Docket dispatch - could not find docket saved " + docketGUID);
+							return;
+						}
 						if(
 							AppDelegate.WorkFlow.CurrentState != ApplicationStateManager.APPLICATION_STATUS.NO_RUN &&
 							AppDelegate.WorkFlow.CurrentState != ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN &&
@@ -792,6 +801,10 @@ namespace ZalraVan
 						
 						foreach(string DocketGuid in docketGUIDs) {
 							Docket docket = DocketManager.FindByGUID(DocketGuid);
+							if(docket == null) {
+								Log.LogWarn("Docket dispatch - could not find docket saved " + DocketGuid);
+								continue;
+							}
 							receivedDockets.Add(docket);
 							Log.LogInfo(String.Format("Rejecting new docket ({0}) since not at warehouse.",docket.DocketNumber));
 						}
