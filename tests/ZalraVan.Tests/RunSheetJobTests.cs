@@ -163,8 +163,10 @@ namespace ZalraVan.Tests
 			Assert.Equal("4321", docket.ReasonPIN);
 			Assert.All(docket.Items, i => Assert.Equal("UnableToPickup", i.Status));
 
-			// Load again: the store delivery is loaded, then signed for and departed.
-			App.LoadAtWarehouse();
+			// Load again: the store delivery is loaded; the signature screen left once with Back, then signed for and departed.
+			App.Press(App.LoadAtWarehouse(), "SignatureBTN");
+			App.Showing<SignatureViewController>();
+			App.OnMain(() => AppDelegate.RunSheetNavigationController.PopViewController(true));
 			App.DepartWarehouse();
 
 			Assert.Equal("DepartedWarehouse", RunSheetManager.FindByGUID(Run1001).Status);

@@ -50,6 +50,8 @@ namespace ZalraVan.Views
         public override void DidReceiveMemoryWarning ()
         {
             base.DidReceiveMemoryWarning ();
+            if (IsViewLoaded && View.Window != null)
+                return;
             ReleaseMemory ();
             if (SignatureBTN != null) {
                 SignatureBTN.Hidden = false;
@@ -84,6 +86,7 @@ namespace ZalraVan.Views
             SetItems ();
             SignatureBTN.TouchUpInside += SignatureBTNTouchUpInside;
             done.Clicked += doneClicked;
+            signatureViewController.Done.Clicked -= signatureViewControllerDoneClicked;
             signatureViewController.Done.Clicked += signatureViewControllerDoneClicked;
         }
 
