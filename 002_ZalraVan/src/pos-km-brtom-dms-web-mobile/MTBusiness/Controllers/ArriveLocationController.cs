@@ -663,7 +663,7 @@ namespace ZalraVan.Views
 					};
 					noMoreLocationsAlert.Show();
 				}
-				else if(nextActiveLocations[0].Location.IsHome() && Regex.IsMatch(nextActiveLocations[0].Location.Phone, Settings.IOS.Settings.MobileNumberRegex))
+				else if(nextActiveLocations[0].Location.IsHome() && Regex.IsMatch(nextActiveLocations[0].Location.Phone ?? string.Empty, Settings.IOS.Settings.MobileNumberRegex))
 				{
 					AppDelegate.RunSheetNavigationController.PopToRootViewController(false);
 
