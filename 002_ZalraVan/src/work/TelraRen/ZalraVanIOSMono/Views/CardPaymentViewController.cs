@@ -81,6 +81,7 @@ namespace ZalraVan.Views
 				paypalItem.Currency = "AUD";
 				paypalItem.Quantity = (uint)item.Quantity;
 				paypalItem.Sku = item.Barcode;
+				itemList.Add (paypalItem);
 			}
 
 			Payment amount = null;
