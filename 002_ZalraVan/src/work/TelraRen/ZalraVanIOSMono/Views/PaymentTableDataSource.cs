@@ -75,7 +75,7 @@ namespace ZalraVan.Views
 		public override void RowSelected(UITableView tableView, NSIndexPath indexPath)
 		{
 			Payment payment = Payments[indexPath.Row];
-            var paymentType = CodeTableManager.GetCodes(CodeTableManager.PAYMENT_TYPE_TABLE_NAME).DefaultIfEmpty(null).FirstOrDefault(pt => pt.Guid == payment.PaymentType);
+            var paymentType = CodeTableManager.GetCodes(CodeTableManager.PAYMENT_TYPE_TABLE_NAME).DefaultIfEmpty(null).FirstOrDefault(pt => pt != null && pt.Guid == payment.PaymentType);
             string paymentTypeName = paymentType != null ? paymentType.Name: string.Empty;	
 
             var editDeleteCancelActionSheet = new UIActionSheet(string.Format("Payment - {0} - {1}", payment.Amount.ToString("C"), paymentTypeName));
