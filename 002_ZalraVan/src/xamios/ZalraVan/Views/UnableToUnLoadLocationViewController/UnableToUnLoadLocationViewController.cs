@@ -118,8 +118,9 @@ namespace ZalraVan.Views
 		{
 			base.DidReceiveMemoryWarning();
 
-			//clear the temporary photo path
-			this.ReleaseMemory();
+			//clear the temporary photo path when the screen is not shown
+			if (!this.IsViewLoaded || null == this.View.Window)
+				this.ReleaseMemory();
 		}
 		#endregion
 		
@@ -304,7 +305,7 @@ namespace ZalraVan.Views
 
 				//if the next location is a home delivery with a mobile number, show the sms screen
 				if (nextHomeLocations?.Count > 0 && nextHomeLocations[0].Location.IsHome() && 
-					Regex.IsMatch (nextHomeLocations[0].Location.Phone, Settings.IOS.Settings.MobileNumberRegex)) {
+					Regex.IsMatch (nextHomeLocations[0].Location.Phone ?? string.Empty, Settings.IOS.Settings.MobileNumberRegex)) {
 					// This will direct you back to Main run sheet list 
 					// with a nav stack composed of root VM and VM with top item that you want 
 					AppDelegate.RunSheetNavigationController.PopToRootViewController (false);
