@@ -34,6 +34,8 @@ namespace UICalendar
             BackgroundColor = color;
             AddSubview(new UILabel
             {
+                Frame = Bounds,
+                AutoresizingMask = UIViewAutoresizing.FlexibleDimensions,
                 Lines = 0,
                 TextColor = UIColor.White,
                 Text = string.IsNullOrEmpty(location) ? Title : Title + "\n" + location

@@ -40,6 +40,7 @@ namespace UIKit
 	public enum UITableViewCellEditingStyle : long { None, Delete, Insert }
 	public enum UITableViewRowAnimation : long { Fade, Right, Left, Top, Bottom, None, Middle, Automatic = 100 }
 	public enum UITableViewScrollPosition : long { None, Top, Middle, Bottom }
+	[Flags] public enum UIViewAutoresizing : ulong { None = 0, FlexibleWidth = 2, FlexibleHeight = 16, FlexibleDimensions = FlexibleWidth | FlexibleHeight }
 	[Flags] public enum UIViewAnimationOptions : ulong { LayoutSubviews = 1, AllowUserInteraction = 2, BeginFromCurrentState = 4, CurveEaseInOut = 0, CurveEaseIn = 1 << 16, CurveEaseOut = 2 << 16, CurveLinear = 3 << 16, TransitionNone = 0, TransitionFlipFromLeft = 1 << 20, TransitionFlipFromRight = 2 << 20, TransitionCrossDissolve = 5 << 20 }
 	public enum UILayoutConstraintAxis : long { Horizontal, Vertical }
 	public enum UIStackViewAlignment : long { Fill, Leading, Top = Leading, FirstBaseline, Center, Trailing, Bottom = Trailing, LastBaseline }

@@ -67,6 +67,7 @@ namespace UIKit
 		public virtual CGAffineTransform Transform { get; set; } = CGAffineTransform.MakeIdentity();
 		public virtual UIEdgeInsets LayoutMargins { get; set; }
 		public virtual bool TranslatesAutoresizingMaskIntoConstraints { get; set; } = true;
+		public virtual UIViewAutoresizing AutoresizingMask { get; set; }
 		public virtual CALayer Layer => layer ??= new CALayer();
 
 		public UIView Superview { get; private set; }
