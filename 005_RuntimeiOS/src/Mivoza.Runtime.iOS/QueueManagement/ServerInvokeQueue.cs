@@ -99,7 +99,7 @@ namespace Mivoza.Runtime.QueueManagement
                 if(d.EndInvoke(ar))
                 {
                     ((ServerInvokeQueue)d.Target).TaskCompleted = true;
-                    _q.Dequeue();
+                    lock(lockObject) _q.Dequeue();
                 }
                 else
                 {
@@ -111,7 +111,7 @@ namespace Mivoza.Runtime.QueueManagement
                     {
                         Log.LogInfo("Removing task from queue after " + sQueue.RetryNumber + " retries");
                         sQueue.TaskCompleted = true;
-                        _q.Dequeue();
+                        lock(lockObject) _q.Dequeue();
                     }
                     else
                     {
@@ -123,6 +123,17 @@ namespace Mivoza.Runtime.QueueManagement
             catch(Exception e)
             {
                 Log.LogError(e);
+                ServerInvokeQueue sQueue = (ServerInvokeQueue)d.Target;
+                sQueue.NoOfRetrys++;
+                if(sQueue.RetryNumber > 0 && sQueue.NoOfRetrys >= sQueue.RetryNumber)
+                {
+                    sQueue.TaskCompleted = true;
+                    lock(lockObject) _q.Dequeue();
+                }
+                else
+                {
+                    Thread.Sleep(2000+(1000*sQueue.NoOfRetrys));
+                }
             }
 
             NextTask();
