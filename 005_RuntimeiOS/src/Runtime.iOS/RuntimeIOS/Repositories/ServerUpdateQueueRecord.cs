@@ -68,7 +68,13 @@ namespace Mivoza.Runtime.DataAccessLayer
         {
             get
             {
-                return Args.ToString();
+                if (Args == null)
+                {
+                    return null;
+                }
+                char[] chars = new char[Args.Length / sizeof(char)];
+                System.Buffer.BlockCopy(Args, 0, chars, 0, chars.Length * sizeof(char));
+                return new string(chars);
             }
             set
             {
