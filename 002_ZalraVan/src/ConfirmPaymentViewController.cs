@@ -648,7 +648,7 @@ namespace ZalraVan.Views
 				    alert.Show();
 				}
 				//If the next location is Home and has a valid mobile number, show the location details followed by the customer SMS
-				else if (pendingLocations[0].Location.IsHome () && Regex.IsMatch(pendingLocations[0].Location.Phone, ZalraVan.Settings.IOS.Settings.MobileNumberRegex))
+				else if (pendingLocations[0].Location.IsHome () && Regex.IsMatch(pendingLocations[0].Location.Phone ?? string.Empty, ZalraVan.Settings.IOS.Settings.MobileNumberRegex))
 				{
 					//Close this DeliveryListView and DeliveryItem and TabItem nodes.  Go back to first DeliveryListView (not 'first' if Pickup was named first)
 					AppDelegate.RunSheetNavigationController.PopToRootViewController(false);
