@@ -56,8 +56,10 @@ namespace ZalraVan.BusinessLayer
 					service.CurrentAction = ServiceCommand.EnqueueWith (QueueName);
 					taskResult = service.AcknowledgeDocketDispatch (Args [0] as string, Args [1] as string, date);
 
-					if (done != null)
+					if (taskResult && done != null)
 						done ();
+					else if (!taskResult && fail != null)
+						fail ();
 				} catch(System.Net.WebException we) {
 					Log.LogWarn("Error for AcknowledgeDocketDispatch", we);
 					if (fail != null)
