@@ -43,7 +43,7 @@ namespace ZalraVan.Views
 			if (paymentTypes == null){
 				paymentTypes = CodeTableManager.GetCodes (CodeTableManager.PAYMENT_TYPE_TABLE_NAME);				
 			}
-			var codeFound = paymentTypes.DefaultIfEmpty(null).FirstOrDefault (pt => pt.Guid == payment.PaymentType);
+			var codeFound = paymentTypes.DefaultIfEmpty(null).FirstOrDefault (pt => pt != null && pt.Guid == payment.PaymentType);
 			if( codeFound == null) return string.Empty;
 
 			return codeFound.Name;
