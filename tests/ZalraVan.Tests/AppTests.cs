@@ -9,7 +9,7 @@ using ZalraVan.BusinessLayer.Managers;
 
 namespace ZalraVan.Tests
 {
-	// Issue 7: the program starts as the host starts it.
+	// The program starts as the host starts it.
 	public class AppTests
 	{
 		[Fact]

@@ -22,7 +22,7 @@ using RS = ZalraVan.BusinessLayer.Managers.RunSheetStateManagement;
 
 namespace ZalraVan.Tests
 {
-	// Issue 5: the managers the screens call, against the server stand-in, each test on an empty app database.
+	// The managers the screens call, against the server stand-in, each test on an empty app database.
 	public class BusinessTests : IDisposable
 	{
 		readonly BackEnd server = TestServer.Start();

@@ -18,7 +18,7 @@ using static ZalraVan.Tests.RunSheetJobTests;
 
 namespace ZalraVan.Tests
 {
-	// Issue 11: dockets (transfer, unallocate, pushed in and out, details) and drop zones, each job from the program's start.
+	// Dockets (transfer, unallocate, pushed in and out, details) and drop zones, each job from the program's start.
 	public class DocketJobTests
 	{
 		internal const string Docket100101 = "dc000000-0000-4000-8000-000000100101";

@@ -10,7 +10,7 @@ using static ZalraVan.Tests.RunSheetJobTests;
 
 namespace ZalraVan.Tests
 {
-	// Issue 11: the rules and error paths the docket and drop zone jobs rest on.
+	// The rules and error paths the docket and drop zone jobs rest on.
 	public class DocketRuleTests
 	{
 		[Fact]

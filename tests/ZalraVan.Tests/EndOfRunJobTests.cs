@@ -12,7 +12,7 @@ using static ZalraVan.Tests.RunSheetJobTests;
 
 namespace ZalraVan.Tests
 {
-	// Issue 11: finding an item, drop zones on the unload screen, the return to the warehouse and the end of the run, each job
+	// Finding an item, drop zones on the unload screen, the return to the warehouse and the end of the run, each job
 	// from the program's start through its screens.
 	public class EndOfRunJobTests
 	{

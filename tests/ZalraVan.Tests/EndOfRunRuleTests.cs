@@ -12,7 +12,7 @@ using static ZalraVan.Tests.RunSheetJobTests;
 
 namespace ZalraVan.Tests
 {
-	// Issue 11: the rules and error paths the return to the warehouse and the end of the run rest on.
+	// The rules and error paths the return to the warehouse and the end of the run rest on.
 	public class EndOfRunRuleTests
 	{
 		// The Run menu's end of day waits for every location, then offers the return first; a day ended with the lamp still on the

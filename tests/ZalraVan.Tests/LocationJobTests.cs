@@ -14,7 +14,7 @@ using Sms = ZalraVan.Settings.IOS.Settings.Sms;
 
 namespace ZalraVan.Tests
 {
-	// Issue 10: at a location, each job from the program's start through its screens.
+	// At a location, each job from the program's start through its screens.
 	public class LocationJobTests
 	{
 		internal const string StoreDelivery = "dc000000-0000-4000-8000-000000100102", HomeDelivery = "dc000000-0000-4000-8000-000000100101";

@@ -13,7 +13,7 @@ using Sms = ZalraVan.Settings.IOS.Settings.Sms;
 
 namespace ZalraVan.Tests
 {
-	// Issue 10: the rules and error paths the jobs at a location rest on.
+	// The rules and error paths the jobs at a location rest on.
 	public class LocationRuleTests
 	{
 		[Fact]

@@ -24,7 +24,7 @@ using AppSettings = ZalraVan.Settings.IOS.Settings;
 
 namespace ZalraVan.Tests
 {
-	// Issue 8: log on, log off and the tabs, each job from the program's start through its screens.
+	// Log on, log off and the tabs, each job from the program's start through its screens.
 	public class LogOnJobTests
 	{
 		const string LogOnScreen = "screen: root ZalraVanNavigationController > LoginDialogController \"Log on to ZalraVan\"";

@@ -13,7 +13,7 @@ using ZalraVan.Views;
 
 namespace ZalraVan.Tests
 {
-	// Issue 9: the run sheet and the warehouse, each job from the program's start through its screens.
+	// The run sheet and the warehouse, each job from the program's start through its screens.
 	public class RunSheetJobTests
 	{
 		internal const string Run1001 = "a1000000-0000-4000-8000-000000001001";

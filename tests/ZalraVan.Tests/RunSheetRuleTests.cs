@@ -11,7 +11,7 @@ using static ZalraVan.Tests.RunSheetJobTests;
 
 namespace ZalraVan.Tests
 {
-	// Issue 9: the rules and error paths the run sheet and warehouse jobs rest on.
+	// The rules and error paths the run sheet and warehouse jobs rest on.
 	public class RunSheetRuleTests
 	{
 		[Fact]

@@ -13,7 +13,7 @@ using AppSettings = ZalraVan.Settings.IOS.Settings;
 
 namespace ZalraVan.Tests
 {
-	// Issue 4: each service through its wrapper to the server stand-in, directly and through XCS, and through the queue.
+	// Each service through its wrapper to the server stand-in, directly and through XCS, and through the queue.
 	public class ServiceTests : IDisposable
 	{
 		internal const string Run1001 = "a1000000-0000-4000-8000-000000001001", Driver1 = "d1000000-0000-4000-8000-000000000001";

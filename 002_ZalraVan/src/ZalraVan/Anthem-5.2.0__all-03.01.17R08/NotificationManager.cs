@@ -347,8 +347,7 @@ namespace ZalraVan.Notifications
 
         public void ProcessNotifications(NSDictionary options, bool fromFinishedLaunching)
         {
-            // Ensure that notification is only handled IF on the main thread (BUG 1333)
-            // As per work completed for GPS issue v4.0.7
+            // Ensure that notification is only handled IF on the main thread
 
             bool InForeGround = false;
             NSDictionary opts = options;
