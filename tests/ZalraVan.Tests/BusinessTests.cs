@@ -323,7 +323,7 @@ namespace ZalraVan.Tests
 			ScheduleManager.AddEvent(new ScheduledEvent { Title = "Tomorrow", LocationIdentifier = "S1", StartDate = DateTime.Today.AddDays(1) });
 			Assert.Equal("Delivery @ Alice", ScheduleManager.ListTodaysEvents().Single(e => e.LocationIdentifier == "C1").Title);
 			Assert.Single(ScheduleManager.ListTodaysEvents());
-			ScheduleManager.CLearSchedule();
+			ScheduleManager.ClearSchedule();
 			Assert.Empty(ScheduleManager.ListTodaysEvents());
 		}
 

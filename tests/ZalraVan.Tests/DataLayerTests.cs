@@ -262,7 +262,7 @@ namespace ZalraVan.Tests
 
 			MessageRepository.Save(new Message { MessageGUID = "m-1", Subject = "Hello" });
 			MessageRepository.Save(new Message { MessageGUID = "m-2", Subject = "Road closed", Created = new DateTime(2024, 5, 2) });
-			Assert.Equal("Road closed", MessageRepository.GeMessageByGUID("m-2").Subject);
+			Assert.Equal("Road closed", MessageRepository.GetMessageByGUID("m-2").Subject);
 
 			CodeTableRepository.AddCodeTables(new[] {
 				new CodeTables { Name = "PDA Config", Codes = new List<Code> { new Code { Name = "GPSBatchSize", Value = "2" } } },

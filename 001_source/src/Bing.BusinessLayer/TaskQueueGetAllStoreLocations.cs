@@ -46,7 +46,7 @@ namespace ZalraVan.BusinessLayer
 					if (locations != null) {
 						taskResult = true;
 						if (locations.Count > 0) {
-							LocationManager.DeleteAllStoreLocartions();
+							LocationManager.DeleteAllStoreLocations();
 
 							// wrap the location incase we need to add informaiton.
 							foreach (var l in locations) {

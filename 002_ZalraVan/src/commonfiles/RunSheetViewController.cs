@@ -319,7 +319,7 @@ namespace ZalraVan
 				} else {
 					controller.Title = NSBundle.MainBundle.LocalizedString("Run", "Run");
 					ClearLocations ();
-					ScheduleManager.CLearSchedule();
+					ScheduleManager.ClearSchedule();
 				}
 				SetLocations ();
 				SetActionButton();

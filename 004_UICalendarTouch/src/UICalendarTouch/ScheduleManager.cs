@@ -49,7 +49,7 @@ namespace UICalendar.BusinessLayer.Managers
                 }).ToList();
         }
 
-        public static void CLearSchedule()
+        public static void ClearSchedule()
         {
             using (var uow = UnitOfWork.Start())
             {

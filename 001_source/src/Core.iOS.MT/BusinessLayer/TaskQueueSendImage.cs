@@ -34,7 +34,7 @@ namespace ZalraVan.BusinessLayer
                     var image = ImageRepository.Get(imageId);
                     if (image == null)
                         return true;
-                    if (!SkipChecks && (PODRepository.AnyNotSavedOnServer(imageId) || POPRepository.AnySavedOnServer(imageId)))
+                    if (!SkipChecks && (PODRepository.AnyNotSavedOnServer(imageId) || POPRepository.AnyNotSavedOnServer(imageId)))
                     {
                         Log.LogInfo("TaskQueueSendImage:: a POD/POP sharing image " + imageId + " is not on the server yet.");
                         return false;

@@ -21,7 +21,7 @@ namespace ZalraVan.DataAccessLayer
             return driverList;
         }
 
-		public static Driver Getdriver(int driverId) 
+		public static Driver GetDriver(int driverId) 
         {
 			Driver driver = null;
 
@@ -31,7 +31,7 @@ namespace ZalraVan.DataAccessLayer
 			return driver;
 		}
 
-		public static Driver GeDriverByName(string name) 
+		public static Driver GetDriverByName(string name) 
 		{
 			List<Driver> driverList = null;
 			using (var scope = UnitOfWork.Start()) {

@@ -29,7 +29,7 @@ namespace ZalraVan.DataAccessLayer
 			return message;
 		}
 
-		public static Message GeMessageByGUID(string MessageGUID) 
+		public static Message GetMessageByGUID(string MessageGUID) 
 		{
 			List<Message> messageList = null;
 			using (var scope = UnitOfWork.Start()) {
@@ -60,9 +60,9 @@ namespace ZalraVan.DataAccessLayer
 
     public class MessageCriteria : Criteria<Message> {
 
-		public MessageCriteria MessageByID(int jobID)
+		public MessageCriteria MessageByID(int messageId)
 		{
-			Equal ("ID", jobID);
+			Equal ("ID", messageId);
 			return this;
 		}
 

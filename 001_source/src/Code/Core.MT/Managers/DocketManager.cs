@@ -526,9 +526,9 @@ namespace ZalraVan.BusinessLayer.Managers
 			}
 		}
 
-		public static void GetDocketFromServer(String docetUID, Action done, Action fail)
+		public static void GetDocketFromServer(String docketUID, Action done, Action fail)
 		{
-			new TaskQueueGetDocket (docetUID, done, fail).Enqueue ();
+			new TaskQueueGetDocket (docketUID, done, fail).Enqueue ();
 		}
 
 		public static void GetDocketsFromServer(String[] docketUIDs, Action done, Action fail)

@@ -7,7 +7,7 @@ namespace Mivoza.Runtime.DataAccessLayer
 {
 	public class LogCriteria : Criteria<LogEntryRecord> 
 	{
-		public LogCriteria ByOlderThanDays(DateTime expiryDate)
+		public LogCriteria ByOlderThan(DateTime expiryDate)
 		{
 			base.LessOrEqual("Created", expiryDate);
 			return this;

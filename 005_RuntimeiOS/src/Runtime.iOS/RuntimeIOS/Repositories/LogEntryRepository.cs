@@ -41,7 +41,7 @@ namespace Mivoza.Runtime.DataAccessLayer
             using (IUnitOfWork uow = RuntimeUnitOfWork.Start())
             {
                 DateTime expiryDate = DateTime.Now.AddDays(-days);
-                LogCriteria criteria = new LogCriteria().ByOlderThanDays(expiryDate);
+                LogCriteria criteria = new LogCriteria().ByOlderThan(expiryDate);
                 List<LogEntryRecord> records = (List<LogEntryRecord>)uow.Session.List<LogEntryRecord>(criteria);
                 if (records != null)
                 {

@@ -38,7 +38,7 @@ namespace ZalraVan.DataAccessLayer
 			}
 		}
 
-		public static bool AnySavedOnServer (int imageId)
+		public static bool AnyNotSavedOnServer (int imageId)
 		{
 			// Raw SQL handles cases where the bool is stored as 1/0
 			using (IUnitOfWork uow = UnitOfWork.Start ()) {

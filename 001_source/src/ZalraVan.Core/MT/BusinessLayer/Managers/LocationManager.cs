@@ -58,7 +58,7 @@ namespace ZalraVan.BusinessLayer.Managers
                     select l).ToList<Location>();
         }
 
-        public static List<Location> GetAllCusomerLocationsForRunSheet()
+        public static List<Location> GetAllCustomerLocationsForRunSheet()
         {
             return LocationRepository.FindCustomers();
         }
@@ -83,7 +83,7 @@ namespace ZalraVan.BusinessLayer.Managers
             StoreLocationRepository.Save(location);
         }
 
-        public static void DeleteAllStoreLocartions()
+        public static void DeleteAllStoreLocations()
         {
             StoreLocationRepository.DeleteAll();
         }

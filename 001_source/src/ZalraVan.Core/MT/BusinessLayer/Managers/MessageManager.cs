@@ -16,7 +16,7 @@ namespace ZalraVan.BusinessLayer.Managers
 
         public static void SaveMessage(Message message)
         {
-            var existing = MessageRepository.GeMessageByGUID(message.MessageGUID);
+            var existing = MessageRepository.GetMessageByGUID(message.MessageGUID);
             if (existing != null)
             {
                 message.MessageId = existing.MessageId;
@@ -37,7 +37,7 @@ namespace ZalraVan.BusinessLayer.Managers
 
         public static void AcknowledgeMessage(string messageGUID)
         {
-            var message = MessageRepository.GeMessageByGUID(messageGUID);
+            var message = MessageRepository.GetMessageByGUID(messageGUID);
             if (message != null)
             {
                 message.RespondedTo = true;

@@ -125,7 +125,7 @@ namespace ZalraVan.BusinessLayer.Managers
                 new TaskQueueUpdateRunSheetStatus(runSheet.Guid, runSheet.Status, null, DateTime.Now).Enqueue();
                 Update(runSheet);
                 ClearRunSheets();
-                ScheduleManager.CLearSchedule();
+                ScheduleManager.ClearSchedule();
             }
         }
 
@@ -287,7 +287,7 @@ namespace ZalraVan.BusinessLayer.Managers
         /// <param name="locationList"></param>
         public static void CreateSchedule(List<LocationWithDockets> locationList, DateTime StartOfDay)
         {
-            ScheduleManager.CLearSchedule();
+            ScheduleManager.ClearSchedule();
             for (int i = 0; i < locationList.Count; i++)
             {
                 LocationWithDockets locWithDockets = locationList[i];

@@ -1,8 +1,8 @@
 namespace ZalraVan.Core.MT
 {
-	public class ZalraVanonstants
+	public class ZalraVanConstants
 	{
-		public ZalraVanonstants ()
+		public ZalraVanConstants ()
 		{
 		}
 
