@@ -39,11 +39,11 @@ namespace ZalraVan.BusinessLayer
 					NetworkUtility.Instance.AddNetworkConnection();
 					Log.LogInfo("Executing TaskQueueGetDropZonesForItems using queue " + QueueName);
 
-					var runSheetNumber = Args [0] as string;
+					var runGUID = Args [0] as string;
 					var auth = (Authentication)Args [1];
 
 					var service = new HessianRunSheetWrapper(30000);
-					var items = service.GetDropZonesForItems(runSheetNumber, auth);
+					var items = service.GetDropZonesForItems(runGUID, auth);
 
 					if (items != null) {
 						taskResult = true;

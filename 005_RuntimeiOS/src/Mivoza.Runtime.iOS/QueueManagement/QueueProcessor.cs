@@ -124,15 +124,15 @@ namespace Mivoza.Runtime.QueueManagement
         /// Adds an item to the queue then 
         /// signals the processing loop to start processing data
         /// </summary>
-        /// <param name="QueueEntry"></param>
-        public void EnqueueAndSignal(T QueueEntry)
+        /// <param name="entry"></param>
+        public void EnqueueAndSignal(T entry)
         {
             try
             {
-                queue.Enqueue(QueueEntry);
+                queue.Enqueue(entry);
                 _queueNotifier.Set();
             } catch(Exception e){
-                Log.LogErrorStr("Failed to Enqueue entry " + QueueEntry.GetType(), e);
+                Log.LogErrorStr("Failed to Enqueue entry " + entry.GetType(), e);
             }
         }
 
@@ -142,14 +142,14 @@ namespace Mivoza.Runtime.QueueManagement
         /// By nature, the enqueue and dequeue of concurrent queues take care
         /// of this as they do not wait for lock(s) to be release by another locking thread.
         /// </summary>
-        /// <param name="QueueEntry"></param>
-        public void ProcessImmediately(T QueueEntry)
+        /// <param name="entry"></param>
+        public void ProcessImmediately(T entry)
         {
             try 
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(ProcessCallBack), QueueEntry);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(ProcessCallBack), entry);
             } catch(Exception e){
-                Log.LogErrorStr("Failed to ProcessImmediately for entry " + QueueEntry.GetType(), e);
+                Log.LogErrorStr("Failed to ProcessImmediately for entry " + entry.GetType(), e);
             }
         }
         #endregion NonPublic Methods
@@ -174,7 +174,7 @@ namespace Mivoza.Runtime.QueueManagement
         /// <param name="qEntry"></param>
         private void ProcessCallBack(object qEntry) { Process((T)qEntry); }
 
-        public virtual void Process(T QueueEntry) 
+        public virtual void Process(T entry) 
         {
             Log.LogError("Base class Process method called!!");
         }

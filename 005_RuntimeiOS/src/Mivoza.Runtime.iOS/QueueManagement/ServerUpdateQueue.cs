@@ -280,8 +280,7 @@ namespace Mivoza.Runtime.QueueManagement
         /// </summary>
         public static void ContinueQueuesAsNormal()
         {
-            var queuesToWake = _queueProcessors.Keys;
-            ContinueQueuesAsNormal(false, queuesToWake.ToArray());
+            ContinueQueuesAsNormal(false, _queueProcessors.Keys.ToArray());
         }
 
         /// <summary>
@@ -297,8 +296,8 @@ namespace Mivoza.Runtime.QueueManagement
                 {
                     if (containsQueueNames)
                     {
-                        var queuesToWake = _queueProcessors.Keys.Where(k => k.Contains(queueName));
-                        ContinueQueuesAsNormal(false, queuesToWake.ToArray());
+                        var matchingQueues = _queueProcessors.Keys.Where(k => k.Contains(queueName));
+                        ContinueQueuesAsNormal(false, matchingQueues.ToArray());
                     }
                     else
                     {

@@ -249,14 +249,14 @@ namespace ZalraVan.Core.MT
                 return;
             }
 
-            int delayTimer = Settings.IOS.Settings.DepartUpdateDelay * 1000;
+            int delayMilliseconds = Settings.IOS.Settings.DepartUpdateDelay * 1000;
 
             // add the site code to the appState so we can retrieve it if the app gets destroyed
             if(!restoring)
                 AddLocationDocketsToAppState(location);
 
             // create a timer for sending the dockets.
-            var timerData = new DepartTimerData { Location = location, Timer = new Timer(DepartTimerCallback, location, delayTimer, -1) };
+            var timerData = new DepartTimerData { Location = location, Timer = new Timer(DepartTimerCallback, location, delayMilliseconds, -1) };
             
             DepartTimers.Add(location.Location.SiteCode, timerData);            
             }
@@ -307,17 +307,17 @@ namespace ZalraVan.Core.MT
 
         public static bool CanReturnToLocation(Location location)
         {
-            bool locationIsPendingDepart, beenArrivedHome;
+            bool locationIsPendingDepart, homeUnableToDeliver;
             // return true if the location is departed, and not sent to server yet
             locationIsPendingDepart = DepartTimers.ContainsKey(location.SiteCode);
 
             if(locationIsPendingDepart == false)
                 //see if the home site has unable to deliver or unable to comple choices
-                beenArrivedHome = IsHomeUnableToDeliver(location);
+                homeUnableToDeliver = IsHomeUnableToDeliver(location);
             else
-                beenArrivedHome = false;
+                homeUnableToDeliver = false;
 
-            return locationIsPendingDepart | beenArrivedHome;
+            return locationIsPendingDepart | homeUnableToDeliver;
 
         }
 

@@ -91,10 +91,10 @@ namespace Mivoza.Runtime.DataAccessLayer
                 results = uow.Session.ExecuteQuery(commandSpec);
                 queueNames = new string[results.Count];
                 int index = 0;
-                foreach (IDictionary<string, object> queueName in results)
+                foreach (IDictionary<string, object> row in results)
                 {
                     object value;
-                    queueName.TryGetValue("QueueName", out value);
+                    row.TryGetValue("QueueName", out value);
                     queueNames[index++] = value as string;
                 }
             }

@@ -75,9 +75,9 @@ namespace ZalraVan.DataLayer
       }      
     }
 
-    private ISessionFactory configure(string databaseName)
+    private ISessionFactory configure(string databasePath)
     {
-      var configure = Configure.ConnectionString("Data source=" + databaseName);
+      var configure = Configure.ConnectionString("Data source=" + databasePath);
 
       var adapter = new SqliteAdapter(typeof(SqliteConnection));
       configure.DatabaseAdapter(adapter);
