@@ -113,8 +113,8 @@ namespace ZalraVan.Views
 		}
 
 		private void ReloadView() {
-			bool isShown = !(docketsToPay?.Count > 0);
-			if (isShown) {
+			bool noDocketsToPay = !(docketsToPay?.Count > 0);
+			if (noDocketsToPay) {
 				docketsToPay = LocationWithDockets.DeliveryDockets.FindAll(d => d.PayedInStore == false && string.IsNullOrEmpty(d.ReceiptNumber) && d.Items.Exists(i => i.Status == ItemStateManagement.GetItemStatus(ItemStateManagement.ITEM_STATUS.DELIVERED)));
 				docketsSelected = new List<Docket>(docketsToPay);
 			}
@@ -131,7 +131,7 @@ namespace ZalraVan.Views
 			confirm.Clicked += confirmClicked;
 			NavigationItem.RightBarButtonItem = confirm;
 
-			if (isShown) {
+			if (noDocketsToPay) {
 				UIAlertView alertView = new UIAlertView ("No Payment Required", "You are not required to collect a payment from this customer.", null, "Next");
 				alertView.Clicked += (sender, e) => {
 					if (Done != null) {
@@ -332,24 +332,24 @@ namespace ZalraVan.Views
 				string PaidInStoreLocationString = match.Groups ["PaidInStoreLocation"].Value;
 				if (!string.IsNullOrEmpty (PaidInStoreLocationString)) {
 					// Try set the location.
-					nint location = storeLocationData.Locations.FindIndex (l => l.Name == PaidInStoreLocationString);
-					if (location >= 0) {
+					nint locationIndex = storeLocationData.Locations.FindIndex (l => l.Name == PaidInStoreLocationString);
+					if (locationIndex >= 0) {
 						StoreOrWarehouseButtons.SelectedSegment = (int)SEGMENT_INDEX_LOCATION_TYPE.STORE;
 						PaidInStoreLocation.Model = storeLocationData;
 					} else {
-						location = warehouseLocationData.Locations.FindIndex (l => l.Name == PaidInStoreLocationString);
-						if (location >= 0) {
+						locationIndex = warehouseLocationData.Locations.FindIndex (l => l.Name == PaidInStoreLocationString);
+						if (locationIndex >= 0) {
 							StoreOrWarehouseButtons.SelectedSegment = (int)SEGMENT_INDEX_LOCATION_TYPE.WAREHOUSE;
 							PaidInStoreLocation.Model = warehouseLocationData;
 						}
 					}
 
-					if (location < 0) {
-						location = 0;
+					if (locationIndex < 0) {
+						locationIndex = 0;
 					}
 					
 					PaidInStoreLocation.ReloadAllComponents ();
-					PaidInStoreLocation.Select (location, 0, false);
+					PaidInStoreLocation.Select (locationIndex, 0, false);
 				}
 				SegmentedButtons.SelectedSegment = (int)SEGMENT_INDEX_VIEW.PAID_IN_STORE;
 				showPaidInStoreView (false);
@@ -424,11 +424,11 @@ namespace ZalraVan.Views
 					if (SegmentedButtons.SelectedSegment == (int)SEGMENT_INDEX_VIEW.PAY_NOW) {
 					
 						float totalAmount = docketsSelected[0].Payments.Sum(p => p.Amount);
-						float totalTimeRequired = GetTotalToCollect();
+						float totalRequired = GetTotalToCollect();
 					
-						if (totalTimeRequired > 0 && totalAmount <= 0) {
-							new UIAlertView("No Payment Collected", string.Format("The customer is required to pay a total of {0}.", totalTimeRequired.ToString("C")), null, "OK").Show();
-						} else if (totalAmount < totalTimeRequired) {
+						if (totalRequired > 0 && totalAmount <= 0) {
+							new UIAlertView("No Payment Collected", string.Format("The customer is required to pay a total of {0}.", totalRequired.ToString("C")), null, "OK").Show();
+						} else if (totalAmount < totalRequired) {
 							// Amount collected is less than total required.
 							// Ask if this is correct.
 							if (docketsSelected.Count > 1) {
@@ -445,7 +445,7 @@ namespace ZalraVan.Views
 							}
 						} else if (totalAmount > 0 && string.IsNullOrWhiteSpace(ReceiptNumberTF.Text)) {
 							new UIAlertView ("Missing Receipt Number", "Please enter the receipt number.", null, "OK").Show ();
-						} else if (totalAmount > 0 && totalAmount > totalTimeRequired) {
+						} else if (totalAmount > 0 && totalAmount > totalRequired) {
 							if (docketsSelected.Count > 1) {
 								new UIAlertView("Overpayment", "Cannot accept payment that is more than the total when there is more than one docket selected.", null, "Go Back").Show();
 							} else {
@@ -519,12 +519,12 @@ namespace ZalraVan.Views
 			SetNextDockets();
             
 			if (docketsToPay?.Count > 0) {
-				UIAlertView numberAlert = new UIAlertView("Next Payment", "There is another docket to confirm payment", null, null, "Ok");
-				numberAlert.Clicked += delegate(object sender2, UIButtonEventArgs e2) {
+				UIAlertView nextPaymentAlert = new UIAlertView("Next Payment", "There is another docket to confirm payment", null, null, "Ok");
+				nextPaymentAlert.Clicked += delegate(object sender2, UIButtonEventArgs e2) {
 					CommentsTV.Text = ReceiptNumberTF.Text = PaidInStoreName.Text = String.Empty;
 					ReloadView();
 				};
-				numberAlert.Show();
+				nextPaymentAlert.Show();
 			} else {
 				if (Done != null) {
 					Done ();

@@ -17,7 +17,7 @@ namespace ZalraVan.Views
 	public class ScannerController : BaseViewController
 	{
 		UILabel ScannerBatteryStats;
-		EventHandler ScanButtonTouchUpInside;
+		EventHandler ConnectButtonTouchUpInside;
 		EventHandler SetAsTestBarCodeButtonTouchUpInside;
 		EventHandler EnableChargingButtonTouchUpInside;
 		EventHandler EnablePassThroughSyncButtonTouchUpInside;
@@ -61,7 +61,7 @@ namespace ZalraVan.Views
 
 			updateConnectionState((ConnStates)LineaDevice.Connstate);
 			LineaDevice.AddDelegate(LineaDispatcher);
-			ConnectButton.TouchUpInside += ScanButtonTouchUpInside;
+			ConnectButton.TouchUpInside += ConnectButtonTouchUpInside;
 			SetAsTestBarCodeButton.TouchUpInside += SetAsTestBarCodeButtonTouchUpInside;
 			EnableChargingButton.TouchUpInside += EnableChargingButtonTouchUpInside;
 			EnablePassThroughSyncButton.TouchUpInside += EnablePassThroughSyncButtonTouchUpInside;
@@ -81,7 +81,7 @@ namespace ZalraVan.Views
 				}
 			}
 			if (ConnectButton != null)
-				ConnectButton.TouchUpInside -= ScanButtonTouchUpInside;
+				ConnectButton.TouchUpInside -= ConnectButtonTouchUpInside;
 			if (SetAsTestBarCodeButton != null)
 				SetAsTestBarCodeButton.TouchUpInside -= SetAsTestBarCodeButtonTouchUpInside;
 			if (EnableChargingButton != null)
@@ -136,7 +136,7 @@ namespace ZalraVan.Views
 			ConnectButton = new UIKit.UIButton(UIButtonType.RoundedRect);
 			ConnectButton.SetTitle("Connect", UIControlState.Normal);
 			ConnectButton.Frame = new CGRect (10, 180, View.Frame.Width-20, 40);
-			ScanButtonTouchUpInside = delegate 
+			ConnectButtonTouchUpInside = delegate 
 			{
 				try {
 					switch (LineaDevice.Connstate)
@@ -317,17 +317,17 @@ namespace ZalraVan.Views
             EnableShakeToScanButton.SetTitleColor(UIColor.FromRGB(245, 245, 245), UIControlState.Normal);
 			EnableShakeToScanButtonTouchUpInside = delegate {
 				try {
-					bool boolPtState = !Settings.IOS.Settings.LineaPro.EnableShakeToScan;
+					bool enableShakeToScan = !Settings.IOS.Settings.LineaPro.EnableShakeToScan;
 					string testBarcode = SettingsManager.TestBarcode;
-					if (boolPtState) {
+					if (enableShakeToScan) {
 						if (string.IsNullOrEmpty(testBarcode))
 							SettingsManager.TestBarcode = "1234567890";	// For debugging
 					} else if ("1234567890" == testBarcode)
 						SettingsManager.TestBarcode = null;	// For debugging
-					Settings.IOS.Settings.LineaPro.EnableShakeToScan = boolPtState;
+					Settings.IOS.Settings.LineaPro.EnableShakeToScan = enableShakeToScan;
 					AppDelegate.ConfigureScanner();
 					EnableShakeToScanButton.SetTitle(
-						boolPtState ? "Disable Shake to Scan" : "Enable Shake to Scan", 
+						enableShakeToScan ? "Disable Shake to Scan" : "Enable Shake to Scan", 
 						UIControlState.Normal);
 				} catch (Exception ex) {
 					Log.LogErrorStr ("Failed to set shake to scan", ex);

@@ -697,9 +697,9 @@ namespace ZalraVan.Dialogs
             LabelControl.Alpha = this.Alpha;
             LabelControl.BackgroundColor = this.BackgroundColor;
             LabelControl.Opaque = false;
-            var txtPasswordConfig = this.Subviews[5];
-            txtPasswordConfig.Frame = new CGRect(txtPasswordConfig.Frame.X + 5, Y, txtPasswordConfig.Frame.Size.Width, txtPasswordConfig.Frame.Size.Height);
-            Y = Y + txtPasswordConfig.Frame.Size.Height;
+            var passwordControl = this.Subviews[5];
+            passwordControl.Frame = new CGRect(passwordControl.Frame.X + 5, Y, passwordControl.Frame.Size.Width, passwordControl.Frame.Size.Height);
+            Y = Y + passwordControl.Frame.Size.Height;
 
             // _Vehicle Configuration
             LabelControl = this.Subviews[6];
@@ -708,9 +708,9 @@ namespace ZalraVan.Dialogs
             LabelControl.Alpha = this.Alpha;
             LabelControl.BackgroundColor = this.BackgroundColor;
             LabelControl.Opaque = false;
-            var txtIPControl = this.Subviews[7];
-            txtIPControl.Frame = new CGRect(txtIPControl.Frame.X + 5, Y, txtIPControl.Frame.Size.Width, txtIPControl.Frame.Size.Height);
-            Y = Y + txtIPControl.Frame.Size.Height;
+            var vehicleControl = this.Subviews[7];
+            vehicleControl.Frame = new CGRect(vehicleControl.Frame.X + 5, Y, vehicleControl.Frame.Size.Width, vehicleControl.Frame.Size.Height);
+            Y = Y + vehicleControl.Frame.Size.Height;
 
             // Update the offset
             yOffset = yOffset + Y + 20;

@@ -481,8 +481,8 @@ namespace ZalraVan
 			case ApplicationStateManager.APPLICATION_STATUS.AWAITING_UNLOAD_AT_WAREHOUSE:
 
 				{
-					LocationWithDockets warehouseLocationsWithDockets = RunSheetManager.GetWarehouseLocationWithDocketsForUnloading ();
-					AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetUnloadLocationItemsViewController (warehouseLocationsWithDockets), false);
+					LocationWithDockets warehouseLocationWithDockets = RunSheetManager.GetWarehouseLocationWithDocketsForUnloading ();
+					AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetUnloadLocationItemsViewController (warehouseLocationWithDockets), false);
 					AppDelegate.RestoringApplicationState = false;
 					break;
 				}
@@ -537,17 +537,17 @@ namespace ZalraVan
 
 		public void MoveLocationRow (int CurrentIndex, int NewIndex , bool updateView)
 		{
-			LocationWithDockets temp = locations[CurrentIndex];
-			LocationWithDockets temp2 = locations[NewIndex];
-			locations[CurrentIndex] = temp2;
-			locations[NewIndex] = temp;
+			LocationWithDockets movedLocation = locations[CurrentIndex];
+			LocationWithDockets displacedLocation = locations[NewIndex];
+			locations[CurrentIndex] = displacedLocation;
+			locations[NewIndex] = movedLocation;
 
 			ApplicationState state = ApplicationStateManager.Current;
-			state.LocationOrder[CurrentIndex].SiteCode = temp2.Location.SiteCode;
-			state.LocationOrder[NewIndex].SiteCode = temp.Location.SiteCode;
+			state.LocationOrder[CurrentIndex].SiteCode = displacedLocation.Location.SiteCode;
+			state.LocationOrder[NewIndex].SiteCode = movedLocation.Location.SiteCode;
 			ApplicationStateManager.Update (state);
 
-			Log.LogInfo("Moved Location  " + temp.Location.Name + " from " + CurrentIndex + " to " + NewIndex);
+			Log.LogInfo("Moved Location  " + movedLocation.Location.Name + " from " + CurrentIndex + " to " + NewIndex);
 			if(updateView)
 				SetLocations();
 		}

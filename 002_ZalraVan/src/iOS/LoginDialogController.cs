@@ -109,7 +109,7 @@ namespace ZalraVan
 
 		void AboutButton_TouchUpInside (object sender, EventArgs e)
 		{
-			var NavBar = new RootElement("About") {
+			var aboutRoot = new RootElement("About") {
 				new Section () { 
 					new StringElement("Version", CheckVersionStatus.GetCurrentVersion()),
 					new StringElement("Developer", "PelreZa Australia"),
@@ -118,7 +118,7 @@ namespace ZalraVan
 				}
 			};
 
-			aboutDialog = new DialogViewController( NavBar, true ) ;
+			aboutDialog = new DialogViewController( aboutRoot, true ) ;
 			AppDelegate.LoginNavigationController.PushViewController (aboutDialog, true);
 		}
 

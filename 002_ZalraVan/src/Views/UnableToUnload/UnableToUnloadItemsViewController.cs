@@ -462,10 +462,10 @@ namespace ZalraVan.Views
 			scrollView.ContentInset = contentInsets;
 			scrollView.ScrollIndicatorInsets = contentInsets;
 			
-			var viewableHeight = new CoreGraphics.CGRect(View.Frame.Location, new CoreGraphics.CGSize(View.Frame.Width, View.Frame.Size.Height - keyboardFrame.Size.Height));
+			var viewableArea = new CoreGraphics.CGRect(View.Frame.Location, new CoreGraphics.CGSize(View.Frame.Width, View.Frame.Size.Height - keyboardFrame.Size.Height));
 			var activeRect = activeView.Superview.ConvertRectToView(activeView.Frame, View);
-			if (!viewableHeight.Contains (activeRect)) {
-				var scrollPoint = new CoreGraphics.CGPoint(0.0f, (activeRect.Location.Y + activeRect.Height + scrollView.ContentOffset.Y) - viewableHeight.Height);
+			if (!viewableArea.Contains (activeRect)) {
+				var scrollPoint = new CoreGraphics.CGPoint(0.0f, (activeRect.Location.Y + activeRect.Height + scrollView.ContentOffset.Y) - viewableArea.Height);
 				scrollView.SetContentOffset (scrollPoint, true);
 			}
 		}

@@ -253,13 +253,13 @@ namespace ZalraVan.Notifications
                 }
                 else
                 {
-                    UILocalNotification not = new UILocalNotification();
-                    not.FireDate = DateTime.Now.AddMinutes(5).DateTimeToNSDate();
-                    not.TimeZone = NSTimeZone.LocalTimeZone;
-                    not.AlertBody = "A Docket dispatch message has been sent. Please start the ZalraVan application to automatically respond.";
-                    not.RepeatInterval = 0;
+                    UILocalNotification localNotification = new UILocalNotification();
+                    localNotification.FireDate = DateTime.Now.AddMinutes(5).DateTimeToNSDate();
+                    localNotification.TimeZone = NSTimeZone.LocalTimeZone;
+                    localNotification.AlertBody = "A Docket dispatch message has been sent. Please start the ZalraVan application to automatically respond.";
+                    localNotification.RepeatInterval = 0;
 
-                    UIApplication.SharedApplication.ScheduleLocalNotification(not);
+                    UIApplication.SharedApplication.ScheduleLocalNotification(localNotification);
                 }
             }
             else if (NotificationType == NOTIFICATION_TYPE.TRANSFER_DOCKETS)
@@ -272,13 +272,13 @@ namespace ZalraVan.Notifications
                 }
                 else
                 {
-                    UILocalNotification not = new UILocalNotification();
-                    not.FireDate = DateTime.Now.AddMinutes(5).DateTimeToNSDate();
-                    not.TimeZone = NSTimeZone.LocalTimeZone;
-                    not.AlertBody = "A Docket dispatch message has been sent. Please start the ZalraVan application to automatically respond.";
-                    not.RepeatInterval = 0;
+                    UILocalNotification localNotification = new UILocalNotification();
+                    localNotification.FireDate = DateTime.Now.AddMinutes(5).DateTimeToNSDate();
+                    localNotification.TimeZone = NSTimeZone.LocalTimeZone;
+                    localNotification.AlertBody = "A Docket dispatch message has been sent. Please start the ZalraVan application to automatically respond.";
+                    localNotification.RepeatInterval = 0;
 
-                    UIApplication.SharedApplication.ScheduleLocalNotification(not);
+                    UIApplication.SharedApplication.ScheduleLocalNotification(localNotification);
                 }
             }
             else if (NotificationType == NOTIFICATION_TYPE.UNALLOCATTE_DOCKET)
@@ -290,13 +290,13 @@ namespace ZalraVan.Notifications
                 }
                 else
                 {
-                    UILocalNotification not = new UILocalNotification();
-                    not.FireDate = DateTime.Now.AddMinutes(5).DateTimeToNSDate();
-                    not.TimeZone = NSTimeZone.LocalTimeZone;
-                    not.AlertBody = "A Docket dispatch message has been sent. Please start the ZalraVan application to automatically respond.";
-                    not.RepeatInterval = 0;
+                    UILocalNotification localNotification = new UILocalNotification();
+                    localNotification.FireDate = DateTime.Now.AddMinutes(5).DateTimeToNSDate();
+                    localNotification.TimeZone = NSTimeZone.LocalTimeZone;
+                    localNotification.AlertBody = "A Docket dispatch message has been sent. Please start the ZalraVan application to automatically respond.";
+                    localNotification.RepeatInterval = 0;
 
-                    UIApplication.SharedApplication.ScheduleLocalNotification(not);
+                    UIApplication.SharedApplication.ScheduleLocalNotification(localNotification);
                 }
             }
             else if (NotificationType == NOTIFICATION_TYPE.DRIVER_MESSAGE)

@@ -217,7 +217,7 @@ namespace ZalraVan.Views
 				var region = new MKCoordinateRegion(position, span);
 				MapView.SetCenterCoordinate(position, true);
 				MapView.SetRegion(region, true);
-				var pointAnnotation = new MyAnnotation(position, Location.Name, subtitle);
+				var pointAnnotation = new LocationAnnotation(position, Location.Name, subtitle);
 				MapView.AddAnnotation(pointAnnotation);
 			});
 
@@ -508,7 +508,7 @@ namespace ZalraVan.Views
 		}
 	}
 
-	public class MyAnnotation : MKPointAnnotation
+	public class LocationAnnotation : MKPointAnnotation
 	{
 		private CLLocationCoordinate2D _coordinate;
 		private String _title;
@@ -538,7 +538,7 @@ namespace ZalraVan.Views
 			}
 		}
 	
-		public MyAnnotation (CLLocationCoordinate2D coord, String t, String s)  
+		public LocationAnnotation (CLLocationCoordinate2D coord, String t, String s)  
 		{
 			_coordinate = coord;
 			_title = t;

@@ -207,12 +207,12 @@ namespace ZalraVan.Views {
 
 		private async Task ProcessUnscheduledScan(string barcode) {
 			barcode = barcode.Trim ();
-			var barcodej = new ZalravanBarcode (barcode);
-			if (barcodej.IsValid) {
-				if (PickupItems.Exists (pi => pi.Item.Barcode.ToUpper () == barcode.ToUpper () || pi.Item.Barcode.ToUpper () == barcodej.Serial.ToUpper ())) {
-					await Utils.ShowAlert ("This Item Already Scanned", barcodej.Serial + " has already been scanned for this load.", "Ok");
+			var parsedBarcode = new ZalravanBarcode (barcode);
+			if (parsedBarcode.IsValid) {
+				if (PickupItems.Exists (pi => pi.Item.Barcode.ToUpper () == barcode.ToUpper () || pi.Item.Barcode.ToUpper () == parsedBarcode.Serial.ToUpper ())) {
+					await Utils.ShowAlert ("This Item Already Scanned", parsedBarcode.Serial + " has already been scanned for this load.", "Ok");
 				} else {
-					var pickupItem = CreateNewPickupItem (barcodej);
+					var pickupItem = CreateNewPickupItem (parsedBarcode);
 					this.AddPickupItem (pickupItem);
 					this.SetItems ();
 					Log.LogInfo (string.Format ("PickupItemsViewController::New item scanned - Barcode: {0}, Docket#: {1}, FinalDestination: {2}, Deliver To: {3}, Deliver to warehouse: {4}", barcode, pickupItem.DocketNumber, pickupItem.FinalDestination, pickupItem.DeliveryLocation.Name, pickupItem.DeliverToWarehouse));

@@ -164,7 +164,7 @@ namespace ZalraVan
 		public override void RowSelected (UITableView tableView, Foundation.NSIndexPath indexPath)
 		{
 			//This shows an Action Sheet with the actions available for the Docket
-			Docket rs = Dockets [indexPath.Row];
+			Docket docket = Dockets [indexPath.Row];
 			UIActionSheet a = null; 
 			if (type == TABLE_TYPE.READ_ONLY) {
 				a = new UIActionSheet("Actions");
@@ -174,7 +174,7 @@ namespace ZalraVan
 				a.Clicked += delegate(object sender, UIButtonEventArgs e) {
 					switch(e.ButtonIndex){
 						case 0:
-							AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDocketDetailsController(rs), true);
+							AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDocketDetailsController(docket), true);
 						break;
 						case 1:
 							tableView.DeselectRow(indexPath, true);
@@ -200,15 +200,15 @@ namespace ZalraVan
 					switch(e.ButtonIndex){
 						case 0:     
 							if (DocketSelectedToLoad != null) {
-								DocketSelectedToLoad(rs);
+								DocketSelectedToLoad(docket);
 							}
 						break;
 						case 1:
-							AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDocketDetailsController(rs), true);
+							AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDocketDetailsController(docket), true);
 						break;
 						case 2: //UnAllocate
 							List<Docket> toTransfer = new List<Docket> ();
-							toTransfer.Add (rs);
+							toTransfer.Add (docket);
 							TransferDocketsViewController vc = new TransferDocketsViewController(toTransfer, Dockets, null);
 							
 							Action actionCompletion = delegate() {
@@ -264,8 +264,8 @@ namespace ZalraVan
 			}
 
 			tableView.BeginUpdates ();
-			var index = tableView.GetHeaderView (0);
-			index.TextLabel.Text = GetTitleForTable ();
+			var headerView = tableView.GetHeaderView (0);
+			headerView.TextLabel.Text = GetTitleForTable ();
 			tableView.EndUpdates ();
 		}
 

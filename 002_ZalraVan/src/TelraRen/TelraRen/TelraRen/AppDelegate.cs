@@ -550,9 +550,9 @@ namespace ZalraVan
         {
             var server = ZalraVan.Settings.IOS.Settings.Server;
             var service = ZalraVan.Settings.IOS.Settings.DefaultService;
-            var hostname = new Uri(server + service);
+            var serviceUri = new Uri(server + service);
 
-            NetworkUtility.Instance.Initialise(hostname);
+            NetworkUtility.Instance.Initialise(serviceUri);
 
             NetworkUtility.Instance.ShowNetworkActivityIndicator = ShowNetworkActivityIndicator;
         }
@@ -690,13 +690,13 @@ namespace ZalraVan
                                 {
                                     Log.LogErrorStr("Failed to restart Network", ex);
 
-                                    var networkWorks = new UIAlertView(){
+                                    var networkRestartFailedAlert = new UIAlertView(){
                                         Title = "Network Restart Problems"
                                         ,   Message = "The device has reported an unexpected status trying to restart the network connection. Please quit the application and restart it."
                                     };
 
-                                    networkWorks.AddButton("Ok");
-                                    networkWorks.Show();
+                                    networkRestartFailedAlert.AddButton("Ok");
+                                    networkRestartFailedAlert.Show();
                                 }
                             });
                         }
@@ -730,13 +730,13 @@ namespace ZalraVan
                                 {
                                     Log.LogErrorStr("Failed to restart Network", ex);
 
-                                    var networkWorks = new UIAlertView(){
+                                    var networkRestartFailedAlert = new UIAlertView(){
                                         Title = "Network Restart Problems"
                                         ,   Message = "The device has reported an unexpected status trying to restart the network connection. Please quit the application and restart it."
                                     };
 
-                                    networkWorks.AddButton("Ok");
-                                    networkWorks.Show();
+                                    networkRestartFailedAlert.AddButton("Ok");
+                                    networkRestartFailedAlert.Show();
                                 }
                             });
                         }

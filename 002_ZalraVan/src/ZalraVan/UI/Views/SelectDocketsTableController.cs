@@ -38,9 +38,9 @@ namespace ZalraVan.Views
 		{
 			Title = "Select Dockets";
 
-			var documentTableDataSource = new DocketTableDataSource(AllDockets, string.Empty, DocketTableDataSource.TABLE_TYPE.CHECKLIST, SelectedDockets);
+			var docketTableDataSource = new DocketTableDataSource(AllDockets, string.Empty, DocketTableDataSource.TABLE_TYPE.CHECKLIST, SelectedDockets);
 
-			TableView.Source = documentTableDataSource;
+			TableView.Source = docketTableDataSource;
 			TableView.RowHeight = 90;
 
 			base.ViewDidLoad ();
@@ -65,10 +65,10 @@ namespace ZalraVan.Views
 			{
 				if(this.isSelectAll)
 				{
-					documentTableDataSource.SelectAllDockets(this.TableView);
+					docketTableDataSource.SelectAllDockets(this.TableView);
 					this.selectAll.Title = "Deselect All";
 				}else{
-					documentTableDataSource.DeselectAllDockets(this.TableView);
+					docketTableDataSource.DeselectAllDockets(this.TableView);
 					this.selectAll.Title = "Select All";
 				}
 

@@ -188,9 +188,9 @@ namespace ZalraVan
 							AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetDocketDetailsController(docket),true);
 							break;
 						case 1:
-							List<Docket> currDocket = new List<Docket>();
-							currDocket.Add(docket);
-							var vc = new TransferDocketsViewController(currDocket, this.Dockets, null);
+							List<Docket> docketsToTransfer = new List<Docket>();
+							docketsToTransfer.Add(docket);
+							var vc = new TransferDocketsViewController(docketsToTransfer, this.Dockets, null);
 							Action completeAction = () =>
 							{
 								if(BeforeDocketsRemoved != null) 

@@ -551,17 +551,17 @@ namespace ZalraVan.Views
 			proofOfDeliveryViewController.Done.Clicked += proofOfDeliveryDoneClicked;
 			proofOfDeliveryViewController.Location = LocationWithDockets;
 
-			var notAllUnloadedView = new UIAlertView()
+			var proofOfDeliveryRequiredAlert = new UIAlertView()
 			{
 				Title = "Proof of Delivery Required",
 				Message = "A signature and/or a photo are required as proof of delivery for this location"
 			};
-			notAllUnloadedView.AddButton("Ok");
-			notAllUnloadedView.Clicked += (sender, e) =>
+			proofOfDeliveryRequiredAlert.AddButton("Ok");
+			proofOfDeliveryRequiredAlert.Clicked += (sender, e) =>
 			{
 				AppDelegate.RunSheetNavigationController.PushViewController(proofOfDeliveryViewController, true);
 			};
-			notAllUnloadedView.Show();
+			proofOfDeliveryRequiredAlert.Show();
 		}
 
 		

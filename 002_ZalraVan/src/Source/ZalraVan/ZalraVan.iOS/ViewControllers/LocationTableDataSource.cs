@@ -54,11 +54,11 @@ namespace ZalraVan
         
         public override string TitleForHeader(UITableView tableView, nint section)
         {
-            String idRunSheet = "-Not Downloaded-";
+            String runNumber = "-Not Downloaded-";
             if(this.RunSheet != null){
-                idRunSheet = RunSheet.RunNumber;
+                runNumber = RunSheet.RunNumber;
             }
-            return "Locations for  Run " + idRunSheet;
+            return "Locations for  Run " + runNumber;
         }
         
         public override bool CanEditRow (UITableView tableView, NSIndexPath indexPath)

@@ -492,14 +492,14 @@ namespace ZalraVan.Views
 	                var locationIndex = FindLocationWithBarcode(barcode, Serial);
 	                if (locationIndex > 0 && !Settings.IOS.Settings.DriverPreferences.DriverDisabledScanToOrder)
 	                {
-	                    var newLocations = locationWithDockets[locationIndex];
+	                    var newLocation = locationWithDockets[locationIndex];
 
                         if (Settings.IOS.Settings.ShowScanToOrderLocationChangedPrompt)
                         {
                             ZalraVanUIAlertView alertView = new ZalraVanUIAlertView
                             {
                                 Title = "Change Location Order",
-                                Message = "You have scanned a barcode for " + newLocations.Location.Name + ".\r\n\r\nDo you wish to make this as the next location to load?"
+                                Message = "You have scanned a barcode for " + newLocation.Location.Name + ".\r\n\r\nDo you wish to make this as the next location to load?"
                             };
 
                             alertView.AddButton("OK");
@@ -591,10 +591,10 @@ namespace ZalraVan.Views
             // run back through all locations and see if one matches
             if (index < 0 && locationWithDockets[0].Location.IsStore && Settings.IOS.Settings.EnableScanToOrderForStores)
             {
-                var bb = new ZalravanBarcode(barcode);
-                if (bb.IsValid)
+                var parsedBarcode = new ZalravanBarcode(barcode);
+                if (parsedBarcode.IsValid)
                 {
-                    index = locationWithDockets.FindIndex((LocationWithDockets lwd) => lwd.Location.SiteCode == bb.Destination);
+                    index = locationWithDockets.FindIndex((LocationWithDockets lwd) => lwd.Location.SiteCode == parsedBarcode.Destination);
                 }
             }
 

@@ -76,12 +76,12 @@ namespace ZalraVan.Views.Menus
 
 				case 1:
 					if (location.HasDeliveredSomething || location.HasPickedUpSomething) {
-						var confirmLocation = new UIAlertView () {
+						var cannotCompleteAlert = new UIAlertView () {
 							Title = "Cannot Complete",
 							Message = "You cannot perform this action since you have " + (location.HasDeliveredSomething ? "delivered" : "picked up") + " items."
 						};
-						confirmLocation.AddButton ("Ok");
-						confirmLocation.Show ();
+						cannotCompleteAlert.AddButton ("Ok");
+						cannotCompleteAlert.Show ();
 					} else {
 						AppDelegate.RunSheetNavigationController.PushViewController (new UnableToLoadLocationViewController (location, LocationStateManagement.LOCATION_STATUS.UNABLE_TO_COMPLETE, controller.RunSheetLocations), true);
 					}

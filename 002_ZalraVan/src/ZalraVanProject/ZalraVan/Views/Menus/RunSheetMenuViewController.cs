@@ -102,13 +102,13 @@ namespace ZalraVan.Views.Menus
 							AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.AWAITING_RUN ||
 							AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.ARRIVED) {
 							if (HasStartedLoading ()) {
-								var outOfAreaWarning = new UIAlertView () {
+								var cannotRejectAlert = new UIAlertView () {
 									Title = "Reject Run",
 									Message = "Cannot reject the run as you have started loading."
 								};		
-								outOfAreaWarning.AddButton ("Ok");
-								outOfAreaWarning.CancelButtonIndex = 0;
-								outOfAreaWarning.Show ();
+								cannotRejectAlert.AddButton ("Ok");
+								cannotRejectAlert.CancelButtonIndex = 0;
+								cannotRejectAlert.Show ();
 							} else {
 								AppDelegate.RunSheetNavigationController.PushViewController (new RejectRunViewController (controller.RunSheet, null), true);
 							}
@@ -183,13 +183,13 @@ namespace ZalraVan.Views.Menus
 							};		
 							alert.Show ();
 						} else if (controller.Locations.TrueForAll (l => l.Location.Status == LocationStateManagement.GetLocationStatus (LocationStateManagement.LOCATION_STATUS.DELIVERED) || l.Location.Status == LocationStateManagement.GetLocationStatus (LocationStateManagement.LOCATION_STATUS.LOADING) || l.Location.Status == LocationStateManagement.GetLocationStatus (LocationStateManagement.LOCATION_STATUS.PICKINGUP))) {
-							var confirmLocation = new UIAlertView () {
+							var confirmReturnToWarehouse = new UIAlertView () {
 								Title = "Return to Warehouse",
 								Message = "Are you sure you have returned to the warehouse?"
 							};		
-							confirmLocation.AddButton ("Yes");
-							confirmLocation.AddButton ("No");
-							confirmLocation.Clicked += delegate(object sender, UIButtonEventArgs e) {
+							confirmReturnToWarehouse.AddButton ("Yes");
+							confirmReturnToWarehouse.AddButton ("No");
+							confirmReturnToWarehouse.Clicked += delegate(object sender, UIButtonEventArgs e) {
 								if (e.ButtonIndex == 0) {
 									RunStatusManager.InvokeDepartUpdatesNow ();
 									LocationWithDockets warehouseLocationWithDockets = RunSheetManager.GetWarehouseLocationWithDocketsForUnloading ();
@@ -201,53 +201,53 @@ namespace ZalraVan.Views.Menus
 									AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetUnloadLocationItemsViewController (warehouseLocationWithDockets), true);
 								}
 							};		
-							confirmLocation.Show ();
+							confirmReturnToWarehouse.Show ();
 						} else {
-							var outOfAreaWarning = new UIAlertView () {
+							var cannotReturnAlert = new UIAlertView () {
 								Title = "Cannot Return to Warehouse",
 								Message = "The Run has been started and you should complete all locations before returning to the warehouse"
 							};		
-							outOfAreaWarning.AddButton ("Ok");
-							outOfAreaWarning.CancelButtonIndex = 0;
-							outOfAreaWarning.Show ();
+							cannotReturnAlert.AddButton ("Ok");
+							cannotReturnAlert.CancelButtonIndex = 0;
+							cannotReturnAlert.Show ();
 						}
 					} else {
-						var outOfAreaWarning = new UIAlertView () {
+						var nothingToReturnAlert = new UIAlertView () {
 							Title = "Nothing to Return",
 							Message = "You have no items to unload at the warehouse. Either log off or wait for the next run to be dispatched."
 						};		
-						outOfAreaWarning.AddButton ("Ok");
-						outOfAreaWarning.CancelButtonIndex = 0;
-						outOfAreaWarning.Show ();
+						nothingToReturnAlert.AddButton ("Ok");
+						nothingToReturnAlert.CancelButtonIndex = 0;
+						nothingToReturnAlert.Show ();
 					}
 					break;
 
 				case 3:
 					controller.SlideMenuController ().ToggleMenuAnimated ();
 					if (controller.RunSheet == null) {
-						var outOfAreaWarning = new UIAlertView () {
+						var cannotAddLocationAlert = new UIAlertView () {
 							Title = "Add Location to Run",
 							Message = "You cannot add a new location to the Run until the Run has been downloaded."
 						};		
-						outOfAreaWarning.AddButton ("Ok");
-						outOfAreaWarning.CancelButtonIndex = 0;
-						outOfAreaWarning.Show ();
+						cannotAddLocationAlert.AddButton ("Ok");
+						cannotAddLocationAlert.CancelButtonIndex = 0;
+						cannotAddLocationAlert.Show ();
 					} else if (AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.DOWNLOADED || AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.LOGGEDIN) {
-						var outOfAreaWarning = new UIAlertView () {
+						var cannotAddLocationAlert = new UIAlertView () {
 							Title = "Add Location to Run",
 							Message = "You cannot add a new location to the Run until the Run has been started."
 						};		
-						outOfAreaWarning.AddButton ("Ok");
-						outOfAreaWarning.CancelButtonIndex = 0;
-						outOfAreaWarning.Show ();
+						cannotAddLocationAlert.AddButton ("Ok");
+						cannotAddLocationAlert.CancelButtonIndex = 0;
+						cannotAddLocationAlert.Show ();
 					} else if (AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.ARRIVED || AppDelegate.WorkFlow.CurrentState == ApplicationStateManager.APPLICATION_STATUS.OFFLOADING) {
-						var outOfAreaWarning = new UIAlertView () {
+						var cannotAddLocationAlert = new UIAlertView () {
 							Title = "Add Location to Run",
 							Message = "You cannot add a new location to the Run while at the warehouse."
 						};		
-						outOfAreaWarning.AddButton ("Ok");
-						outOfAreaWarning.CancelButtonIndex = 0;
-						outOfAreaWarning.Show ();
+						cannotAddLocationAlert.AddButton ("Ok");
+						cannotAddLocationAlert.CancelButtonIndex = 0;
+						cannotAddLocationAlert.Show ();
 					} else {
 						AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetNewLocationViewController (controller), true);
 					}
@@ -288,19 +288,19 @@ namespace ZalraVan.Views.Menus
 				case 5:
 					controller.SlideMenuController ().ToggleMenuAnimated ();
 					if (controller.RunSheet == null) {
-						var confirmEndOfDay = new UIAlertView () {
+						var confirmLogOff = new UIAlertView () {
 							Title = "Log Off",
 							Message = "A Run hasn't been downoaded to this device. If you logoff then you may not be dispatched a Run until you log back in. Do you still wish to log off?"
 						};		
-						confirmEndOfDay.AddButton ("Confirm and Log off");
-						confirmEndOfDay.AddButton ("Remain Logged On");
-						confirmEndOfDay.Clicked += delegate(object sender, UIButtonEventArgs e) {
+						confirmLogOff.AddButton ("Confirm and Log off");
+						confirmLogOff.AddButton ("Remain Logged On");
+						confirmLogOff.Clicked += delegate(object sender, UIButtonEventArgs e) {
 							if (e.ButtonIndex == 0) {
 								var logOffAction = new LogOffAction ();
 								logOffAction.action (false);
 							}
 						};		
-						confirmEndOfDay.Show ();
+						confirmLogOff.Show ();
 					} else {
 						var incompleteLocations = controller.Locations.Where (l => l.Location.Status == LocationStateManagement.GetLocationStatus (LocationStateManagement.LOCATION_STATUS.NEW) || l.Location.Status == LocationStateManagement.GetLocationStatus (LocationStateManagement.LOCATION_STATUS.PENDING)).ToList ();
 						if (incompleteLocations == null || incompleteLocations.Count == 0) {
@@ -537,19 +537,19 @@ namespace ZalraVan.Views.Menus
 				switch (row) {
 				case 0:
 					if (location.HasDeliveredSomething) {
-						var confirmLocation = new UIAlertView () {
+						var cannotCompleteAlert = new UIAlertView () {
 							Title = "Cannot Complete",
 							Message = "You cannot perform this action since you have delivered items."
 						};		
-						confirmLocation.AddButton ("Ok");
-						confirmLocation.Show ();
+						cannotCompleteAlert.AddButton ("Ok");
+						cannotCompleteAlert.Show ();
 					} else if (location.HasPickedUpSomething) {
-						var confirmLocation = new UIAlertView () {
+						var cannotCompleteAlert = new UIAlertView () {
 							Title = "Cannot Complete",
 							Message = "You cannot perform this action since you have picked up items."
 						};		
-						confirmLocation.AddButton ("Ok");
-						confirmLocation.Show ();
+						cannotCompleteAlert.AddButton ("Ok");
+						cannotCompleteAlert.Show ();
 					} else {
 						AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetUnableToUnloadLocationViewController (location, LocationStateManagement.LOCATION_STATUS.TASK_ARRIVED, controller.RunSheetLocations), true);
 					}

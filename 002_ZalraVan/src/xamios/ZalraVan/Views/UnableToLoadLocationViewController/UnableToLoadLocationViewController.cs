@@ -111,9 +111,9 @@ namespace ZalraVan.Views
 
 			this.PinTF.SetKeyboardEditorWithCloseButton(UIKeyboardType.NumberPad, "Done");
 
-			this.PinTF.ShouldReturn = (UITextField) =>
+			this.PinTF.ShouldReturn = (textField) =>
 				{
-					UITextField.ResignFirstResponder();
+					textField.ResignFirstResponder();
 					return true;
 				};
 

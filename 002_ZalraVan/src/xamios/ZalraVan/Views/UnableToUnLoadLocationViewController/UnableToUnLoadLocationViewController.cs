@@ -138,9 +138,9 @@ namespace ZalraVan.Views
 
 			this.PinTF.SetKeyboardEditorWithCloseButton(UIKeyboardType.NumberPad, "Done");
 
-			this.PinTF.ShouldReturn = (UITextField) =>
+			this.PinTF.ShouldReturn = (textField) =>
 				{
-					UITextField.ResignFirstResponder();
+					textField.ResignFirstResponder();
 					return true;
 				};
 
@@ -299,20 +299,20 @@ namespace ZalraVan.Views
 			else
 			{
 				//update badge to the right spot -it wont be home by the time we get here
-				var nextHomeLocations = RunSheetLocations.Where(l => (l.Location.Status == LocationStateManagement
+				var nextActiveLocations = RunSheetLocations.Where(l => (l.Location.Status == LocationStateManagement
 						.GetLocationStatus(LOCATION_STATUS.TASK_READY) || l.Location.Status ==
 						LocationStateManagement.GetLocationStatus(LOCATION_STATUS.TASK_WARNING))).ToList();
 
 				//if the next location is a home delivery with a mobile number, show the sms screen
-				if (nextHomeLocations?.Count > 0 && nextHomeLocations[0].Location.IsHome() && 
-					Regex.IsMatch (nextHomeLocations[0].Location.Phone ?? string.Empty, Settings.IOS.Settings.MobileNumberRegex)) {
+				if (nextActiveLocations?.Count > 0 && nextActiveLocations[0].Location.IsHome() && 
+					Regex.IsMatch (nextActiveLocations[0].Location.Phone ?? string.Empty, Settings.IOS.Settings.MobileNumberRegex)) {
 					// This will direct you back to Main run sheet list 
 					// with a nav stack composed of root VM and VM with top item that you want 
 					AppDelegate.RunSheetNavigationController.PopToRootViewController (false);
-					AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetLocationDetailsController (nextHomeLocations [0],
+					AppDelegate.RunSheetNavigationController.PushViewController (ViewsFactory.GetLocationDetailsController (nextActiveLocations [0],
 						RunSheetLocations), false);
 					// now you push nextCustomerSmsVC on top of LocationDetailVC
-					var nextCustomerSmsVC = new NextCustomerSmsViewController (nextHomeLocations [0]);
+					var nextCustomerSmsVC = new NextCustomerSmsViewController (nextActiveLocations [0]);
 					AppDelegate.RunSheetNavigationController.PushViewController (nextCustomerSmsVC, true);
 				} else
 					AppDelegate.RunSheetNavigationController.PopToRootViewController(true);
