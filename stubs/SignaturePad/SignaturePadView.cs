@@ -26,7 +26,7 @@ namespace Xamarin.Controls
 
 		public UIImage GetImage()
 		{
-			int w = Math.Max(1, (int)(double)Frame.Width), h = Math.Max(1, (int)(double)Frame.Height);
+			int w = Math.Max(1, (int)Frame.Width), h = Math.Max(1, (int)Frame.Height);
 			var black = new bool[w, h];
 			foreach (var stroke in strokes)
 				for (int i = 0; i < stroke.Length; i++)

@@ -126,7 +126,7 @@ namespace ZalraVan.Views
             NavigationItem.HidesBackButton = true;
 
             if (ReasonSelector != null) {
-                ReasonSelector.Model = (UIPickerViewModel)DataModel;
+                ReasonSelector.Model = DataModel;
                 ReasonSelector.Select(0, 0, true);
             }
             UnloadCancelBTNValueChanged = ((sender, e) => { 

@@ -39,7 +39,7 @@ namespace UIKit
 		static bool IsJpeg(byte[] b) => b != null && b.Length > 4 && b[0] == 0xFF && b[1] == 0xD8;
 
 		public NSData AsPNG() => new NSData(IsPng(bytes) ? (byte[])bytes.Clone()
-			: Png.Write(new bool[Math.Max(1, (int)(double)Size.Width), Math.Max(1, (int)(double)Size.Height)]));
+			: Png.Write(new bool[Math.Max(1, (int)Size.Width), Math.Max(1, (int)Size.Height)]));
 
 		static CGSize ImageSize(byte[] b)
 		{

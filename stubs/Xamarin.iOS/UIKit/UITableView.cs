@@ -122,7 +122,7 @@ namespace UIKit
 		{
 			LoadIfNeeded();
 			if (RowHeight <= 0 || point.Y < 0) return null;
-			var n = (int)(double)(point.Y / RowHeight);
+			var n = (int)(point.Y / RowHeight);
 			for (int s = 0; s < cells.Count; s++)
 			{
 				if (n < cells[s].Count) return NSIndexPath.FromRowSection(n, s);

@@ -36,9 +36,7 @@ namespace ZalraVan.BusinessLayer
 
 					Log.LogInfo("Received server response for TaskQueueGetRunSheetNumbers");         
 					if (numbers != null) {
-                        var x = new List<string>();
-                        x.AddRange(numbers.Distinct());
-                        RunSheetManager.RunSheetNumbers = x;
+                        RunSheetManager.RunSheetNumbers = numbers.Distinct().ToList();
                         taskResult = true;
 					}
 				} catch(System.Net.WebException we) {

@@ -45,8 +45,7 @@ namespace ZalraVan.Services
 		{
 			Object[] invokeArgs = new Object[]{ queueName};
 			MethodInfo method = Type.GetType("au.com.pelreza.xcs.hessian.queuemanager.HessianQueueManager").GetMethod("getQueueLength");
-			long length =  (long) HessianMethodCaller.DoHessianMethodCall (invokeArgs, method);
-			return length;
+			return (long) HessianMethodCaller.DoHessianMethodCall (invokeArgs, method);
 		}
 
 

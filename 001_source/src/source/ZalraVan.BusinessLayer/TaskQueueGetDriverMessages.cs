@@ -45,7 +45,7 @@ namespace ZalraVan.BusinessLayer
                     var messages = new HessianMessageWrapper().GetDriverMessages(Args[0] as string);
                     if (messages != null && messages.Count > 0)
                     {
-                        MessageManager.SaveServerMessages(messages as List<Message>);
+                        MessageManager.SaveServerMessages(messages);
                         Log.LogInfo("Executing TaskQueueGetDriverMessages - " + messages.Count + " Messages saved to DB");
                     }
                     if (done != null)

@@ -81,7 +81,7 @@ namespace Mivoza.Runtime.QueueManagement
                 if(Busy == false)
                 {
                     Busy = true;
-                    TaskDlgt.BeginInvoke(new AsyncCallback(TaskCallback),(TaskDelegate)TaskDlgt);
+                    TaskDlgt.BeginInvoke(new AsyncCallback(TaskCallback),TaskDlgt);
                 }
             }
         }

@@ -232,8 +232,7 @@ namespace Mivoza.Runtime.QueueManagement
         /// <param name="stayAwake">True if should stay awake until all tasks are completed.</param>
         public static void WakeUpQueues(bool stayAwake)
         {
-            var queuesToWake = _queueProcessors.Keys;
-            WakeUpQueues(stayAwake, false, queuesToWake.ToArray());
+            WakeUpQueues(stayAwake, false, _queueProcessors.Keys.ToArray());
         }
 
         /// <summary>

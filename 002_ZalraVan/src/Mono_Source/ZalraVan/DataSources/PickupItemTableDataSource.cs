@@ -48,7 +48,7 @@ namespace ZalraVan
 
 		public override string TitleForHeader(UITableView tableView, nint section)
 		{
-			return DisplayName as string;
+			return DisplayName;
 		}
 
 		public override string TitleForFooter(UITableView tableView, nint section)
@@ -72,7 +72,7 @@ namespace ZalraVan
 
 		public override void RowSelected(UITableView tableView, NSIndexPath indexPath)
 		{
-			PickupItem pickupItem = (PickupItem)Items[indexPath.Row];
+			PickupItem pickupItem = Items[indexPath.Row];
 			if (pickupItem.isScheduled) {
 				string LOAD_BUTTON_NAME = Extensions.IsHome(controller.Location.Location) ? "Confirm Loaded" : "Manual Record";
 				UIActionSheet a = new UIActionSheet("Actions");			
@@ -108,11 +108,11 @@ namespace ZalraVan
 								};
 								alert.Show();
 							} else {
-								AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetManualRecordLoadItemController(pickupItem.Item) as UIViewController, true);
+								AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetManualRecordLoadItemController(pickupItem.Item), true);
 							}
 							break;
 						case 2: //Unable to load
-							AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetUnableToLoadItemController(pickupItem.Item) as UIViewController, true);
+							AppDelegate.RunSheetNavigationController.PushViewController(ViewsFactory.GetUnableToLoadItemController(pickupItem.Item), true);
 						break;
 						default:
 							Log.LogWarn ("Error in handling switch from action sheet");
@@ -166,7 +166,7 @@ namespace ZalraVan
 
 		public override void AccessoryButtonTapped(UITableView tableView, NSIndexPath indexPath)
 		{
-			PickupItem pickupItem = (PickupItem)Items[indexPath.Row];
+			PickupItem pickupItem = Items[indexPath.Row];
 			var vc = ViewsFactory.GetItemDetailsController(pickupItem.Item);
 			AppDelegate.RunSheetNavigationController.PushViewController(vc, true);
 		}

@@ -142,8 +142,7 @@ namespace ZalraVan
 			}
 			else if (this.type == TABLE_TYPE.CHECKLIST)
 			{
-				Docket currDocket = Dockets[indexPath.Row];	
-				bool isSelected = this.SelectedDockets.Contains(currDocket);
+				bool isSelected = this.SelectedDockets.Contains(docket);
 				
 				sheet = new UIActionSheet("Actions");
 				sheet.Add (isSelected ? "DESELECT" : "SELECT");

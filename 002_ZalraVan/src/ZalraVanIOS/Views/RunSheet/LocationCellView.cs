@@ -94,27 +94,27 @@ namespace ZalraVan.Views
         {
             if (location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.ENROUTE))
             {
-                BackgroundColor = BackgroundColor = UIColor.White.ColorWithAlpha((nfloat)0.6f);
+                BackgroundColor = BackgroundColor = UIColor.White.ColorWithAlpha(0.6f);
             }
             else if (location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.LOADING))
             {
-                BackgroundColor = UIColor.Yellow.ColorWithAlpha((nfloat)0.1f);
+                BackgroundColor = UIColor.Yellow.ColorWithAlpha(0.1f);
             }
             else if (location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.UNLOADING))
             {
-                BackgroundColor = UIColor.Green.ColorWithAlpha((nfloat)0.1f);
+                BackgroundColor = UIColor.Green.ColorWithAlpha(0.1f);
             }
             else if (location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.READY_TO_DISPATCH))
             {
-                BackgroundColor = UIColor.Red.ColorWithAlpha((nfloat)0.1f);
+                BackgroundColor = UIColor.Red.ColorWithAlpha(0.1f);
             }
             else if (location.Status == LocationStateManagement.GetLocationStatus(LocationStateManagement.LOCATION_STATUS.COMPLETED))
             {
-                BackgroundColor = UIColor.Red.ColorWithAlpha((nfloat)0.1f);
+                BackgroundColor = UIColor.Red.ColorWithAlpha(0.1f);
             }
             else
             {
-                BackgroundColor = BackgroundColor = UIColor.White.ColorWithAlpha((nfloat)0.6f);
+                BackgroundColor = BackgroundColor = UIColor.White.ColorWithAlpha(0.6f);
             }
         }
     }

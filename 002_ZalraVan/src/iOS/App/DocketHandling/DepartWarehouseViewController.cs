@@ -93,8 +93,7 @@ namespace ZalraVan.Views
         private void SetSignatureFromPOP()
         {
             try{
-                UIImage image = UIImage.LoadFromData (NSData.FromArray (Convert.FromBase64String ((DocketManager.GetPOPImage (Warehouse.Dockets [0].Pops [0])).Image)));
-                Signature = image;
+                Signature = UIImage.LoadFromData (NSData.FromArray (Convert.FromBase64String (DocketManager.GetPOPImage (Warehouse.Dockets [0].Pops [0]).Image)));
                 sigView.Image = Signature;
                 sigView.Frame = new CGRect (10, SignatureBTN.Frame.Top - 75, 300, 300);
                 SignatureBTN.Hidden = true;

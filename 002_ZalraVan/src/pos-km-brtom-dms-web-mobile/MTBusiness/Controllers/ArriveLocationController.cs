@@ -182,8 +182,7 @@ namespace ZalraVan.Views
 			List<Docket> dockets =
 				LocationWithDockets.DeliveryDockets.FindAll(d => d.Items.Exists(i => i.Status == ItemStateManagement.GetItemStatus(ItemStateManagement.ITEM_STATUS.UNLOADED)));
 
-			var image = signatureImage;
-			using (var data = image.AsPNG())
+			using (var data = signatureImage.AsPNG())
             {
                 try
                 {

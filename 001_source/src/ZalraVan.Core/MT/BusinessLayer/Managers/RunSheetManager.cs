@@ -53,7 +53,6 @@ namespace ZalraVan.BusinessLayer.Managers
 
         public static void RejectRunsheetDispatch(string runSheetGUID, string reason)
         {
-            RunSheet runSheet = RunSheetRepository.FindByGUID(runSheetGUID);
             var status = RunSheetStateManagement.GetRunSheetStatus(RunSheetStateManagement.RUN_SHEET_STATUS.REJECTED);
             RunSheetManager.DeleteRunSheet(runSheetGUID);
             new TaskQueueUpdateRunSheetStatus(runSheetGUID, status, reason, DateTime.Now).Enqueue();
@@ -147,8 +146,7 @@ namespace ZalraVan.BusinessLayer.Managers
 
         public static RunSheet GetNext()
         {
-            RunSheet next = RunSheetRepository.GetNext();
-            return next;
+            return RunSheetRepository.GetNext();
         }
 
         public static RunSheet FindByRunSheetNumber(string runSheetNumber)

@@ -39,7 +39,7 @@ namespace ZalraVan.Views
 
 		public override nint RowsInSection(UITableView tableview, nint section)
 		{
-			return (nint)Payments.Count;
+			return Payments.Count;
 		}
 
 		public override nint NumberOfSections(UITableView tableView)

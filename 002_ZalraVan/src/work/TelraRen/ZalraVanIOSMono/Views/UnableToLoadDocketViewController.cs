@@ -50,8 +50,7 @@ namespace ZalraVan.Views
 				using (IUnitOfWork unitOfWork = UnitOfWork.Start ()) {
 					ICriteria<CodeTables> criteria = Criteria.For<CodeTables>()
 						.Equal (x => x.Name, CodeTableManager.UNABLE_TO_PICKUP_TASK_CODE_TABLE_NAME);
-					var codeTabless = unitOfWork.Session.List<CodeTables>(criteria);
-					this.codeTable = codeTabless.First();
+					this.codeTable = unitOfWork.Session.List<CodeTables>(criteria).First();
 				}
 			}
 			catch (Exception exception) {

@@ -65,8 +65,7 @@ namespace ZalraVan.Views
 				using (var uow = Catnap.UnitOfWork.Start())
 				{
 					var codeTablesCriteria = Catnap.Criteria.For<CodeTables>().Equal(x => x.Name, CodeTableManager.UNABLE_TO_PICKUP_TASK_CODE_TABLE_NAME);
-					var codeTablesList = uow.Session.List<CodeTables>(codeTablesCriteria);
-					this.codeTables = codeTablesList.First();
+					this.codeTables = uow.Session.List<CodeTables>(codeTablesCriteria).First();
 				}
 			}
 			catch(Exception e)

@@ -395,8 +395,7 @@ namespace ZalraVan.Views
 		protected virtual UIView KeyboardGetActiveView ()
 		{
 
-			var activeView = View.FindFirstResponder();
-			return activeView;
+			return View.FindFirstResponder();
 		}
 
 		protected virtual void KeyboardWillShowNotification (NSNotification notification)
