@@ -238,7 +238,7 @@ namespace ZalraVan.Tests
 					{
 						from.Open();
 						// The app's own connections may hold the database busy for a moment (a backup does not wait as a command does).
-						WaitUntil(() => { try { from.BackupDatabase(copy); return true; } catch (SqliteException e) when (e.SqliteErrorCode == 5) { return false; } }, Limit);
+						WaitUntil(() => { try { from.BackupDatabase(copy); return true; } catch (SqliteException e) when (e.SqliteErrorCode == SQLitePCL.raw.SQLITE_BUSY) { return false; } }, Limit);
 					}
 				else
 					File.Copy(file, to);

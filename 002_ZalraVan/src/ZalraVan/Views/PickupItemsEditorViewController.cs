@@ -260,10 +260,10 @@ namespace ZalraVan.Views
 				barcode = barcode.Remove (0, 2);
 			}
 			barcode = barcode.Trim ();
-			if (barcode.StartsWith ("]C1")) {
-				barcode = barcode.SafeSubstring ("]C1".Length + 2);
+			if (barcode.StartsWith (ZalravanBarcode.BARCODE_PREFIX)) {
+				barcode = barcode.SafeSubstring (ZalravanBarcode.BARCODE_PREFIX.Length + ZalravanBarcode.BARCODE_PARAM_LENGTH);
 			}
-			if (String.IsNullOrEmpty (barcode.SafeSubstring (0, 8))) {
+			if (String.IsNullOrEmpty (barcode.SafeSubstring (ZalravanBarcode.SERIAL_START, ZalravanBarcode.SERIAL_LENGTH))) {
 				return;
 			}
 			barcode = barcode.Trim ();
@@ -274,7 +274,7 @@ namespace ZalraVan.Views
 				PickUpItem.Item.Description = newbarcode.Product;
 				PickUpItem.Item.Quantity = 1;
 				PickUpItem.DocketNumber = newbarcode.Docket;
-				if(newbarcode.DeliveryType == "SD") {
+				if(newbarcode.DeliveryType == ZalravanBarcode.DESTINATION_WAREHOUSE) {
 					var site = LocationManager.GetWarehouseLocation();
 					PickUpItem.FinalDestination = site.SiteCode;
 					PickUpItem.DeliveryLocation = site;

@@ -16,11 +16,11 @@ namespace ZalraVan.Core.MT.Scanner
         public ZalravanBarcode(string Barcode)
         {
             Barcode = Barcode.Trim();
-            if(Barcode.StartsWith("]C1"))
-                Barcode = ExtensionMethods.SafeSubstring(Barcode, "]C1".Length +2);
+            if(Barcode.StartsWith(BARCODE_PREFIX))
+                Barcode = ExtensionMethods.SafeSubstring(Barcode, BARCODE_PREFIX.Length +BARCODE_PARAM_LENGTH);
 
             Log.LogDebug("Scanned barcode "+Barcode);
-            Serial = ExtensionMethods.SafeSubstring(Barcode, 0, 8);
+            Serial = ExtensionMethods.SafeSubstring(Barcode, SERIAL_START, SERIAL_LENGTH);
             Product = ExtensionMethods.SafeSubstring(Barcode, 16, 7);
             Docket = ExtensionMethods.SafeSubstring(Barcode, 10, 6);
             Destination = ExtensionMethods.SafeSubstring(Barcode, 23, 2);

@@ -156,10 +156,10 @@ namespace ZalraVan.Views {
 				barcode = barcode.Remove (0, 2);
 			}
 			barcode = barcode.Trim ();
-			if (barcode.StartsWith("]C1")) {
-				barcode = barcode.SafeSubstring("]C1".Length + 2);
+			if (barcode.StartsWith(ZalravanBarcode.BARCODE_PREFIX)) {
+				barcode = barcode.SafeSubstring(ZalravanBarcode.BARCODE_PREFIX.Length + ZalravanBarcode.BARCODE_PARAM_LENGTH);
 			}
-			var serial = barcode.SafeSubstring (0, 8);
+			var serial = barcode.SafeSubstring (ZalravanBarcode.SERIAL_START, ZalravanBarcode.SERIAL_LENGTH);
 			if (string.IsNullOrEmpty (serial)) {
 				return;
 			}
@@ -232,7 +232,7 @@ namespace ZalraVan.Views {
 			var item = new Item { Barcode = barcode.Serial, Description = barcode.Product, Quantity = 1 };
 			var pickupItem = new PickupItem (item);
 			pickupItem.DocketNumber = barcode.Docket;
-			if (barcode.DeliveryType == "SD") {
+			if (barcode.DeliveryType == ZalravanBarcode.DESTINATION_WAREHOUSE) {
 				var wh = LocationManager.GetWarehouseLocation ();
 				pickupItem.FinalDestination = wh.SiteCode;
 				pickupItem.DeliveryLocation = wh;

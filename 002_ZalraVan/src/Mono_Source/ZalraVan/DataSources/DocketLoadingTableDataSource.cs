@@ -50,7 +50,7 @@ namespace ZalraVan
 				type = value;
 			}
 		}
-		TableCellFactory<DocketLoadingTableViewCell> factory = new TableCellFactory<DocketLoadingTableViewCell>("DocketLoadingCellID", "DocketLoadingTableViewCell");
+		TableCellFactory<DocketLoadingTableViewCell> factory = new TableCellFactory<DocketLoadingTableViewCell>(cellIdentifier, "DocketLoadingTableViewCell");
 
 		public DocketLoadingTableDataSource(List<Docket> dockets, string tableDisplayName, TABLE_TYPE type)
 		{

@@ -159,12 +159,12 @@ namespace ZalraVan.Views
             }
             barcode = barcode.Trim();
 
-            if(barcode.StartsWith("]C1"))
+            if(barcode.StartsWith(ZalravanBarcode.BARCODE_PREFIX))
             {
-                barcode = barcode.SafeSubstring("]C1".Length + 2);
+                barcode = barcode.SafeSubstring(ZalravanBarcode.BARCODE_PREFIX.Length + ZalravanBarcode.BARCODE_PARAM_LENGTH);
             }
 
-            var Serial = barcode.SafeSubstring(0, 8);
+            var Serial = barcode.SafeSubstring(ZalravanBarcode.SERIAL_START, ZalravanBarcode.SERIAL_LENGTH);
 
             if (!string.IsNullOrEmpty(Serial))
             {

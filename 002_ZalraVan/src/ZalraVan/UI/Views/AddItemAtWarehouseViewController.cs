@@ -237,12 +237,12 @@ namespace ZalraVan.Views
 
 			barcode = barcode.Trim();
 
-			if (barcode.StartsWith("]C1"))
+			if (barcode.StartsWith(ZalravanBarcode.BARCODE_PREFIX))
 			{
-				barcode = barcode.SafeSubstring("]C1".Length + 2);
+				barcode = barcode.SafeSubstring(ZalravanBarcode.BARCODE_PREFIX.Length + ZalravanBarcode.BARCODE_PARAM_LENGTH);
 			}
 
-			if(string.IsNullOrEmpty(barcode.SafeSubstring(0, 8)))
+			if(string.IsNullOrEmpty(barcode.SafeSubstring(ZalravanBarcode.SERIAL_START, ZalravanBarcode.SERIAL_LENGTH)))
 				return;
 
 			barcode = barcode.Trim();

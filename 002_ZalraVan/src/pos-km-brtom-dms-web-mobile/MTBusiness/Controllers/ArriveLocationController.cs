@@ -259,12 +259,12 @@ namespace ZalraVan.Views
 
 			barcodeStr = barcodeStr.Trim();
 
-            if (barcodeStr.StartsWith("]C1"))
+            if (barcodeStr.StartsWith(ZalraVan.Core.MT.Scanner.ZalravanBarcode.BARCODE_PREFIX))
 			{
-                barcodeStr = ZalraVan.Core.MT.Scanner.ExtensionMethods.SafeSubstring(barcodeStr, "]C1".Length + 2);
+                barcodeStr = ZalraVan.Core.MT.Scanner.ExtensionMethods.SafeSubstring(barcodeStr, ZalraVan.Core.MT.Scanner.ZalravanBarcode.BARCODE_PREFIX.Length + ZalraVan.Core.MT.Scanner.ZalravanBarcode.BARCODE_PARAM_LENGTH);
 			}
 
-			var serial = ZalraVan.Core.MT.Scanner.ExtensionMethods.SafeSubstring(barcodeStr, 0, 8);
+			var serial = ZalraVan.Core.MT.Scanner.ExtensionMethods.SafeSubstring(barcodeStr, ZalraVan.Core.MT.Scanner.ZalravanBarcode.SERIAL_START, ZalraVan.Core.MT.Scanner.ZalravanBarcode.SERIAL_LENGTH);
 
 			if (!string.IsNullOrEmpty(serial))
 			{

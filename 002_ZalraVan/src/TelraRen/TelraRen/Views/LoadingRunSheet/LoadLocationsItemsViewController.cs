@@ -383,11 +383,11 @@ namespace ZalraVan.Views
 					barcode = barcode.Remove(0,2);
 				
 				barcode = barcode.Trim();
-				if (barcode.StartsWith("]C1")) {
-					barcode = barcode.SafeSubstring("]C1".Length + 2);
+				if (barcode.StartsWith(ZalravanBarcode.BARCODE_PREFIX)) {
+					barcode = barcode.SafeSubstring(ZalravanBarcode.BARCODE_PREFIX.Length + ZalravanBarcode.BARCODE_PARAM_LENGTH);
 				}
 				
-				string Serial = barcode.SafeSubstring(0, 8);
+				string Serial = barcode.SafeSubstring(ZalravanBarcode.SERIAL_START, ZalravanBarcode.SERIAL_LENGTH);
 				
 				if (string.IsNullOrEmpty(Serial))
 					return;

@@ -26,7 +26,7 @@ namespace ZalraVan.Views.Menus
 
 		RunSheetViewController controller;
 
-		public RunSheetMenuViewControllerTableViewSource (RunSheetViewController controller) : base(6)
+		public RunSheetMenuViewControllerTableViewSource (RunSheetViewController controller) : base(NUMBER_OF_ROWS)
 		{
 			this.controller = controller;
 		}
@@ -429,7 +429,7 @@ namespace ZalraVan.Views.Menus
 		DeliveryWindowViewController controller;
 		RunSheet runSheet;
 
-		public DeliveryWindowMenuViewControllerTableViewSource (DeliveryWindowViewController controller, RunSheet runSheet) : base(1)
+		public DeliveryWindowMenuViewControllerTableViewSource (DeliveryWindowViewController controller, RunSheet runSheet) : base(NUMBER_OF_ROWS)
 		{
 			this.controller = controller;
 			this.runSheet = runSheet;
@@ -493,7 +493,7 @@ namespace ZalraVan.Views.Menus
 		ArriveLocationController controller;
 		LocationWithDockets location;
 
-		public ArriveLocationMenuViewControllerTableViewSource (ArriveLocationController controller, LocationWithDockets location) : base(4)
+		public ArriveLocationMenuViewControllerTableViewSource (ArriveLocationController controller, LocationWithDockets location) : base(NUMBER_OF_ROWS)
 		{
 			this.controller = controller;
 			this.location = location;
@@ -608,7 +608,7 @@ namespace ZalraVan.Views.Menus
 		DepartLocationController controller;
 		PickupItemsViewController pickupItemsViewController;
 
-		public DepartLocationMenuViewControllerTableViewSource (DepartLocationController controller) : base(2)
+		public DepartLocationMenuViewControllerTableViewSource (DepartLocationController controller) : base(NUMBER_OF_ROWS)
 		{
 			this.controller = controller;
 		}

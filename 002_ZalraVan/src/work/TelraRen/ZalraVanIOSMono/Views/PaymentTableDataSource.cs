@@ -83,8 +83,8 @@ namespace ZalraVan.Views
 			editDeleteCancelActionSheet.Add("Delete");
 			editDeleteCancelActionSheet.Add("Cancel");
 
-			editDeleteCancelActionSheet.CancelButtonIndex = 2;
-			editDeleteCancelActionSheet.DestructiveButtonIndex = 1;
+			editDeleteCancelActionSheet.CancelButtonIndex = (int)EDIT_DELETE_CANCEL_INDEX.CANCEL;
+			editDeleteCancelActionSheet.DestructiveButtonIndex = (int)EDIT_DELETE_CANCEL_INDEX.DELETE;
 
 			editDeleteCancelActionSheet.Clicked += (object sender, UIButtonEventArgs e) => {
 				tableView.DeselectRow(indexPath, true);
