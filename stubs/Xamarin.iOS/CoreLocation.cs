@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.iOS CoreLocation: no position arrives by itself; a test or run delivers one with CLLocationManager.DeliverLocation,
-// and the geocoder knows only the places a test or run gives it with CLGeocoder.AddPlace.
+// and the geocoder finds no place (Apple's geocoding service is not at hand).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -65,13 +65,13 @@ namespace UIKit
 		internal static object Create(Type type, bool viaHandle = false)
 		{
 			var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-			var ptr = type.GetConstructor(flags, null, new[] { typeof(IntPtr) }, null);
-			var none = type.GetConstructor(flags, null, Type.EmptyTypes, null);
-			if (viaHandle && ptr != null) return ptr.Invoke(new object[] { IntPtr.Zero });
-			if (none != null && (none.IsPublic || ptr == null)) return none.Invoke(null);
-			if (ptr != null) return ptr.Invoke(new object[] { IntPtr.Zero });
-			var i32 = type.GetConstructor(flags, null, new[] { typeof(int) }, null) ?? throw new MissingMethodException(type.Name + " has no constructor iOS can call");
-			return i32.Invoke(new object[] { 0 });
+			var handleCtor = type.GetConstructor(flags, null, new[] { typeof(IntPtr) }, null);
+			var defaultCtor = type.GetConstructor(flags, null, Type.EmptyTypes, null);
+			if (viaHandle && handleCtor != null) return handleCtor.Invoke(new object[] { IntPtr.Zero });
+			if (defaultCtor != null && (defaultCtor.IsPublic || handleCtor == null)) return defaultCtor.Invoke(null);
+			if (handleCtor != null) return handleCtor.Invoke(new object[] { IntPtr.Zero });
+			var intCtor = type.GetConstructor(flags, null, new[] { typeof(int) }, null) ?? throw new MissingMethodException(type.Name + " has no constructor iOS can call");
+			return intCtor.Invoke(new object[] { 0 });
 		}
 
 		public bool OpenUrl(NSUrl url)
