@@ -35,7 +35,7 @@ namespace ZalraVan.Tests
 			Refractored.Xam.Settings.CrossSettings.Current.AddOrUpdateValue("server", "http://localhost");
 			try
 			{
-				Assert.Equal("screen: root ZalraVanNavigationController > LoginDialogController \"Log on to ZalraVan\"", App.StartAgain());
+				Assert.Equal(LogOnJobTests.LogOnScreen, App.StartAgain());
 			}
 			finally
 			{

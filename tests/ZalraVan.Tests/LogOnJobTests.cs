@@ -27,7 +27,7 @@ namespace ZalraVan.Tests
 	// Log on, log off and the tabs, each job from the program's start through its screens.
 	public class LogOnJobTests
 	{
-		const string LogOnScreen = "screen: root ZalraVanNavigationController > LoginDialogController \"Log on to ZalraVan\"";
+		internal const string LogOnScreen = "screen: root ZalraVanNavigationController > LoginDialogController \"Log on to ZalraVan\"";
 
 		static string[] Calls(BackEnd server, string method)
 		{
