@@ -129,7 +129,9 @@ namespace ZalraVan.DataAccessLayer
 		/// </summary>
 		public static List<Docket> GetCompletedDockets ()
 		{
-			return GetCompletedDockets ();
+			using (IUnitOfWork uow = UnitOfWork.Start ()) {
+				return (List<Docket>)uow.Session.List<Docket> (new DocketCriteria ().ByStatus (DocketStateManagement.GetDocketStatus (DocketStateManagement.DOCKET_STATUS.COMPLETED)));
+			}
 		}
 
 		/// <summary>
@@ -137,7 +139,9 @@ namespace ZalraVan.DataAccessLayer
 		/// </summary>
 		public static List<Docket> GetRejectedDockets ()
 		{
-			return GetRejectedDockets ();
+			using (IUnitOfWork uow = UnitOfWork.Start ()) {
+				return (List<Docket>)uow.Session.List<Docket> (new DocketCriteria ().ByStatus (DocketStateManagement.GetDocketStatus (DocketStateManagement.DOCKET_STATUS.REJECTED)));
+			}
 		}
 
 		public static Docket FindByDocketNumber (string docketNumber)
@@ -241,6 +245,12 @@ namespace ZalraVan.DataAccessLayer
 		public DocketCriteria ByGUID (string docketGUID)
 		{
 			this.Equal ("DocketUID", docketGUID);
+			return this;
+		}
+
+		public DocketCriteria ByStatus (string status)
+		{
+			this.Equal ("Status", status);
 			return this;
 		}
 	}
