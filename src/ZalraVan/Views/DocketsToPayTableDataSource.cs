@@ -68,6 +68,7 @@ namespace ZalraVan.Views
             else
                 cell.DetailTextLabel.Text = docket.ToCollect;
 
+            cell.Accessory = UITableViewCellAccessory.None;
             if (this.showAsChecklist)
             {
                 if (this.SelectedDockets.Contains(docket))
@@ -156,21 +157,17 @@ namespace ZalraVan.Views
         {
 
             var cell = tableView.CellAt(indexPath);
+            var docket = this.docketsToPay[indexPath.Row];
 
-            if (cell != null)
+            if (this.SelectedDockets.Contains(docket))
             {
-                var docket = this.docketsToPay[indexPath.Row];
-
-                if (cell.Accessory == UITableViewCellAccessory.Checkmark)
-                {
-                    cell.Accessory = UITableViewCellAccessory.None;
-                    this.SelectedDockets.Remove(docket);
-                }
-                else if (cell.Accessory == UITableViewCellAccessory.None)
-                {
-                    cell.Accessory = UITableViewCellAccessory.Checkmark;
-                    this.SelectedDockets.Add(docket);
-                }
+                if (cell != null) cell.Accessory = this.showDetailAccessory ? UITableViewCellAccessory.DetailDisclosureButton : UITableViewCellAccessory.None;
+                this.SelectedDockets.Remove(docket);
+            }
+            else
+            {
+                if (cell != null) cell.Accessory = UITableViewCellAccessory.Checkmark;
+                this.SelectedDockets.Add(docket);
             }
         }
 
