@@ -84,7 +84,7 @@ namespace ZalraVan.Views
 				itemList.Add (paypalItem);
 			}
 
-			Payment amount = null;
+			Payment amount = new Payment { Amount = docket.ToCollectAsFloat () };
 
 			PayPalPayment payment = new PayPalPayment {
 				Amount = new NSDecimalNumber ((NSDecimal)amount.Amount),
