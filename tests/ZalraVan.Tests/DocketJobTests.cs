@@ -102,8 +102,9 @@ namespace ZalraVan.Tests
 			var load = App.Showing<LoadDocketsViewController>();
 			var table = App.OnMain(() => App.Find<UITableView>(load.View));
 			var source = (DocketLoadingTableDataSource)table.Source;
-			// The load's start reaches the server first (sent after the unallocation, it would put the docket back in the run).
+			// The load's start, both updates of the docket, reaches the server first (sent after the unallocation, it would put the docket back in the run).
 			ServiceTests.WaitFor(server, () => server.Runs.Single(r => r.Guid == Run1001).Dockets.Single(d => d.DocketUID == Docket100101).Status == "Started");
+			App.WaitFor(() => Mivoza.Runtime.QueueManagement.ServerUpdateQueue.GetQueueCount("docket[" + Docket100101 + "]", true) == 0);
 
 			App.TapRow(table, App.OnMain(() => source.Dockets.FindIndex(d => d.DocketNumber == "100101")));
 			App.TapSheet("UnAllocate / Transfer");
